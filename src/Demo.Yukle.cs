@@ -483,7 +483,7 @@ internal sealed class SrDemoYukleyici
 		// mesaj kutusu: bugünkü okunabilir örnekler
 		{
 			var mk = Sr.Satir(app, "musteri", M["melis"]);
-			Sr.MesajKaydet(app, "dogum_gunu", M["melis"], Sr.MesajMetni(app, "dogum_gunu", new() { ["ad"] = Sr.IlkAd(mk.Metin("ad_soyad")) }));
+			Sr.MesajKaydet(app, "dogum_gunu", M["melis"], Sr.MesajMetni(app, "dogum_gunu", new Dictionary<string, string> { ["ad"] = Sr.IlkAd(mk.Metin("ad_soyad")) }));
 		}
 		// A package id of 0 or less means no package was found, so no session message is sent.
 		long paketId = PaketId("buse", "koltuk");

@@ -80,7 +80,7 @@ namespace SalonRitim {
       panel.Children.Add(ozetKartlari);
       panel.Children.Add(Ui.Kolonlar(18, (dokumKart, 1), (Ui.Kart(formSol, "Gün sonu sayımı"), 1)));
       return new SayfaIcerigi(panel) {
-        Aksiyonlar = { Ui.Buton("Gider gir", "ikincil", "cuzdan", () => { if (Gezgin.YeniKayit("kasa_hareket", new { islem_tipi = "diger_gider" }) != null) b.Yenile(); }),
+        Aksiyonlar = { Ui.Buton("Gider gir", "ikincil", "cuzdan", () => { if (Gezgin.YeniKayit("kasa_hareket", new { kategori = "diger_gider" }) != null) b.Yenile(); }),
           Ui.Buton("Günlük kasa raporu", "hayalet", "grafik", () => Gezgin.Rapor("gunluk-kasa")) }};
     }
   }

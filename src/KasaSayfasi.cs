@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ALMERO.Arayuz;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Veri;
 
 namespace SalonRitim;
 
@@ -76,7 +76,7 @@ public static class KasaSayfasi
             {
                 // The screen refreshes only when the new record dialog returns a value, so
                 // cancelling it leaves the screen as it was.
-                if (Gezgin.YeniKayit("kasa_hareket", new { type = "diger_gider" }).HasValue)
+                if (Gezgin.YeniKayit("kasa_hareket", new { kategori = "diger_gider" }).HasValue)
                 {
                     b.Yenile();
                 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ALMERO.Veri;
+using CY.Veri;
 
 namespace SalonRitim;
 

@@ -1,5 +1,5 @@
 using System.Windows; using System.Windows.Controls; using System.Windows.Input; using System.Windows.Threading;
-using ALMERO.Veri; using ALMERO.Arayuz;
+using CY.Veri; using CY.Arayuz;
 namespace SalonRitim;
 
 /// <summary>Takvimin izgara çizimi: günlük sürükle-bırak zaman çizelgesi + haftalık genel görünüm.</summary>

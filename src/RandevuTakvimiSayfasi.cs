@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ALMERO.Arayuz;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Veri;
 
 namespace SalonRitim;
 
@@ -84,7 +84,7 @@ public static class RandevuTakvimiSayfasi
         if (!personelRol && yazabilir)
             sayfa.Aksiyonlar.Add(Ui.Buton("Ayrıntılı randevu formu", "ikincil", "ekle", () =>
             {
-                if (Gezgin.YeniKayit("randevu", new { t = c.Tarih }) != null) b.Yenile();
+                if (Gezgin.YeniKayit("randevu", new { tarih = c.Tarih }) != null) b.Yenile();
             }));
         return sayfa;
     }
@@ -240,15 +240,15 @@ public static class RandevuTakvimiSayfasi
             var girdi = new HizliRandevuGirdisi(
                 MusteriId: Cevir.Tam(musteri.Deger),
                 YeniAd: yeniAd.Deger ?? "",
-                YeniTel: yeniTel.Deger ?? "",
+                YeniTelefon: yeniTel.Deger ?? "",
                 Kaynak: kaynak.SeciliDeger ?? "telefon",
-                HizmetIdler: new[] { h1.SeciliDeger, h2.SeciliDeger, h3.SeciliDeger }
+                Hizmetler: new[] { h1.SeciliDeger, h2.SeciliDeger, h3.SeciliDeger }
                     .Select(Cevir.Tam).ToList(),
                 PersonelId: Cevir.Tam(personel.SeciliDeger),
                 Tarih: rTarih.Deger is { } rd ? Sr.Gun(rd) : c.Tarih,
                 Saat: Cevir.Metin(saat.Deger),
                 Talep: talep.Deger,
-                PaketId: Cevir.Tam(paket?.SeciliDeger),
+                MusteriPaketId: Cevir.Tam(paket?.SeciliDeger),
                 Not: not.Deger);
             var secili = SrArayuz.Dene(app, () =>
             {
@@ -299,7 +299,7 @@ public static class RandevuTakvimiSayfasi
             {
                 SrArayuz.IkiSatir(SrArayuz.MusteriAdi(app, r),
                     Tr.TarihBicim(r["tarih"]) + " " + r.Metin("baslangic_saati") + " · " + app.Goster("randevu", "kaynak", r["kaynak"]),
-                    onElBas: false, () => Gezgin.Ac("randevu", rid)),
+                    kalin: false, () => Gezgin.Ac("randevu", rid)),
                 SrArayuz.DurumDugmeleri(app, r, () => c.B.Yenile()),
             };
         }).ToList();
@@ -314,7 +314,7 @@ public static class RandevuTakvimiSayfasi
                 return new object?[]
                 {
                     SrArayuz.IkiSatir(SrArayuz.MusteriAdi(app, r), Tr.TarihBicim(r["tarih"]) + " " + r.Metin("baslangic_saati"),
-                        onElBas: false, () => Gezgin.Ac("randevu", rid)),
+                        kalin: false, () => Gezgin.Ac("randevu", rid)),
                     SrArayuz.Kalin(Tr.ParaBicim(r["kapora_tutari"])),
                 };
             }).ToList();
@@ -357,10 +357,10 @@ public static class RandevuTakvimiSayfasi
             // The search never starts in the past: if the displayed day is before today, it starts
             // from today. It returns at most 5 slots within 14 days.
             var bulunan = Sr.BosYerler(app, new[] { bulHizmet }, bulPersonel > 0 ? bulPersonel : null,
-                string.CompareOrdinal(Tr.Bugun(), c.Tarih) > 0 ? Tr.Bugun() : c.Tarih, adet: 5, ufuk: 14);
+                string.CompareOrdinal(Tr.Bugun(), c.Tarih) > 0 ? Tr.Bugun() : c.Tarih, adet: 5, gun: 14);
             var satirlar = bulunan.Select(s => (object?[])new object?[]
             {
-                SrArayuz.IkiSatir(Tr.TarihBicim(s.Tarih) + " " + s.Saat, Sr.GunAdiBul(s.Tarih) + " · " + s.Personel, onElBas: true),
+                SrArayuz.IkiSatir(Tr.TarihBicim(s.Tarih) + " " + s.Saat, Sr.GunAdiBul(s.Tarih) + " · " + s.Personel, kalin: true),
                 SrArayuz.KucukButon("Randevu", "ikincil", "ekle", () =>
                     c.Git(("tarih", s.Tarih), ("yeni", 1), ("yeni_tarih", s.Tarih), ("yeni_saat", s.Saat),
                         ("yeni_personel", s.PersonelId), ("yeni_hizmet", bulHizmet)), "Bu saate randevu"),
@@ -400,7 +400,7 @@ public static class RandevuTakvimiSayfasi
                 // confirmation messages have no such flag, so their button is always shown.
                 hatirlat = (turu == "hatirlatma_2s" && a.Tam("hatirlatma_2s") == 1) || (turu == "hatirlatma_24s" && a.Tam("hatirlatma_24s") == 1)
                     ? Ui.Rozet("Hatırlatıldı", "yesil")
-                    : SrArayuz.WaDugme(app, turu, new(randevuId: rid), turu == "randevu_onayi" ? "Onay" : "Hatırlat", () => c.B.Yenile());
+                    : SrArayuz.WaDugme(app, turu, new(RandevuId: rid), turu == "randevu_onayi" ? "Onay" : "Hatırlat", () => c.B.Yenile());
             }
             var zaman = new StackPanel();
             zaman.Children.Add(SrArayuz.Kalin(a.Metin("baslangic_saati") + "–" + a.Metin("bitis_saati")));
@@ -424,7 +424,7 @@ public static class RandevuTakvimiSayfasi
             satirlar.Add(new object?[]
             {
                 zaman,
-                SrArayuz.IkiSatir(SrArayuz.MusteriAdi(app, a), tel, onElBas: false, () => Gezgin.Ac("randevu", rid)),
+                SrArayuz.IkiSatir(SrArayuz.MusteriAdi(app, a), tel, kalin: false, () => Gezgin.Ac("randevu", rid)),
                 Ui.Yazi(string.Join(", ", kalemler.Select(k =>
                     Sr.Ad(app, "hizmet", k["hizmet_id"], "ad") + " · " + Sr.IlkAd(Sr.Ad(app, "personel", k["personel_id"], "ad_soyad")))), boyut: 12.5,
                     sarmala: true),

@@ -49,13 +49,13 @@ namespace SalonRitim
             // Runs before a customer is saved and receives the previous version of the record
             // along with the new one.
             d.KaydetOnce("musteri", (m, eski, app, kalemler) => Sr.MusteriOnce(m, eski, app));
-            d.DetayEk("musteri", SrDetaylar.MusteriDetay);
+            d.DetayEk("musteri", (k, app) => SrDetaylar.MusteriDetay(k, app));
 
             // 2) PERSONEL \u2014 bug\u00fcnk\u00fc \u00f6zet ve sat\u0131r rengi
             d.Sanal("personel", "bugun", (k, app) => Sr.PersonelBugun(app, k));
             d.SatirRengi("personel", (k, app) => Sr.PersonelRengi(k));
             d.KaydetOnce("personel", (p, eski, app, kalemler) => Sr.PersonelOnce(p, eski, app));
-            d.DetayEk("personel", SrDetaylar.PersonelDetay);
+            d.DetayEk("personel", (k, app) => SrDetaylar.PersonelDetay(k, app));
             // The list condition goes through NullIseBos so that the list filter receives an empty
             // condition instead of null when ListeKosulu returns nothing. This applies to every
             // ListeKosul registration here.
@@ -72,7 +72,7 @@ namespace SalonRitim
             d.KaydetSonra("randevu", (r, eski, app, kalemler) => Sr.RandevuSonra(r, eski, app));
             d.SilOnce("randevu", (r, app) => Sr.RandevuSilOnce(r, app));
             d.FormOnce("randevu", (r, app, id) => Sr.RandevuFormOnce(r, app, id));
-            d.DetayEk("randevu", SrDetaylar.RandevuDetay);
+            d.DetayEk("randevu", (k, app) => SrDetaylar.RandevuDetay(k, app));
             // Same null-to-empty rule as the other list filters, but the appointment filter is
             // built by its own routine rather than by a column name.
             d.ListeKosul("randevu", app => Sr.NullIseBos(Sr.RandevuListeKosulu(app)));
@@ -85,7 +85,7 @@ namespace SalonRitim
             d.KaydetOnce("adisyon", (a, eski, app, kalemler) => Sr.AdisyonOnce(a, eski, app, kalemler));
             d.KaydetSonra("adisyon", (a, eski, app, kalemler) => Sr.AdisyonSonra(a, eski, app));
             d.SilOnce("adisyon", (a, app) => Sr.AdisyonSilOnce(a, app));
-            d.DetayEk("adisyon", SrDetaylar.AdisyonDetay);
+            d.DetayEk("adisyon", (k, app) => SrDetaylar.AdisyonDetay(k, app));
             d.SatirRengi("adisyon", (k, app) => k.Metin("durum") == "acik" ? "sari" : (k.Metin("durum") == "iptal" ? "gri" : null));
             // Action 0 is allowed only while the bill is open; closed or cancelled bills refuse
             // it.
@@ -96,7 +96,7 @@ namespace SalonRitim
             d.SatirRengi("musteri_paket", (k, app) => Sr.PaketRengi(k));
             d.KaydetOnce("musteri_paket", (k, eski, app, kalemler) => Sr.PaketOnce(k, eski, app));
             d.SilOnce("musteri_paket", (k, app) => Sr.PaketSilOnce(k, app));
-            d.DetayEk("musteri_paket", SrDetaylar.PaketDetay);
+            d.DetayEk("musteri_paket", (k, app) => SrDetaylar.PaketDetay(k, app));
             d.KaydetOnce("paket_seans", (s, eski, app, kalemler) => Sr.SeansOnce(s, eski, app));
             d.KaydetSonra("paket_seans", (s, eski, app, kalemler) => Sr.SeansSonra(s, eski, app));
             d.SilOnce("paket_seans", (s, app) => Sr.SeansSilOnce(s, app));
@@ -141,7 +141,7 @@ namespace SalonRitim
             // Deleting a day-end record is checked using the record alone; no application object
             // is passed.
             d.SilOnce("gun_sonu", (g, app) => Sr.GunsonuSilOnce(g));
-            d.DetayEk("gun_sonu", SrDetaylar.GunsonuDetay);
+            d.DetayEk("gun_sonu", (k, app) => SrDetaylar.GunsonuDetay(k, app));
             d.SatirRengi("gun_sonu", (k, app) => Sr.GunsonuRengi(k, app));
 
             // 10) PR\u0130M HAKED\u0130\u015e\u0130 \u2014 d\u00f6nem varsay\u0131lanlar\u0131 ay s\u0131n\u0131rlar\u0131
@@ -150,7 +150,7 @@ namespace SalonRitim
             d.KaydetOnce("prim_hakedis", (h, eski, app, kalemler) => Sr.HakedisOnce(h, eski, app));
             d.KaydetSonra("prim_hakedis", (h, eski, app, kalemler) => Sr.HakedisSonra(h, eski, app));
             d.SilOnce("prim_hakedis", (h, app) => Sr.HakedisSilOnce(h));
-            d.DetayEk("prim_hakedis", SrDetaylar.HakedisDetay);
+            d.DetayEk("prim_hakedis", (k, app) => SrDetaylar.HakedisDetay(k, app));
             d.ListeKosul("prim_hakedis", app => Sr.NullIseBos(Sr.ListeKosulu(app, "personel_id")));
 
             // 11) MESAJ KAYDI
@@ -161,13 +161,13 @@ namespace SalonRitim
             // 11b) C\u0130HAZ
             d.SatirRengi("cihaz", (k, app) => Sr.CihazRengi(k));
             d.KaydetOnce("cihaz", (c, eski, app, kalemler) => Sr.CihazOnce(c, eski, app));
-            d.DetayEk("cihaz", SrDetaylar.CihazDetay);
+            d.DetayEk("cihaz", (k, app) => SrDetaylar.CihazDetay(k, app));
 
             // 12) PANO
-            d.PanoOzel(6, SrPano.Bugun);
-            d.PanoOzel(7, SrPano.Benim);
-            d.PanoOzel(8, SrPano.Takip);
-            d.PanoOzel(9, SrPano.Uyarilar);
+            d.PanoOzel(6, app => SrPano.Bugun(app));
+            d.PanoOzel(7, app => SrPano.Benim(app));
+            d.PanoOzel(8, app => SrPano.Takip(app));
+            d.PanoOzel(9, app => SrPano.Uyarilar(app));
 
             // 13) RAPORLAR
             d.Rapor("gunluk-kasa", (app, x) => SrRaporlar.GunlukKasa(app, x));
@@ -226,25 +226,25 @@ namespace SalonRitim
             // When no future confirmed appointment exists, this scenario is simply not produced
             // and the list continues.
             if (gun != null) yield return new EkranSenaryosu("sayfa-randevu-takvimi-gun",
-                "s:randevu-takvimi", new { tablo = "randevu", temel = gun.Id });
+                "s:randevu-takvimi", new { v = "randevu", id = gun.Id });
             yield return new EkranSenaryosu("sayfa-sira-tv", "s:sira", new { tv = 1 });
             // Takes the most recently opened bill that is still open. With no open bill, the
             // checkout-with-bill scenario is skipped.
             var adisyon = app.Listele("adisyon", new Kosul { ["durum"] = "acik" }, "tarih_saat DESC", 1).FirstOrDefault();
             if (adisyon != null) yield return new EkranSenaryosu("sayfa-kasa-adisyon",
-                "s:kasa", new { acilan = adisyon.Id });
-            yield return new EkranSenaryosu("sayfa-kasa-gunsonu", "s:kasa", new { hedef = "gunsonu" });
-            yield return new EkranSenaryosu("sayfa-mesaj-onay", "s:mesaj", new { hedef = "onay" });
-            yield return new EkranSenaryosu("sayfa-mesaj-kayip", "s:mesaj", new { hedef = "kayip" });
-            yield return new EkranSenaryosu("sayfa-mesaj-paket-bitiyor", "s:mesaj", new { hedef = "paket_bitiyor" });
+                "s:kasa", new { adisyon = adisyon.Id });
+            yield return new EkranSenaryosu("sayfa-kasa-gunsonu", "s:kasa", new { sekme = "gunsonu" });
+            yield return new EkranSenaryosu("sayfa-mesaj-onay", "s:mesaj", new { sekme = "onay" });
+            yield return new EkranSenaryosu("sayfa-mesaj-kayip", "s:mesaj", new { sekme = "kayip" });
+            yield return new EkranSenaryosu("sayfa-mesaj-paket-bitiyor", "s:mesaj", new { sekme = "paket_bitiyor" });
             // The campaign scenario fills in the target and the message text itself, unlike the
-            // other message scenarios, which set only hedef.
+            // other message scenarios, which set only sekme.
             yield return new EkranSenaryosu("sayfa-mesaj-kampanya", "s:mesaj", new
             {
-                mesaj_hedef = "kampanya",
-                mesaj_metin = "Kas\u0131m ay\u0131na \u00f6zel keratin bak\u0131m\u0131nda %20 indirim!"
+                sekme = "kampanya",
+                kampanya = "Kas\u0131m ay\u0131na \u00f6zel keratin bak\u0131m\u0131nda %20 indirim!"
             });
-            yield return new EkranSenaryosu("sayfa-mesaj-iys", "s:mesaj", new { hedef = "iys" });
+            yield return new EkranSenaryosu("sayfa-mesaj-iys", "s:mesaj", new { sekme = "iys" });
             // En \u00e7ok adisyon kalemi olan personel.
             var primPersonel = app.Db.DegerTam("SELECT `personel_id` FROM `adisyon_kalem` "
                 + "GROUP BY `personel_id` ORDER BY COUNT(*) DESC LIMIT 1");

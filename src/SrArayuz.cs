@@ -118,7 +118,7 @@ public static class SrArayuz
     }
 
     /// <summary>Bu ekrandaki düğmeleri tek satıra sığmıyorsa alt satıra taşıyan tepsi.</summary>
-    public static System.Windows.Controls.WrapPanel? Dugmeler(IEnumerable<UIElement?> dugmeler)
+    public static System.Windows.Controls.WrapPanel? Dugmeler(params IEnumerable<UIElement?> dugmeler)
     {
         var p = new System.Windows.Controls.WrapPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };
         foreach (var d in dugmeler)

@@ -105,15 +105,15 @@ namespace SalonRitim
             if (r.Metin("durum") is "onayli" or "talep" && string.CompareOrdinal(r.Metin("tarih"), Tr.Bugun()) >= 0)
             {
                 msg.Add(SrArayuz.WaDugme(app, "randevu_onayi",
-                    new MesajHedefi(randevu: id), "Onay mesajı (WhatsApp)", Yenile));
+                    new MesajHedefi(RandevuId: id), "Onay mesajı (WhatsApp)", Yenile));
                 // A same-day appointment gets the two-hour reminder template. Later dates get the
                 // 24-hour one.
                 msg.Add(SrArayuz.WaDugme(app, r.Metin("tarih") == Tr.Bugun() ? "hatirlatma_2s" : "hatirlatma_24s",
-                    new MesajHedefi(randevu: id), "Hatırlatma (WhatsApp)", Yenile));
+                    new MesajHedefi(RandevuId: id), "Hatırlatma (WhatsApp)", Yenile));
             }
             // A thank-you message needs a linked client to send to.
             if (r.Metin("durum") == "tamamlandi" && !r.Bos("musteri_id"))
-                msg.Add(SrArayuz.WaDugme(app, "tesekkur", new MesajHedefi(randevu: id),
+                msg.Add(SrArayuz.WaDugme(app, "tesekkur", new MesajHedefi(RandevuId: id),
                     "Teşekkür / yorum isteği", Yenile));
             var ms = SrArayuz.Dugmeler(msg);
             if (ms != null) icerik.Children.Add(ms);
@@ -183,16 +183,16 @@ namespace SalonRitim
                 var eylemler = new List<UIElement>
                 {
                     SrArayuz.KucukButon("Randevu ver", "ana", "takvim",
-                        () => Gezgin.Sayfa("randevu-takvimi", new { kaynak = "musteri", id })),
+                        () => Gezgin.Sayfa("randevu-takvimi", new { v = "musteri", id })),
                     SrArayuz.KucukButon("Kasada aç", "ikincil", "para",
-                        () => Gezgin.Sayfa("kasa", new { kaynak = "musteri", id })),
+                        () => Gezgin.Sayfa("kasa", new { v = "musteri", id })),
                     SrArayuz.KucukButon("Hizmet kartı ekle", "ikincil", "damla",
                         () => { if (Gezgin.YeniKayit("hizmet_karti", new { musteri_id = id }) != null) Yenile(); })
                 };
                 if (bakiye > 0)
                     eylemler.Add(SrArayuz.KucukButon("Açık hesap tahsilatı", "basari", "cuzdan",
                         () => { if (Gezgin.YeniKayit("kasa_hareket",
-                            new { hareket_turu = "acik_hesap_tahsilat", musteri_id = id, tutar = bakiye }) != null) Yenile(); }));
+                            new { kategori = "acik_hesap_tahsilat", musteri_id = id, tutar = bakiye }) != null) Yenile(); }));
                 string wa = Tr.TelefonUluslararasi(m.Metin("telefon"));
                 // Only numbers of at least 11 characters after international formatting get a
                 // WhatsApp link. Shorter or empty numbers get no button.
@@ -460,12 +460,12 @@ namespace SalonRitim
                 decimal borc = p.Ondalik("kalan_borc");
                 pEylem.Add(SrArayuz.KucukButon("Taksit tahsilatı", "basari", "cuzdan",
                     () => { if (Gezgin.YeniKayit("kasa_hareket",
-                        new { hareket_turu = "acik_hesap_tahsilat", musteri_id = musteri, paket_id = id, tutar = borc }) != null) Yenile(); }));
+                        new { kategori = "acik_hesap_tahsilat", musteri_id = musteri, musteri_paket_id = id, tutar = borc }) != null) Yenile(); }));
             }
             if (p.Metin("durum") is "aktif" or "bitti")
                 pEylem.Add(SrArayuz.WaDugme(app,
                     p.Metin("durum") == "aktif" && p.Tam("kalan_seans") <= 1 ? "paket_bitiyor" : "paket_seans",
-                    new MesajHedefi(paket: id), "WhatsApp mesajı", Yenile));
+                    new MesajHedefi(MusteriPaketId: id), "WhatsApp mesajı", Yenile));
             var pEylemKutu = SrArayuz.Dugmeler(pEylem);
             if (pEylemKutu != null) icerik.Children.Add(pEylemKutu);
 

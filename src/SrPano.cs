@@ -190,7 +190,7 @@ public static class SrPano
                 // filtered by pending deposit; every other row opens the message page with its
                 // reason.
                 if (neden == null) Gezgin.Liste("randevu", new { kapora_durumu = "bekleniyor" });
-                else Gezgin.Sayfa("mesaj", new { neden });
+                else Gezgin.Sayfa("mesaj", new { sekme = neden });
             };
             yigin.Children.Add(satir);
         }

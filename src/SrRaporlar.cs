@@ -390,7 +390,7 @@ public static class SrRaporlar
                     (long)x.Gecen, (long)x.Esik, x.Hizmet, Sr.Yuvarla(x.M.Ondalik("toplam_harcama")), x.M.Tam("ziyaret_sayisi"),
                     Sr.Ad(app, "personel", x.M["tercih_personel_id"], "ad_soyad"),
                     x.M.Bool("ticari_ileti_onay") ? "Evet" : "Hayır", x.SonMesaj is not null ? Tr.TarihSaatBicim(x.SonMesaj) : string.Empty]))),
-            Ui.Buton("Geri kazanım mesajları", "basari", "mesaj", () => Gezgin.Sayfa("mesaj", new { hedef = "kayip" })),
+            Ui.Buton("Geri kazanım mesajları", "basari", "mesaj", () => Gezgin.Sayfa("mesaj", new { sekme = "kayip" })),
         ]);
         var ozet = SrArayuz.KutuIzgarasi(3,
             Ui.Istatistik("Kayıp müşteri", liste.Count.ToString(Inv), "kullanicilar", "kirmizi"),
