@@ -420,10 +420,12 @@ internal sealed class PdfCizici
     private void ToplamCiz(ToplamBlogu x)
     {
         if (x.Satirlar.Count == 0) return;
-        var genislik = _fis ? _W : Math.Min(_W, 270);
+        var genislik = _fis ? _W : Math.Min(_W, 290);
         var x0 = _sol + _W - genislik;
-        var etiketG = genislik * 0.58;
-        var degerG = genislik - etiketG;
+        var sonIndis = x.Satirlar.Count - 1;
+        var degerG = Math.Min(genislik * 0.5, x.Satirlar.Select((t, i) =>
+            Sar(t.Deger, double.MaxValue / 4, i == sonIndis ? _P + 1.5 : _P, i == sonIndis).Max(s => s.Genislik)).Max() + 2);
+        var etiketG = genislik - degerG;
         var satirlar = x.Satirlar.Select((t, i) =>
         {
             var son = i == x.Satirlar.Count - 1;
@@ -573,7 +575,12 @@ internal sealed class PdfCizici
             foreach (var s in t.Satirlar) Tart(Hucre(s, i), _P, false, i);
         }
         var genislik = new double[n];
-        for (var i = 0; i < n; i++) { dogal[i] += 2 * padX; enAz[i] = Math.Min(enAz[i] + 2 * padX, _W / 3); }
+        for (var i = 0; i < n; i++)
+        {
+            // Right-aligned cells (amounts, counts, short answers) are not wrapped while they fit a third of the width.
+            dogal[i] += 2 * padX;
+            enAz[i] = Math.Min(t.Sag.Contains(i) ? dogal[i] : enAz[i] + 2 * padX, _W / 3);
+        }
         var toplamDogal = dogal.Sum();
         if (toplamDogal <= _W)
         {
@@ -584,15 +591,29 @@ internal sealed class PdfCizici
             for (var i = 0; i < n; i++)
                 genislik[i] = dogal[i] + (metinSutunlari.Contains(i) ? (_W - toplamDogal) * dogal[i] / pay : 0);
         }
-        else
+        else if (enAz.Sum() >= _W)
         {
             var toplamEnAz = enAz.Sum();
-            if (toplamEnAz >= _W)
-                for (var i = 0; i < n; i++) genislik[i] = enAz[i] * _W / toplamEnAz;
-            else
+            for (var i = 0; i < n; i++) genislik[i] = enAz[i] * _W / toplamEnAz;
+        }
+        else
+        {
+            // Every column gets its least width; columns whose whole text fits a fair share of
+            // what is left get it all, the rest is shared by the long columns.
+            Array.Copy(enAz, genislik, n);
+            var kalan = _W - enAz.Sum();
+            var uzun = Enumerable.Range(0, n).Where(i => dogal[i] > genislik[i]).ToList();
+            while (uzun.Count > 0)
             {
-                var fazla = toplamDogal - toplamEnAz;
-                for (var i = 0; i < n; i++) genislik[i] = enAz[i] + (_W - toplamEnAz) * (dogal[i] - enAz[i]) / fazla;
+                var pay = kalan / uzun.Count;
+                var sigan = uzun.Where(i => dogal[i] - genislik[i] <= pay).ToList();
+                if (sigan.Count == 0)
+                {
+                    var eksik = uzun.Sum(i => dogal[i] - genislik[i]);
+                    foreach (var i in uzun) genislik[i] += kalan * (dogal[i] - genislik[i]) / eksik;
+                    break;
+                }
+                foreach (var i in sigan) { kalan -= dogal[i] - genislik[i]; genislik[i] = dogal[i]; uzun.Remove(i); }
             }
         }
         var xler = new double[n];
