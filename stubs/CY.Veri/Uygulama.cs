@@ -30,7 +30,7 @@ public sealed class Kimlik
     }
 
     internal bool Gorur(string tablo, string alan) =>
-        Yonetici || Rol == null || !_sema.Roller.TryGetValue(Rol, out var r) || !r.Gizli.TryGetValue(tablo, out var g) || !g.Contains(alan);
+        Rol == null || !_sema.Roller.TryGetValue(Rol, out var r) || !r.Gizli.TryGetValue(tablo, out var g) || !g.Contains(alan);
 }
 
 /// <summary>Fails the running self-test (Uygulama.Dogrula); not a Hata, so rule code never catches it.</summary>
@@ -180,6 +180,9 @@ public class Uygulama : IDisposable
             if (eski != null) k["id"] = eski.Id;
             foreach (var a in v.Alanlar.Values.Where(a => a.Tip == "telefon" && !k.Bos(a.Ad)))
                 k[a.Ad] = Alan.TelefonCoz(k.Metin(a.Ad)) ?? k[a.Ad];
+            // An unticked yes/no field reaches the hooks empty, as the rules test it with Bos; it is stored as 0.
+            foreach (var a in v.Alanlar.Values.Where(a => a.Tip == "evet_hayir" && k.ContainsKey(a.Ad) && !k.Bool(a.Ad)))
+                k[a.Ad] = null;
             var kalemler = altSatirlar?.ToList();
             if (Davranis.Oncesi.TryGetValue(tablo, out var once))
                 foreach (var h in once) k = h(k, eski, this, kalemler);
