@@ -25,6 +25,7 @@ public static partial class Baslat
         return app.Davranis.TestleriCalistir(app, Console.Out);
     }
 
+    /// <summary>The desktop program (Masaustu.cs): first run, login, main window; "--ekran KLASOR" saves the screen scenarios as PNG files.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    static int Masaustu(ArayuzSektoru sektor, string[] args) => throw new NotImplementedException();
+    static int Masaustu(ArayuzSektoru sektor, string[] args) => MasaustuProgrami.Calistir(sektor, args);
 }

@@ -16,10 +16,14 @@ public sealed class SayfaIcerigi
 public static partial class Gezgin
 {
     public static Uygulama? App { get; set; }
-    public static void Yenile() => throw new NotImplementedException();
-    public static void Ac(string tablo, long id) => throw new NotImplementedException();
-    public static void Sayfa(string ad, object? parametreler = null) => throw new NotImplementedException();
-    public static void Liste(string tablo, object? filtre = null) => throw new NotImplementedException();
-    public static void Rapor(string ad) => throw new NotImplementedException();
-    public static long? YeniKayit(string tablo, object? varsayilanlar = null) => throw new NotImplementedException();
+    /// <summary>Draws the current screen of the main window again (a page with its current parameters, a list or a detail).</summary>
+    public static void Yenile() => Ev?.Yenile();
+    public static void Ac(string tablo, long id) => KayitEkranlari.DetayAc(App, tablo, id);
+    /// <summary>Opens a registered page (d.Sayfa) in the main window; parameters are an anonymous object or a dictionary.</summary>
+    public static void Sayfa(string ad, object? parametreler = null) =>
+        (Ev ?? throw new Hata("Sayfa açmak için ana pencere açık olmalı.")).Sayfa(ad, SayfaBaglami.Parametre(parametreler));
+    public static void Liste(string tablo, object? filtre = null) => KayitEkranlari.ListeAc(App, tablo, filtre);
+    /// <summary>Opens a registered report (d.Rapor) in the main window.</summary>
+    public static void Rapor(string ad) => (Ev ?? throw new Hata("Rapor açmak için ana pencere açık olmalı.")).Rapor(ad);
+    public static long? YeniKayit(string tablo, object? varsayilanlar = null) => KayitEkranlari.FormAc(App, tablo, null, varsayilanlar);
 }

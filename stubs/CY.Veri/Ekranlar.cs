@@ -127,7 +127,7 @@ public static class Ekran
                 else if (anahtar.Contains(' ')) { ad = anahtar.Split(' ', 2)[0]; op = " " + anahtar.Split(' ', 2)[1].Trim(); }
                 var a = v.Alan(ad);
                 if (a == null && ad != "id") continue;
-                var d = a == null ? d0 : Deger(a, d0);
+                var d = a == null ? d0 : a.Tip == "tarih_saat" && d0 is DateTime { TimeOfDay.Ticks: 0 } gun ? gun.ToString("yyyy-MM-dd", Inv) : Deger(a, d0);
                 if (op == " <=" && a?.Tip == "tarih_saat" && d is string s && s.Length == 10) d = s + " 23:59:59";
                 k[ad + op] = d;
             }
@@ -314,27 +314,43 @@ public static class Ekran
         };
     }
 
-    /// <summary>Whether a grid line has nothing entered in its editable columns (such lines are not saved).</summary>
-    public static bool KalemBos(FormModeli form, Kayit satir) => satir.Id <= 0 && form.KalemAlanlari.All(a => satir.Bos(a.Ad));
+    /// <summary>Whether two values of a field are the same once stored (350 and 350.00, "" and null).</summary>
+    public static bool Ayni(Alan a, object? x, object? y)
+    {
+        x = Deger(a, x); y = Deger(a, y);
+        if (x == null || y == null) return x == null && y == null;
+        return Sayisal.Contains(a.Tip) || a.Tip is "ref" or "evet_hayir"
+            ? Cevir.SayisalMi(x) && Cevir.SayisalMi(y) ? Cevir.Ondalik(x) == Cevir.Ondalik(y) : Cevir.Metin(x) == Cevir.Metin(y)
+            : Cevir.Metin(x) == Cevir.Metin(y);
+    }
+
+    /// <summary>Whether a new grid line has nothing entered beyond a new line's defaults (such lines are not saved).</summary>
+    public static bool KalemBos(Uygulama app, FormModeli form, Kayit satir)
+    {
+        if (satir.Id > 0) return false;
+        var yeni = YeniKalem(app, form.Tablo);
+        return form.KalemAlanlari.All(a => satir.Bos(a.Ad) || Ayni(a, satir[a.Ad], yeni[a.Ad]));
+    }
 
     /// <summary>
     /// Saves a form: for a new record its starting values with the entered ones over them, for a
-    /// stored one the entered fields only (Kaydet merges them over the row); lines left empty are
-    /// dropped. DogrulamaHatasi gives per-field messages, Hata a message.
+    /// stored one only the entered fields that changed (Kaydet merges them over the row, so a value
+    /// an input cannot show is not lost); lines left empty are dropped. DogrulamaHatasi gives per-field messages, Hata a message.
     /// </summary>
     public static KaydetSonucu Kaydet(Uygulama app, FormModeli form, IDictionary<string, object?> girilen, IEnumerable<Kayit>? kalemler = null)
     {
         var v = app.Varlik(form.Tablo);
         var k = form.Id == null ? form.Kayit.Kopya() : new Kayit();
         foreach (var f in form.Alanlar.Where(f => !f.SaltOkunur))
-            if (girilen.TryGetValue(f.Alan.Ad, out var d)) k[f.Alan.Ad] = Deger(f.Alan, d);
+            if (girilen.TryGetValue(f.Alan.Ad, out var d) && (form.Id == null || !Ayni(f.Alan, d, form.Kayit[f.Alan.Ad])))
+                k[f.Alan.Ad] = Deger(f.Alan, d);
         List<Kayit>? satirlar = null;
         if (form.KalemTablo != null && app.Sema.Tablolar.TryGetValue(form.KalemTablo, out var kv))
         {
             satirlar = [];
             foreach (var s0 in kalemler ?? form.Kalemler)
             {
-                if (KalemBos(form, s0)) continue;
+                if (KalemBos(app, form, s0)) continue;
                 var s = s0.Kopya();
                 foreach (var a in form.KalemAlanlari) if (s.ContainsKey(a.Ad)) s[a.Ad] = Deger(a, s[a.Ad]);
                 satirlar.Add(s);
