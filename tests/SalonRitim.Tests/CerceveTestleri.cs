@@ -86,13 +86,15 @@ public class CerceveTestleri
     {
         var (app, d, _) = Kurgu();
         List<Kayit>? gorulen = null;
+        decimal? sonrakiToplam = null;
         d.KaydetOnce("adisyon", (k, eski, a, kalemler) => { gorulen = kalemler; return k; });
+        d.KaydetSonra("adisyon", (k, eski, a, _) => sonrakiToplam ??= k.Ondalik("toplam"));
         var s = new[] { "hizmet", "urun", "paket_satisi" }.Select(t => new Kayit { ["kalem_turu"] = t }).ToList();
         var id = app.Kaydet("adisyon", new Kayit { ["durum"] = "acik", ["ara_toplam"] = 100, ["genel_indirim"] = 30 }, null, s);
         var l = app.Kalemler("adisyon", id);
         Assert.Equal(["hizmet", "urun", "paket_satisi"], l.Select(k => k.Metin("kalem_turu")));
         Assert.Same(s[2], gorulen![2]);
-        Assert.Equal(70m, app.Bul("adisyon", id)!.Ondalik("toplam"));
+        Assert.Equal(70m, sonrakiToplam);
         l[1]["miktar"] = 3;
         app.Kaydet("adisyon", new Kayit(), id, [l[1], new Kayit { ["kalem_turu"] = "paket_seansi" }]);
         var l2 = app.Kalemler("adisyon", id);
