@@ -60,7 +60,8 @@ public static class Ileti
         }
         catch (Exception e) when (e is System.ComponentModel.Win32Exception or InvalidOperationException or FileNotFoundException)
         {
-            Trace.WriteLine("Adres açılamadı: " + adres + " (" + e.Message + ")");
+            // Callers (SrIslemler.MesajGonder, SiraMesaj via Dene) catch Hata and show it; a silent failure showed "WhatsApp açılıyor".
+            throw new CY.Veri.Hata("Adres açılamadı: " + adres + " (" + e.Message + ")");
         }
     }
 

@@ -103,7 +103,9 @@ public static class KayitEkranlari
             bekliyor = true;
             oge.Dispatcher.BeginInvoke(DispatcherPriority.Background, () => { bekliyor = false; if (oge.IsLoaded) yenile(); });
         }
-        oge.Loaded += (_, _) => { KayitIslemleri.Degisti -= Degisti; KayitIslemleri.Degisti += Degisti; };
+        bool ilkYukleme = true;
+        // Changes made while the view was off screen (e.g. edited or deleted from its detail, then "Geri") are read on return.
+        oge.Loaded += (_, _) => { KayitIslemleri.Degisti -= Degisti; KayitIslemleri.Degisti += Degisti; if (!ilkYukleme) yenile(); ilkYukleme = false; };
         oge.Unloaded += (_, _) => KayitIslemleri.Degisti -= Degisti;
     }
 

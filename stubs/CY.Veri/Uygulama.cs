@@ -286,6 +286,7 @@ public class Uygulama : IDisposable
             "tarih" => Tr.TarihBicim(deger),
             "tarih_saat" => Tr.TarihSaatBicim(deger),
             "para" => Tr.ParaBicim(deger),
+            "ondalik" or "yuzde" => Tr.SayiKisa(deger),
             "telefon" => Tr.TelefonBicim(Cevir.Metin(deger)),
             _ => Etiket(Cevir.Metin(deger))
         };
