@@ -54,6 +54,10 @@ public sealed class Davranis
     public bool IslemAcik(string tablo, int islem, Kayit k, Uygulama app) =>
         !IslemKosullari.TryGetValue((tablo, islem), out var f) || f(k, app);
 
+    /// <summary>Whether document <paramref name="belge"/> may be printed for the record (true when no rule is registered).</summary>
+    public bool BelgeAcik(string belge, Kayit k, Uygulama app) =>
+        !BelgeKosullari.TryGetValue(belge, out var f) || f(k, app);
+
     /// <summary>Runs each self-test in order; prints "ok ad" or "HATA ad: mesaj", then the totals. Returns the failed count.</summary>
     public int TestleriCalistir(Uygulama app, TextWriter cikti)
     {

@@ -105,9 +105,11 @@ public sealed class Db
 
     public string Q(string ad) => "`" + ad.Replace("`", "``") + "`";
 
-    internal long Ekle(string tablo, Kayit degerler, IEnumerable<string> alanlar)
+    /// <summary>Inserts the table's columns of a record and returns the new id.</summary>
+    internal long Ekle(string tablo, Kayit degerler)
     {
-        var l = alanlar.ToList();
+        degerler = Temizle(tablo, degerler);
+        var l = degerler.Keys.Where(a => a != "id").ToList();
         Sorgu(l.Count == 0 ? "INSERT INTO " + Q(tablo) + " DEFAULT VALUES"
             : "INSERT INTO " + Q(tablo) + " (" + string.Join(", ", l.Select(Q)) + ") VALUES (" + string.Join(", ", l.Select(_ => "?")) + ")",
             [.. l.Select(a => degerler[a])]);

@@ -97,7 +97,7 @@ public static class Ekran
     /// <summary>A value in the form the column stores: dates and times as text, yes/no as 0/1, numbers typed, "" as null.</summary>
     public static object? Deger(Alan a, object? d)
     {
-        if (d is null or DBNull || d is string { Length: 0 } || (d is string s0 && s0.Trim().Length == 0)) return null;
+        if (Cevir.Bos(d)) return null;
         switch (a.Tip)
         {
             case "evet_hayir": return Cevir.Bool(d) ? 1L : 0L;
@@ -152,7 +152,6 @@ public static class Ekran
             return a.Tip switch
             {
                 "yuzde" when !Cevir.Bos(d) => "%" + Tr.SayiKisa(d),
-                "ondalik" when !Cevir.Bos(d) => Tr.SayiKisa(d),
                 _ => app.Goster(tablo, alan, d)
             };
         }
@@ -237,8 +236,7 @@ public static class Ekran
 
         var islemler = v.Islemler.Select((s, i) => new DetayIslemi(i, s.Ad, s.Sayfa, app.Davranis.IslemAcik(tablo, i, k, app),
             new Dictionary<string, object?> { ["v"] = tablo, ["id"] = id })).ToList();
-        var belgeler = v.Belgeler.Select(b => new DetayBelgesi(b.Key, b.Value,
-            !app.Davranis.BelgeKosullari.TryGetValue(b.Key, out var kosul) || kosul(k, app))).ToList();
+        var belgeler = v.Belgeler.Select(b => new DetayBelgesi(b.Key, b.Value, app.Davranis.BelgeAcik(b.Key, k, app))).ToList();
 
         List<ListeSutunu> kalemSutunlari = [];
         List<ListeSatiri> kalemler = [];

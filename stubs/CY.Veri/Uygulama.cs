@@ -147,19 +147,20 @@ public class Uygulama : IDisposable
             : Db.Satirlar("SELECT * FROM " + Db.Q(v.KalemTablo) + " WHERE " + Db.Q(v.KalemBag!) + " = ? ORDER BY `id`", id);
     }
 
+    /// <summary>" FROM `tablo` WHERE ..." of a filter, its values added to <paramref name="p"/>.</summary>
+    string Kaynak(string tablo, Kosul? kosul, List<object?> p) =>
+        " FROM " + Db.Q(tablo) + (kosul?.Sql(p) is { Length: > 0 } w ? " WHERE " + w : "");
+
     public List<Kayit> Listele(string tablo, Kosul? kosul = null, string? siralama = null, int? limit = null)
     {
         var p = new List<object?>();
-        var w = kosul?.Sql(p) ?? "";
-        return Db.Satirlar("SELECT * FROM " + Db.Q(tablo) + (w.Length > 0 ? " WHERE " + w : "")
-            + " ORDER BY " + (siralama ?? "`id`") + (limit is int l ? " LIMIT " + l : ""), [.. p]);
+        return Db.Satirlar("SELECT *" + Kaynak(tablo, kosul, p) + " ORDER BY " + (siralama ?? "`id`") + (limit is int l ? " LIMIT " + l : ""), [.. p]);
     }
 
     public int Say(string tablo, Kosul? kosul = null)
     {
         var p = new List<object?>();
-        var w = kosul?.Sql(p) ?? "";
-        return (int)Db.DegerTam("SELECT COUNT(*) FROM " + Db.Q(tablo) + (w.Length > 0 ? " WHERE " + w : ""), [.. p]);
+        return (int)Db.DegerTam("SELECT COUNT(*)" + Kaynak(tablo, kosul, p), [.. p]);
     }
 
     /// <summary>
@@ -192,12 +193,11 @@ public class Uygulama : IDisposable
                 var hatalar = v.Alanlar.Values.Where(a => a.Zorunlu && k.Bos(a.Ad)).ToDictionary(a => a.Ad, a => a.Etiket + " boş bırakılamaz.");
                 if (hatalar.Count > 0) throw new DogrulamaHatasi(hatalar);
             }
-            var yaz = Temizle(tablo, k);
             long yeniId;
-            if (eski != null) { Db.Guncelle(tablo, yaz, eski.Id); yeniId = eski.Id; }
+            if (eski != null) { Db.Guncelle(tablo, k, eski.Id); yeniId = eski.Id; }
             else
             {
-                yeniId = Db.Ekle(tablo, yaz, yaz.Keys);
+                yeniId = Db.Ekle(tablo, k);
                 if (v.NumaraAlan != null && k.Bos(v.NumaraAlan))
                     Db.Sorgu("UPDATE " + Db.Q(tablo) + " SET " + Db.Q(v.NumaraAlan) + " = ? WHERE `id` = ?",
                         v.NumaraOnek + yeniId.ToString().PadLeft(v.NumaraBasamak, '0'), yeniId);
@@ -218,9 +218,8 @@ public class Uygulama : IDisposable
         foreach (var s in kalemler)
         {
             s[v.KalemBag!] = id;
-            var yaz = Temizle(kt, s);
-            if (s.Id > 0 && mevcut.Contains(s.Id)) { Db.Guncelle(kt, yaz, s.Id); kalan.Add(s.Id); }
-            else { yaz.Remove("id"); s["id"] = Db.Ekle(kt, yaz, yaz.Keys); }
+            if (s.Id > 0 && mevcut.Contains(s.Id)) { Db.Guncelle(kt, s, s.Id); kalan.Add(s.Id); }
+            else s["id"] = Db.Ekle(kt, s);
         }
         foreach (var sil in mevcut.Except(kalan)) Db.SilId(kt, sil);
     }
@@ -322,7 +321,7 @@ public class Uygulama : IDisposable
             throw new Hata(eposta + " adresiyle bir kullanıcı zaten var.");
         var tuz = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
         var k = new Kayit { ["ad_soyad"] = adSoyad, ["eposta"] = eposta, ["rol"] = rol, ["aktif"] = 1, ["tuz"] = tuz, ["sifre_ozeti"] = Ozet(sifre, tuz) };
-        return Db.Ekle("kullanici", Temizle("kullanici", k), Temizle("kullanici", k).Keys);
+        return Db.Ekle("kullanici", k);
     }
 
     public string? KullaniciAdi(long? kullaniciId) =>

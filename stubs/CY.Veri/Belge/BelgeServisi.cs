@@ -27,7 +27,7 @@ public static class BelgeServisi
     {
         var kayit = app.Bul(tablo, id) ?? throw new Hata("Kayıt bulunamadı.");
         var baslik = app.Varlik(tablo).Belgeler.TryGetValue(belge, out var etiket) && !string.IsNullOrWhiteSpace(etiket) ? etiket : belge;
-        if (app.Davranis.BelgeKosullari.TryGetValue(belge, out var kosul) && !kosul(kayit, app))
+        if (!app.Davranis.BelgeAcik(belge, kayit, app))
             throw new Hata("“" + baslik + "” bu kayıt için yazdırılamaz.");
         if (!app.Davranis.BelgeYazanlar.TryGetValue(belge, out var yaz))
             throw new Hata("Belge tanımlı değil: " + belge);
