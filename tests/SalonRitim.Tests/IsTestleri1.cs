@@ -1,16 +1,13 @@
 using CY.Veri;
 using SalonRitim;
 using Xunit;
+using static SalonRitim.Tests.Ortam;
 
 namespace SalonRitim.Tests;
 
 /// <summary>Jobs 1-8 of jobs.md through the program's own operations, each on a fresh database as manager.</summary>
 public class IsTestleri1
 {
-    static readonly KaydetSecenek S = KaydetSecenek.SessizSecenek;
-    static string Gun(int n) => Tr.TarihEkle(Tr.Bugun(), n);
-
-    static Kayit Ek(Kayit k, Kayit? ek) { if (ek != null) foreach (var (a, d) in ek) k[a] = d; return k; }
     static long Personel(Uygulama app, string ad, string kat = "sac_kesimi", Kayit? ek = null) => app.Kaydet("personel", Ek(new Kayit
     {
         ["ad_soyad"] = ad, ["unvan"] = "usta", ["aktif"] = 1, ["calisma_gunleri"] = "pzt,sal,car,per,cum,cmt,paz",

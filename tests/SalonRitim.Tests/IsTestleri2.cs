@@ -1,17 +1,13 @@
 using CY.Veri;
 using SalonRitim;
 using Xunit;
+using static SalonRitim.Tests.Ortam;
 
 namespace SalonRitim.Tests;
 
 /// <summary>Jobs 9-16 (messages, commission, packages, stock, devices, card rules, e-Arşiv, role limits) through the program's own operations.</summary>
 public class IsTestleri2
 {
-    static readonly KaydetSecenek S = KaydetSecenek.SessizSecenek;
-    static string Gun(int n) => Tr.TarihEkle(Tr.Bugun(), n);
-
-    static Kayit Ek(Kayit k, Kayit? ek) { if (ek != null) foreach (var (a, d) in ek) k[a] = d; return k; }
-
     static long Personel(Uygulama app, string ad, Kayit? ek = null) => app.Kaydet("personel", Ek(new Kayit
     {
         ["ad_soyad"] = ad, ["unvan"] = "usta", ["aktif"] = 1, ["calisma_gunleri"] = "pzt,sal,car,per,cum,cmt,paz",

@@ -29,6 +29,14 @@ public static class Ortam
     /// <summary>One database filled by the demo loader, shared by the tests that only read it or add to it.</summary>
     public static Uygulama Demolu => _demolu.Value;
 
+    public static readonly KaydetSecenek S = KaydetSecenek.SessizSecenek;
+
+    /// <summary>Today plus <paramref name="n"/> days.</summary>
+    public static string Gun(int n) => Tr.TarihEkle(Tr.Bugun(), n);
+
+    /// <summary>The record with the fields of <paramref name="ek"/> set over it.</summary>
+    public static Kayit Ek(Kayit k, Kayit? ek) { if (ek != null) foreach (var (a, d) in ek) k[a] = d; return k; }
+
     public static string HataMesaji(Action eylem)
     {
         try { eylem(); return ""; }
