@@ -300,6 +300,7 @@ public sealed class DetayGorunumu : ScrollViewer
         if (m.Silinebilir) Ekle(Ui.Buton("Sil", "tehlike", "sil", Sil));
         govde.Children.Add(dugmeler);
         if (silmeHatasi != null) govde.Children.Add(Ui.Uyari(silmeHatasi, "hata").Tap(u => u.Margin = new Thickness(0, 0, 0, 12)));
+        silmeHatasi = null;
 
         var alanlar = m.Alanlar.Select(a =>
         {
@@ -360,6 +361,7 @@ public sealed class FormPenceresi : Window
     readonly Dictionary<string, (AlanKontrolu Kontrol, TextBlock Hata)> girdiler = [];
     readonly ContentControl genelHata = new();
     readonly KalemIzgarasi? kalemler;
+    readonly (PasswordBox Sifre, PasswordBox Tekrar)? sifreler;
 
     /// <summary>The saved record's id (after DialogResult true).</summary>
     public long? KayitId { get; private set; }
@@ -388,6 +390,14 @@ public sealed class FormPenceresi : Window
             if (!f.SaltOkunur) girdiler[f.Alan.Ad] = (k, hata);
             var genislik = f.Alan.Tip is "uzun_metin" or "coklu" ? AlanGenisligi.Tam : AlanGenisligi.Yarim;
             alanlar.Add((Ui.Dikey(3, k.Girdi, hata), genislik));
+        }
+        if (form.SifreSorar)
+        {
+            var (s1, k1) = GirisParcalari.Sifre(form.Id == null ? "Şifre" : "Yeni şifre (boş bırakılırsa değişmez)");
+            var (s2, k2) = GirisParcalari.Sifre("Şifre (tekrar)");
+            sifreler = (k1, k2);
+            alanlar.Add((s1, AlanGenisligi.Yarim));
+            alanlar.Add((s2, AlanGenisligi.Yarim));
         }
 
         var govde = new StackPanel { Margin = new Thickness(22, 18, 22, 10) };
@@ -430,6 +440,7 @@ public sealed class FormPenceresi : Window
         try
         {
             var girilen = girdiler.ToDictionary(p => p.Key, p => p.Value.Kontrol.Deger);
+            if (sifreler is (var sifre, var tekrar)) { girilen[Ekran.SifreAlani] = sifre.Password; girilen[Ekran.SifreTekrarAlani] = tekrar.Password; }
             sonuc = Ekran.Kaydet(app, form, girilen, kalemler?.Satirlar());
         }
         catch (Exception e)

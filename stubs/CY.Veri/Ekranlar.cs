@@ -71,6 +71,8 @@ public sealed class FormModeli
     public IReadOnlyList<Alan> KalemAlanlari { get; init; } = [];
     public List<Kayit> Kalemler { get; init; } = [];
     public bool Yazilabilir { get; init; }
+    /// <summary>The user form: it takes a password (Ekran.SifreAlani, typed twice), needed for a new user.</summary>
+    public bool SifreSorar { get; init; }
 }
 
 /// <summary>The outcome of a form save: the id, or the error and the per-field messages.</summary>
@@ -270,10 +272,13 @@ public static class Ekran
         if (app.Davranis.Varsayilanlar.TryGetValue(tablo, out var kurallar))
             foreach (var (ad, f) in kurallar) oneriler[ad] = f(app);
         foreach (var (ad, d) in oneriler)
-            if (!k.ContainsKey(ad)) k[ad] = v.Alan(ad) is { } a ? Deger(a, d) : d;
+            if (!k.ContainsKey(ad)) k[ad] = v.Alan(ad) is { } a ? Deger(a, Oneri(a, d)) : d;
         if (app.Davranis.FormOncesi.TryGetValue(tablo, out var once)) k = once(k, app, null);
         return k;
     }
+
+    /// <summary>A schema default as a new record gets it: "simdi" is now, or today for a date field.</summary>
+    static object? Oneri(Alan a, object? d) => Equals(d, "simdi") ? a.Tip == "tarih" ? Tr.Bugun() : Tr.Simdi() : d;
 
     /// <summary>Starting values of a new line of <paramref name="tablo"/>'s line table (its schema defaults).</summary>
     public static Kayit YeniKalem(Uygulama app, string tablo)
@@ -281,7 +286,7 @@ public static class Ekran
         var v = app.Varlik(tablo);
         var k = new Kayit();
         if (v.KalemTablo != null && app.Sema.Tablolar.TryGetValue(v.KalemTablo, out var kv))
-            foreach (var (ad, d) in kv.Varsayilanlar) if (kv.Alan(ad) is { } a) k[ad] = Deger(a, d);
+            foreach (var (ad, d) in kv.Varsayilanlar) if (kv.Alan(ad) is { } a) k[ad] = Deger(a, Oneri(a, d));
         return k;
     }
 
@@ -308,7 +313,7 @@ public static class Ekran
             Tablo = tablo, Id = id is > 0 ? id : null, Kayit = k, Alanlar = alanlar,
             Baslik = id is > 0 ? v.Tekil + " · " + app.GorunumAdi(tablo, k) : "Yeni " + v.Tekil.ToLower(Tur),
             KalemTablo = v.KalemTablo, KalemBag = v.KalemBag, KalemAlanlari = kalemAlanlari, Kalemler = kalemler,
-            Yazilabilir = app.Kimlik.Izin(tablo, "yaz")
+            Yazilabilir = app.Kimlik.Izin(tablo, "yaz"), SifreSorar = tablo == "kullanici"
         };
     }
 
@@ -317,6 +322,8 @@ public static class Ekran
     {
         x = Deger(a, x); y = Deger(a, y);
         if (x == null || y == null) return x == null && y == null;
+        // The date-time input shows minutes only, so a value the user did not touch differs only in its seconds.
+        if (a.Tip == "tarih_saat" && x is string sx && y is string sy) return sx[..Math.Min(16, sx.Length)] == sy[..Math.Min(16, sy.Length)];
         return Sayisal.Contains(a.Tip) || a.Tip is "ref" or "evet_hayir"
             ? Cevir.SayisalMi(x) && Cevir.SayisalMi(y) ? Cevir.Ondalik(x) == Cevir.Ondalik(y) : Cevir.Metin(x) == Cevir.Metin(y)
             : Cevir.Metin(x) == Cevir.Metin(y);
@@ -355,13 +362,42 @@ public static class Ekran
             }
         }
         k.Remove("id");
-        return Kaydet(app, form.Tablo, k, form.Id, satirlar);
+        return form.SifreSorar ? KullaniciKaydet(app, form, k, girilen) : Kaydet(app, form.Tablo, k, form.Id, satirlar);
     }
 
-    /// <summary>app.Kaydet with its errors caught: the id, or the message and the per-field messages.</summary>
-    public static KaydetSonucu Kaydet(Uygulama app, string tablo, Kayit kayit, long? id = null, IEnumerable<Kayit>? kalemler = null)
+    /// <summary>The keys of the user form's password and its repetition in the entered values.</summary>
+    public const string SifreAlani = "sifre", SifreTekrarAlani = "sifre_tekrar";
+
+    /// <summary>
+    /// Saves the user form: a new user is made by KullaniciOlustur with the password, a stored one gets
+    /// the new password when one is entered; the e-mail is stored as login looks it up.
+    /// </summary>
+    static KaydetSonucu KullaniciKaydet(Uygulama app, FormModeli form, Kayit k, IDictionary<string, object?> girilen) => Yakala(() =>
     {
-        try { return new KaydetSonucu(app.Kaydet(tablo, kayit, id, kalemler), null, new Dictionary<string, string>()); }
+        string Oku(string ad) => girilen.TryGetValue(ad, out var d) ? Cevir.Metin(d) : "";
+        var sifre = Oku(SifreAlani);
+        var sorun = sifre.Length == 0 ? form.Id == null ? "Şifre boş bırakılamaz." : null
+            : sifre.Length < 6 ? "Şifre en az 6 karakter olmalı." : sifre != Oku(SifreTekrarAlani) ? "İki şifre aynı değil." : null;
+        if (sorun != null) throw new DogrulamaHatasi(new Dictionary<string, string> { [SifreAlani] = sorun });
+        if (!k.Bos("eposta")) k["eposta"] = k.Metin("eposta").Trim().ToLowerInvariant();
+        else if (form.Id == null) throw new DogrulamaHatasi(new Dictionary<string, string> { ["eposta"] = "E-posta boş bırakılamaz." });
+        if (!app.Kimlik.Izin("kullanici", "yaz")) throw new Hata(app.Varlik("kullanici").Baslik + " için yazma yetkiniz yok.");
+        return app.Islem(() =>
+        {
+            var id = form.Id ?? app.KullaniciOlustur(k.Metin("ad_soyad"), k.Metin("eposta"), sifre, k.Metin("rol"));
+            app.Kaydet("kullanici", k, id);
+            if (form.Id != null && sifre.Length > 0) app.SifreYaz(id, sifre);
+            return id;
+        }, "kullanici");
+    });
+
+    /// <summary>app.Kaydet with its errors caught: the id, or the message and the per-field messages.</summary>
+    public static KaydetSonucu Kaydet(Uygulama app, string tablo, Kayit kayit, long? id = null, IEnumerable<Kayit>? kalemler = null) =>
+        Yakala(() => app.Kaydet(tablo, kayit, id, kalemler));
+
+    static KaydetSonucu Yakala(Func<long> kaydet)
+    {
+        try { return new KaydetSonucu(kaydet(), null, new Dictionary<string, string>()); }
         catch (DogrulamaHatasi h) { return new KaydetSonucu(null, h.Message, new Dictionary<string, string>(h.Hatalar)); }
         catch (Hata h) { return new KaydetSonucu(null, h.Message, new Dictionary<string, string>()); }
     }

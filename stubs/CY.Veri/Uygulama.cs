@@ -105,14 +105,13 @@ public class Uygulama : IDisposable
                 if (a.Formul != null) return t + " GENERATED ALWAYS AS (" + a.Formul + ") STORED";
                 v.Varsayilanlar.TryGetValue(a.Ad, out var vd);
                 if (a.Tip == "evet_hayir") return t + " NOT NULL DEFAULT " + Cevir.Tam(vd);
-                if (Equals(vd, "simdi")) return t + " DEFAULT (strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime'))";
+                if (Equals(vd, "simdi")) return t + (a.Tip == "tarih" ? " DEFAULT (date('now', 'localtime'))" : " DEFAULT (strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime'))");
                 return vd != null ? t + " DEFAULT " + Sabit(vd) : t;
             });
             Db.Sorgu("CREATE TABLE IF NOT EXISTS " + Db.Q(v.Ad) + " (`id` INTEGER PRIMARY KEY AUTOINCREMENT, " + string.Join(", ", tanim) + ")");
             var var_ = Db.Satirlar("PRAGMA table_xinfo(" + Db.Q(v.Ad) + ")").Select(s => s.Metin("name")).ToHashSet();
             foreach (var a in v.Alanlar.Values.Where(a => a.Formul == null && !var_.Contains(a.Ad)))
                 Db.Sorgu("ALTER TABLE " + Db.Q(v.Ad) + " ADD COLUMN " + Db.Q(a.Ad) + " " + Tip(a) + (a.Tip == "evet_hayir" ? " NOT NULL DEFAULT 0" : ""));
-            foreach (var a in v.Varsayilanlar.Where(p => Equals(p.Value, "simdi")).ToList()) v.Varsayilanlar.Remove(a.Key);
             _yazilir[v.Ad] = v.Alanlar.Values.Where(a => a.Formul == null).ToDictionary(a => a.Ad);
         }
     }
@@ -240,7 +239,7 @@ public class Uygulama : IDisposable
     }
 
     /// <summary>Runs <paramref name="is_"/> in a savepoint: the outermost one is the transaction.</summary>
-    T Islem<T>(Func<T> is_, string tablo)
+    internal T Islem<T>(Func<T> is_, string tablo)
     {
         var ad = "k" + (++_derinlik);
         Db.Sorgu("SAVEPOINT " + ad);
@@ -322,6 +321,13 @@ public class Uygulama : IDisposable
         var tuz = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
         var k = new Kayit { ["ad_soyad"] = adSoyad, ["eposta"] = eposta, ["rol"] = rol, ["aktif"] = 1, ["tuz"] = tuz, ["sifre_ozeti"] = Ozet(sifre, tuz) };
         return Db.Ekle("kullanici", k);
+    }
+
+    /// <summary>Gives a user a new password: a new salt and its hash.</summary>
+    public void SifreYaz(long kullaniciId, string sifre)
+    {
+        var tuz = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+        Db.Sorgu("UPDATE `kullanici` SET `tuz` = ?, `sifre_ozeti` = ? WHERE `id` = ?", tuz, Ozet(sifre, tuz), kullaniciId);
     }
 
     public string? KullaniciAdi(long? kullaniciId) =>

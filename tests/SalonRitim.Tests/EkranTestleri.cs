@@ -128,4 +128,61 @@ public class EkranTestleri
         Assert.Equal(300m, kalem.Ondalik("tutar"));
         Assert.Equal(300m, Assert.Single(Ekran.Detay(app, "adisyon", sonuc.Id.Value)!.Kalemler).Kayit.Ondalik("tutar"));
     }
+
+    /// <summary>The entered values as the form's inputs give them back untouched: date-times to the minute.</summary>
+    static Dictionary<string, object?> Girilen(FormModeli form) => form.Alanlar.Where(f => !f.SaltOkunur).ToDictionary(f => f.Alan.Ad,
+        f => f.Alan.Tip == "tarih_saat" && form.Kayit.Metin(f.Alan.Ad) is { Length: 19 } z ? z[..16] + ":00" : form.Kayit[f.Alan.Ad]);
+
+    [Fact]
+    public void KapaliAdisyondaYalnizBelgeDegisir()
+    {
+        var app = Ortam.Demolu;
+        var id = app.Db.DegerTam("SELECT `id` FROM `adisyon` WHERE `durum` = 'kapandi' ORDER BY `id` LIMIT 1");
+        app.Db.Sorgu("UPDATE `adisyon` SET `tarih_saat` = substr(`tarih_saat`, 1, 16) || ':37' WHERE `id` = ?", id);
+        var zaman = app.Bul("adisyon", id)!.Metin("tarih_saat");
+        var form = Ekran.Form(app, "adisyon", id);
+        var girilen = Girilen(form);
+        girilen["belge_durumu"] = form.Kayit.Metin("belge_durumu") == "gerekmez" ? "okc" : "gerekmez";
+        var sonuc = Ekran.Kaydet(app, form, girilen);
+        Assert.True(sonuc.Basarili, sonuc.Hata);
+        Assert.Equal(girilen["belge_durumu"], app.Bul("adisyon", id)!.Metin("belge_durumu"));
+        Assert.Equal(zaman, app.Bul("adisyon", id)!.Metin("tarih_saat"));
+    }
+
+    [Fact]
+    public void YeniKayitBugunleBaslar()
+    {
+        var app = Ortam.Yeni();
+        var form = Ekran.Form(app, "kasa_hareket", null, new { kategori = "diger_gider" });
+        var girilen = Girilen(form);
+        girilen["tutar"] = 150m;
+        var sonuc = Ekran.Kaydet(app, form, girilen);
+        Assert.True(sonuc.Basarili, sonuc.Hata);
+        Assert.Equal(150m, Sr.GunOzetiHesapla(app, Tr.Bugun()).NakitGider);
+        Assert.Equal(Tr.Bugun(), Ekran.Form(app, "gun_sonu").Kayit.Metin("tarih"));
+    }
+
+    [Fact]
+    public void KullaniciFormuSifreyleGirisAcar()
+    {
+        var app = Ortam.Yeni();
+        var kisi = new Dictionary<string, object?> { ["ad_soyad"] = "Resepsiyon Bir", ["eposta"] = " Resepsiyon@Salon.Test", ["rol"] = "resepsiyon" };
+        Dictionary<string, object?> Ile(string sifre, string tekrar, string? ad = "Resepsiyon Bir") =>
+            new(kisi) { ["ad_soyad"] = ad, [Ekran.SifreAlani] = sifre, [Ekran.SifreTekrarAlani] = tekrar };
+        var sayi = app.Say("kullanici");
+        Assert.True(Ekran.Kaydet(app, Ekran.Form(app, "kullanici"), Ile("gizli123", "gizli124")).AlanHatalari.ContainsKey(Ekran.SifreAlani));
+        Assert.True(Ekran.Kaydet(app, Ekran.Form(app, "kullanici"), Ile("gizli123", "gizli123", null)).AlanHatalari.ContainsKey("ad_soyad"));
+        Assert.Equal(sayi, app.Say("kullanici"));
+
+        var sonuc = Ekran.Kaydet(app, Ekran.Form(app, "kullanici"), Ile("gizli123", "gizli123"));
+        Assert.True(sonuc.Basarili, sonuc.Hata);
+        Assert.False(app.GirisYap("resepsiyon@salon.test", "baska123"));
+        Assert.True(app.GirisYap("resepsiyon@salon.test", "gizli123"));
+        Assert.Equal("resepsiyon", app.Kimlik.Rol);
+
+        app.YoneticiOturumu();
+        Assert.True(Ekran.Kaydet(app, Ekran.Form(app, "kullanici", sonuc.Id), Ile("yenisi99", "yenisi99")).Basarili);
+        Assert.False(app.GirisYap("resepsiyon@salon.test", "gizli123"));
+        Assert.True(app.GirisYap("resepsiyon@salon.test", "yenisi99"));
+    }
 }
