@@ -384,16 +384,18 @@ internal sealed class AnaPencere : Window
         return kenar;
     }
 
-    /// <summary>Dashboard, the registered pages and reports, and the list of each table the role may read.</summary>
+    /// <summary>Dashboard, the registered pages and reports the role may open, and the list of each table it may read.</summary>
     void MenuKur()
     {
         Bolum("Genel");
         Oge("pano", "Pano", "grafik", () => Alan.Ac(Alan.PanoEkrani(), true));
-        if (app.Davranis.Sayfalar.Count > 0) Bolum("Sayfalar");
-        foreach (var ad in app.Davranis.Sayfalar.Keys)
+        var sayfalar = app.Davranis.Sayfalar.Keys.Where(app.Kimlik.Acar).ToList();
+        if (sayfalar.Count > 0) Bolum("Sayfalar");
+        foreach (var ad in sayfalar)
             Oge("s:" + ad, MenuEtiketleri.Ad(ad), MenuEtiketleri.Simge(ad, "liste"), () => Alan.Ac(Alan.SayfaEkrani(ad, []), true));
-        if (app.Davranis.Raporlar.Count > 0) Bolum("Raporlar");
-        foreach (var ad in app.Davranis.Raporlar.Keys)
+        var raporlar = app.Davranis.Raporlar.Keys.Where(app.Kimlik.Acar).ToList();
+        if (raporlar.Count > 0) Bolum("Raporlar");
+        foreach (var ad in raporlar)
             Oge("r:" + ad, MenuEtiketleri.Ad(ad), MenuEtiketleri.Simge(ad, "grafik"), () => Alan.Ac(Alan.RaporEkrani(ad), true));
         var tablolar = app.Sema.Tablolar.Values.Where(v => v.Ust == null && app.Kimlik.Izin(v.Ad, "oku")).ToList();
         if (tablolar.Count > 0) Bolum("Kayıtlar");

@@ -372,7 +372,7 @@ public static class Ekran
     /// Saves the user form: a new user is made by KullaniciOlustur with the password, a stored one gets
     /// the new password when one is entered; the e-mail is stored as login looks it up.
     /// </summary>
-    static KaydetSonucu KullaniciKaydet(Uygulama app, FormModeli form, Kayit k, IDictionary<string, object?> girilen) => Yakala(() =>
+    static KaydetSonucu KullaniciKaydet(Uygulama app, FormModeli form, Kayit k, IDictionary<string, object?> girilen) => Yakala("kullanici", () =>
     {
         string Oku(string ad) => girilen.TryGetValue(ad, out var d) ? Cevir.Metin(d) : "";
         var sifre = Oku(SifreAlani);
@@ -388,25 +388,31 @@ public static class Ekran
             app.Kaydet("kullanici", k, id);
             if (form.Id != null && sifre.Length > 0) app.SifreYaz(id, sifre);
             return id;
-        }, "kullanici");
+        });
     });
 
     /// <summary>app.Kaydet with its errors caught: the id, or the message and the per-field messages.</summary>
     public static KaydetSonucu Kaydet(Uygulama app, string tablo, Kayit kayit, long? id = null, IEnumerable<Kayit>? kalemler = null) =>
-        Yakala(() => app.Kaydet(tablo, kayit, id, kalemler));
+        Yakala(tablo, () => app.Kaydet(tablo, kayit, id, kalemler));
 
-    static KaydetSonucu Yakala(Func<long> kaydet)
+    /// <summary>Runs a save; once it has succeeded the table is announced (KayitIslemleri.Duyur), so the open views redraw.</summary>
+    static KaydetSonucu Yakala(string tablo, Func<long> kaydet)
     {
-        try { return new KaydetSonucu(kaydet(), null, new Dictionary<string, string>()); }
+        try
+        {
+            var id = kaydet();
+            KayitIslemleri.Duyur(tablo);
+            return new KaydetSonucu(id, null, new Dictionary<string, string>());
+        }
         catch (DogrulamaHatasi h) { return new KaydetSonucu(null, h.Message, new Dictionary<string, string>(h.Hatalar)); }
         catch (Hata h) { return new KaydetSonucu(null, h.Message, new Dictionary<string, string>()); }
     }
 
-    /// <summary>Deletes through app.Sil; the Hata message, or null when deleted.</summary>
+    /// <summary>Deletes through app.Sil and announces the table; the Hata message, or null when deleted.</summary>
     public static string? Sil(Uygulama app, string tablo, long id)
     {
         if (!app.Kimlik.Izin(tablo, "sil")) return app.Varlik(tablo).Baslik + " için silme yetkiniz yok.";
-        try { app.Sil(tablo, id); return null; }
+        try { app.Sil(tablo, id); KayitIslemleri.Duyur(tablo); return null; }
         catch (Hata h) { return h.Message; }
     }
 }

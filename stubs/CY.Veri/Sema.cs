@@ -30,8 +30,8 @@ public sealed class Varlik
     public Alan? Alan(string ad) => Alanlar.TryGetValue(ad, out var a) ? a : null;
 }
 
-/// <summary>A role: permissions per table ("*" for the rest) and the fields it may not see.</summary>
-public sealed record Rol(string Ad, string Etiket, IReadOnlyDictionary<string, string[]> Izinler, IReadOnlyDictionary<string, string[]> Gizli);
+/// <summary>A role: permissions per table ("*" for the rest), the fields it may not see and the pages and reports it may open ("sayfalar", "raporlar").</summary>
+public sealed record Rol(string Ad, string Etiket, IReadOnlyDictionary<string, string[]> Izinler, IReadOnlyDictionary<string, string[]> Gizli, IReadOnlyDictionary<string, string[]> Ekranlar);
 
 public sealed class Sema
 {
@@ -112,7 +112,7 @@ public sealed class Sema
         var roller = new Dictionary<string, Rol>();
         if (kok.TryGetProperty("roller", out var rl))
             foreach (var r in rl.EnumerateObject())
-                roller[r.Name] = new Rol(r.Name, M(r.Value, "etiket") ?? r.Name, Listeler(r.Value, "izinler"), Listeler(r.Value, "gizli"));
+                roller[r.Name] = new Rol(r.Name, M(r.Value, "etiket") ?? r.Name, Listeler(r.Value, "izinler"), Listeler(r.Value, "gizli"), Listeler(r.Value, "ekranlar"));
         return new Sema(tablolar, roller);
     }
 }

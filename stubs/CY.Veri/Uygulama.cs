@@ -29,6 +29,10 @@ public sealed class Kimlik
         return (r.Izinler.TryGetValue(tablo, out var l) || r.Izinler.TryGetValue("*", out l)) && l.Contains(islem);
     }
 
+    /// <summary>Whether the role may open the page or report <paramref name="ad"/>: the dashboard and, for the manager, all.</summary>
+    public bool Acar(string ad) =>
+        Yonetici || ad == "pano" || (Rol != null && _sema.Roller.TryGetValue(Rol, out var r) && r.Ekranlar.Values.Any(l => l.Contains(ad)));
+
     internal bool Gorur(string tablo, string alan) =>
         Rol == null || !_sema.Roller.TryGetValue(Rol, out var r) || !r.Gizli.TryGetValue(tablo, out var g) || !g.Contains(alan);
 }
@@ -206,7 +210,7 @@ public class Uygulama : IDisposable
             if (Davranis.Sonrasi.TryGetValue(tablo, out var sonra))
                 foreach (var h in sonra) h(yeni, eski, this, kalemler);
             return yeniId;
-        }, tablo);
+        });
     }
 
     void KalemleriYaz(Varlik v, long id, List<Kayit> kalemler)
@@ -235,11 +239,11 @@ public class Uygulama : IDisposable
             Db.SilId(tablo, id);
             if (Davranis.SilSonrasi.TryGetValue(tablo, out var sonra)) foreach (var h in sonra) h(k, this);
             return 0L;
-        }, tablo);
+        });
     }
 
     /// <summary>Runs <paramref name="is_"/> in a savepoint: the outermost one is the transaction.</summary>
-    internal T Islem<T>(Func<T> is_, string tablo)
+    internal T Islem<T>(Func<T> is_)
     {
         var ad = "k" + (++_derinlik);
         Db.Sorgu("SAVEPOINT " + ad);
@@ -247,7 +251,6 @@ public class Uygulama : IDisposable
         {
             var s = is_();
             Db.Sorgu("RELEASE " + ad);
-            KayitIslemleri.Duyur(tablo);
             return s;
         }
         catch

@@ -185,4 +185,35 @@ public class EkranTestleri
         Assert.False(app.GirisYap("resepsiyon@salon.test", "gizli123"));
         Assert.True(app.GirisYap("resepsiyon@salon.test", "yenisi99"));
     }
+
+    [Fact]
+    public void RolYalnizKendiEkranlariniAcar()
+    {
+        var app = Ortam.Yeni();
+        Assert.True(app.Kimlik.Acar("prim"));
+        app.Oturum(app.KullaniciOlustur("Usta", "usta@test.local", "Sifre1234", "personel"));
+        Assert.True(app.Kimlik.Acar("randevu-takvimi") && app.Kimlik.Acar("sira") && app.Kimlik.Acar("fiyat-tarifesi"));
+        Assert.False(app.Kimlik.Acar("prim") || app.Kimlik.Acar("gunluk-kasa") || app.Kimlik.Acar("kasa"));
+    }
+
+    [Fact]
+    public void YalnizBasariliEkranKaydiDuyurulur()
+    {
+        var app = Ortam.Yeni();
+        var kesim = app.Kaydet("hizmet", new Kayit { ["ad"] = "Kesim", ["kategori"] = "sac_kesimi", ["sure_dk"] = 30, ["fiyat"] = 400m, ["aktif"] = 1 });
+        var duyurular = new List<string>();
+        void Dinle(string tablo) => duyurular.Add(tablo);
+        KayitIslemleri.Degisti += Dinle;
+        try
+        {
+            Assert.Contains("müsait personel yok", Ortam.HataMesaji(() => SrIslemler.HizliRandevu(app,
+                new HizliRandevuGirdisi(0, "Ayşe", "05320000000", "", [kesim], 0, Ortam.Gun(3), "10:00", false, 0, ""))));
+            Assert.Empty(duyurular);
+            var sonuc = Ekran.Kaydet(app, Ekran.Form(app, "musteri"), new Dictionary<string, object?> { ["ad_soyad"] = "Deneme Kişi" });
+            Assert.Equal(["musteri"], duyurular);
+            Assert.Null(Ekran.Sil(app, "musteri", sonuc.Id!.Value));
+            Assert.Equal(["musteri", "musteri"], duyurular);
+        }
+        finally { KayitIslemleri.Degisti -= Dinle; }
+    }
 }
