@@ -384,11 +384,12 @@ internal sealed class AnaPencere : Window
         return kenar;
     }
 
-    /// <summary>Dashboard, the registered pages and reports the role may open, and the list of each table it may read.</summary>
+    /// <summary>Dashboard, the manager's settings, the registered pages and reports the role may open, and the list of each table it may read.</summary>
     void MenuKur()
     {
         Bolum("Genel");
         Oge("pano", "Pano", "grafik", () => Alan.Ac(Alan.PanoEkrani(), true));
+        if (app.Kimlik.Yonetici) Oge("ayarlar", "Ayarlar", "duzenle", () => Alan.Ac(new AcikEkran { Anahtar = "ayarlar", Baslik = "Ayarlar", Gorunum = new AyarlarGorunumu(app) }, true));
         var sayfalar = app.Davranis.Sayfalar.Keys.Where(app.Kimlik.Acar).ToList();
         if (sayfalar.Count > 0) Bolum("Sayfalar");
         foreach (var ad in sayfalar)

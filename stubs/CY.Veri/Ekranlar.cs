@@ -416,3 +416,28 @@ public static class Ekran
         catch (Hata h) { return h.Message; }
     }
 }
+
+/// <summary>A setting as the settings screen shows it: its field, the key it is stored under and its stored value (or its default).</summary>
+public sealed record AyarAlani(Alan Alan, string Anahtar, object? Deger);
+
+/// <summary>A tab of the settings screen.</summary>
+public sealed record AyarSekmesi(string Baslik, IReadOnlyList<AyarAlani> Alanlar);
+
+/// <summary>The settings screen ("Ayarlar", manager only): the schema's settings by tab, saved with Uygulama.AyarYaz.</summary>
+public static class AyarEkrani
+{
+    public static IReadOnlyList<AyarSekmesi> Sekmeler(Uygulama app)
+    {
+        if (!app.Kimlik.Yonetici) throw new Hata("Ayarları yalnız yönetici değiştirebilir.");
+        return app.Sema.Ayarlar.Select(g => new AyarSekmesi(g.Baslik, g.Alanlar.Values.Select(a => new AyarAlani(a, g.Onek + a.Ad,
+            Ekran.Deger(a, app.Ayar(g.Onek + a.Ad) ?? Cevir.Metin(g.Varsayilanlar.GetValueOrDefault(a.Ad))))).ToList())).ToList();
+    }
+
+    /// <summary>Writes the entered settings (by field name) that differ from what the screen showed.</summary>
+    public static void Kaydet(Uygulama app, IDictionary<string, object?> girilen)
+    {
+        foreach (var a in Sekmeler(app).SelectMany(s => s.Alanlar))
+            if (girilen.TryGetValue(a.Alan.Ad, out var d) && !Ekran.Ayni(a.Alan, d, a.Deger))
+                app.AyarYaz(a.Anahtar, Cevir.Metin(Ekran.Deger(a.Alan, d)));
+    }
+}

@@ -33,12 +33,16 @@ public sealed class Varlik
 /// <summary>A role: permissions per table ("*" for the rest), the fields it may not see and the pages and reports it may open ("sayfalar", "raporlar").</summary>
 public sealed record Rol(string Ad, string Etiket, IReadOnlyDictionary<string, string[]> Izinler, IReadOnlyDictionary<string, string[]> Gizli, IReadOnlyDictionary<string, string[]> Ekranlar);
 
+/// <summary>A tab of the settings screen: its settings as fields, stored under Onek + the field's name.</summary>
+public sealed record AyarGrubu(string Baslik, string Onek, IReadOnlyDictionary<string, Alan> Alanlar, IReadOnlyDictionary<string, object?> Varsayilanlar);
+
 public sealed class Sema
 {
     public IReadOnlyDictionary<string, Varlik> Tablolar { get; }
     public IReadOnlyDictionary<string, Rol> Roller { get; }
+    public IReadOnlyList<AyarGrubu> Ayarlar { get; }
 
-    Sema(IReadOnlyDictionary<string, Varlik> t, IReadOnlyDictionary<string, Rol> r) { Tablolar = t; Roller = r; }
+    Sema(IReadOnlyDictionary<string, Varlik> t, IReadOnlyDictionary<string, Rol> r, IReadOnlyList<AyarGrubu> a) { Tablolar = t; Roller = r; Ayarlar = a; }
 
     /// <summary>Reads the embedded resource named sema.json from the program assembly.</summary>
     public static Sema Yukle(Assembly asm)
@@ -68,6 +72,26 @@ public sealed class Sema
         _ => null
     };
 
+    /// <summary>The "alanlar" of a table or settings group: the fields and their defaults.</summary>
+    static (Dictionary<string, Alan>, Dictionary<string, object?>) Alanlar(JsonElement e)
+    {
+        var alanlar = new Dictionary<string, Alan>();
+        var varsayilan = new Dictionary<string, object?>();
+        foreach (var a in e.GetProperty("alanlar").EnumerateObject())
+        {
+            var x = a.Value;
+            var tip = M(x, "tip") ?? "metin";
+            alanlar[a.Name] = new Alan
+            {
+                Ad = a.Name, Tip = tip, Etiket = M(x, "etiket") ?? a.Name, Zorunlu = B(x, "zorunlu"),
+                SaltOkunur = B(x, "salt") || x.TryGetProperty("formul", out _), Formul = M(x, "formul"), Referans = M(x, "ref"),
+                Secenekler = Sozluk(x, "secenekler"), Renkler = Sozluk(x, "renkler")
+            };
+            if (x.TryGetProperty("varsayilan", out var vd)) varsayilan[a.Name] = Deger(vd);
+        }
+        return (alanlar, varsayilan);
+    }
+
     public static Sema Coz(string json)
     {
         using var doc = JsonDocument.Parse(json);
@@ -76,20 +100,7 @@ public sealed class Sema
         foreach (var t in kok.GetProperty("tablolar").EnumerateObject())
         {
             var e = t.Value;
-            var alanlar = new Dictionary<string, Alan>();
-            var varsayilan = new Dictionary<string, object?>();
-            foreach (var a in e.GetProperty("alanlar").EnumerateObject())
-            {
-                var x = a.Value;
-                var tip = M(x, "tip") ?? "metin";
-                alanlar[a.Name] = new Alan
-                {
-                    Ad = a.Name, Tip = tip, Etiket = M(x, "etiket") ?? a.Name, Zorunlu = B(x, "zorunlu"),
-                    SaltOkunur = B(x, "salt") || x.TryGetProperty("formul", out _), Formul = M(x, "formul"), Referans = M(x, "ref"),
-                    Secenekler = Sozluk(x, "secenekler"), Renkler = Sozluk(x, "renkler")
-                };
-                if (x.TryGetProperty("varsayilan", out var vd)) varsayilan[a.Name] = Deger(vd);
-            }
+            var (alanlar, varsayilan) = Alanlar(e);
             e.TryGetProperty("numara", out var no);
             e.TryGetProperty("kalem", out var kalem);
             var v = new Varlik
@@ -113,6 +124,13 @@ public sealed class Sema
         if (kok.TryGetProperty("roller", out var rl))
             foreach (var r in rl.EnumerateObject())
                 roller[r.Name] = new Rol(r.Name, M(r.Value, "etiket") ?? r.Name, Listeler(r.Value, "izinler"), Listeler(r.Value, "gizli"), Listeler(r.Value, "ekranlar"));
-        return new Sema(tablolar, roller);
+        var ayarlar = new List<AyarGrubu>();
+        if (kok.TryGetProperty("ayarlar", out var ay))
+            foreach (var g in ay.EnumerateArray())
+            {
+                var (alanlar, varsayilan) = Alanlar(g);
+                ayarlar.Add(new AyarGrubu(M(g, "baslik") ?? "", M(g, "onek") ?? "", alanlar, varsayilan));
+            }
+        return new Sema(tablolar, roller, ayarlar);
     }
 }

@@ -14,7 +14,7 @@ public class BelgeTestleri
         => App.Db.Satir("SELECT * FROM `" + tablo + "` WHERE " + kosul + " ORDER BY `id` LIMIT 1")
            ?? throw new Xunit.Sdk.XunitException("demo has no " + tablo + " where " + kosul);
 
-    static (string Metin, double Genislik) PdfOku(byte[] pdf)
+    internal static (string Metin, double Genislik) PdfOku(byte[] pdf)
     {
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         using var d = PdfDocument.Open(pdf);

@@ -216,4 +216,36 @@ public class EkranTestleri
         }
         finally { KayitIslemleri.Degisti -= Dinle; }
     }
+
+    [Fact]
+    public void AyarlarBelgeVeMesajaUlasir()
+    {
+        var app = Ortam.Demolu;
+        AyarEkrani.Kaydet(app, new Dictionary<string, object?> { ["firma_adres"] = "Deneme Sk. No: 7 Bursa", ["firma_iban"] = "TR33 0006 1005 1978 6457 8413 26" });
+        var r = app.Db.Satir("SELECT * FROM `randevu` WHERE `durum` IN ('onayli','talep') AND `kapora_durumu` = 'bekleniyor' ORDER BY `id` LIMIT 1")!;
+        var (pdf, _) = BelgeTestleri.PdfOku(CY.Belge.BelgeServisi.Olustur(app, "randevu", r.Id, "randevu-onay").Pdf());
+        Assert.Contains("DenemeSk.No:7Bursa", pdf.Replace(" ", ""));
+        Assert.Contains("TR330006100519786457841326", pdf.Replace(" ", ""));
+        Assert.Contains("(IBAN: TR33 0006 1005 1978 6457 8413 26)", Sr.MesajMetni(app, "randevu_onayi", Sr.RandevuDegiskenleri(app, r)));
+    }
+
+    [Fact]
+    public void AyarlarSablonuVeKasaEsiginiDegistirir()
+    {
+        var app = Ortam.Yeni();
+        var d = new Dictionary<string, string> { ["ad"] = "Ayşe", ["saat"] = "10:00" };
+        var hazir = Sr.MesajMetni(app, "hatirlatma_24s", d);
+        AyarEkrani.Kaydet(app, new Dictionary<string, object?> { ["sablon_hatirlatma_24s"] = "Yarın {saat} sizi bekliyoruz {ad}" });
+        Assert.Equal("Yarın 10:00 sizi bekliyoruz Ayşe", Sr.MesajMetni(app, "hatirlatma_24s", d));
+        AyarEkrani.Kaydet(app, new Dictionary<string, object?> { ["sablon_hatirlatma_24s"] = "" });
+        Assert.Equal(hazir, Sr.MesajMetni(app, "hatirlatma_24s", d));
+
+        AyarEkrani.Kaydet(app, new Dictionary<string, object?> { ["kasa_fark_esigi"] = 150m });
+        app.Kaydet("kasa_hareket", new Kayit { ["tarih_saat"] = Tr.Simdi(), ["kategori"] = "diger_gelir", ["tutar"] = 1000m, ["odeme_yontemi"] = "nakit" });
+        KasaIslemleri.GunSonu(app, new GunSonuGirdisi(900, null, "", false, 0));
+        Assert.Equal(-100m, app.Listele("gun_sonu").Single().Ondalik("fark"));
+
+        app.Oturum(app.KullaniciOlustur("Usta", "usta@test.local", "Sifre1234", "personel"));
+        Assert.Contains("yalnız yönetici", Ortam.HataMesaji(() => AyarEkrani.Kaydet(app, new Dictionary<string, object?>())));
+    }
 }
