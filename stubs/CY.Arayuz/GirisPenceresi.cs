@@ -91,9 +91,7 @@ internal sealed class IlkKurulumPenceresi : Window
         if (!demo && firma.Deger == null) return sektor.FirmaEtiketi + " adını yazın.";
         if (ad.Deger == null) return "Adınızı ve soyadınızı yazın.";
         if (!GirisParcalari.EpostaGecerli(eposta.Deger)) return "Geçerli bir e-posta adresi yazın.";
-        if (sifre.Password.Length < 6) return "Şifre en az 6 karakter olmalı.";
-        if (sifre.Password != sifre2.Password) return "İki şifre aynı değil.";
-        return null;
+        return Ekran.SifreSorunu(sifre.Password, sifre2.Password);
     }
 
     void Kur(bool demo)

@@ -368,6 +368,10 @@ public static class Ekran
     /// <summary>The keys of the user form's password and its repetition in the entered values.</summary>
     public const string SifreAlani = "sifre", SifreTekrarAlani = "sifre_tekrar";
 
+    /// <summary>The password rule of the first-run and user forms (at least 6 characters, typed the same twice): the message, or null.</summary>
+    public static string? SifreSorunu(string sifre, string tekrar) =>
+        sifre.Length < 6 ? "Şifre en az 6 karakter olmalı." : sifre != tekrar ? "İki şifre aynı değil." : null;
+
     /// <summary>
     /// Saves the user form: a new user is made by KullaniciOlustur with the password, a stored one gets
     /// the new password when one is entered; the e-mail is stored as login looks it up.
@@ -376,10 +380,9 @@ public static class Ekran
     {
         string Oku(string ad) => girilen.TryGetValue(ad, out var d) ? Cevir.Metin(d) : "";
         var sifre = Oku(SifreAlani);
-        var sorun = sifre.Length == 0 ? form.Id == null ? "Şifre boş bırakılamaz." : null
-            : sifre.Length < 6 ? "Şifre en az 6 karakter olmalı." : sifre != Oku(SifreTekrarAlani) ? "İki şifre aynı değil." : null;
+        var sorun = sifre.Length == 0 ? form.Id == null ? "Şifre boş bırakılamaz." : null : SifreSorunu(sifre, Oku(SifreTekrarAlani));
         if (sorun != null) throw new DogrulamaHatasi(new Dictionary<string, string> { [SifreAlani] = sorun });
-        if (!k.Bos("eposta")) k["eposta"] = k.Metin("eposta").Trim().ToLowerInvariant();
+        if (!k.Bos("eposta")) k["eposta"] = Uygulama.EpostaAnahtari(k.Metin("eposta"));
         else if (form.Id == null) throw new DogrulamaHatasi(new Dictionary<string, string> { ["eposta"] = "E-posta boş bırakılamaz." });
         if (!app.Kimlik.Izin("kullanici", "yaz")) throw new Hata(app.Varlik("kullanici").Baslik + " için yazma yetkiniz yok.");
         return app.Islem(() =>

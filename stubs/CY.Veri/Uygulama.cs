@@ -316,14 +316,20 @@ public class Uygulama : IDisposable
     static string Ozet(string sifre, string tuz) =>
         Convert.ToHexString(Rfc2898DeriveBytes.Pbkdf2(sifre, Convert.FromHexString(tuz), 100_000, HashAlgorithmName.SHA256, 32));
 
+    /// <summary>An e-mail in the form users are stored and looked up under.</summary>
+    public static string EpostaAnahtari(string eposta) => eposta.Trim().ToLowerInvariant();
+
     public long KullaniciOlustur(string adSoyad, string eposta, string sifre, string rol)
     {
-        eposta = eposta.Trim().ToLowerInvariant();
+        eposta = EpostaAnahtari(eposta);
         if (Db.DegerTam("SELECT COUNT(*) FROM `kullanici` WHERE `eposta` = ?", eposta) > 0)
             throw new Hata(eposta + " adresiyle bir kullanıcı zaten var.");
-        var tuz = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-        var k = new Kayit { ["ad_soyad"] = adSoyad, ["eposta"] = eposta, ["rol"] = rol, ["aktif"] = 1, ["tuz"] = tuz, ["sifre_ozeti"] = Ozet(sifre, tuz) };
-        return Db.Ekle("kullanici", k);
+        return Islem(() =>
+        {
+            var id = Db.Ekle("kullanici", new Kayit { ["ad_soyad"] = adSoyad, ["eposta"] = eposta, ["rol"] = rol, ["aktif"] = 1 });
+            SifreYaz(id, sifre);
+            return id;
+        });
     }
 
     /// <summary>Gives a user a new password: a new salt and its hash.</summary>
@@ -341,7 +347,7 @@ public class Uygulama : IDisposable
     /// <summary>Logs in with e-mail and password; false when they do not match an active user.</summary>
     public bool GirisYap(string eposta, string sifre)
     {
-        var k = Db.Satir("SELECT * FROM `kullanici` WHERE `eposta` = ? AND `aktif` = 1", eposta.Trim().ToLowerInvariant());
+        var k = Db.Satir("SELECT * FROM `kullanici` WHERE `eposta` = ? AND `aktif` = 1", EpostaAnahtari(eposta));
         if (k == null || !CryptographicOperations.FixedTimeEquals(Convert.FromHexString(Ozet(sifre, k.Metin("tuz"))), Convert.FromHexString(k.Metin("sifre_ozeti"))))
             return false;
         Oturum(k.Id);
