@@ -69,7 +69,7 @@ internal sealed class SrDemoYukleyici
 		if (hatalar.Count > 0 && Environment.GetEnvironmentVariable("SR_DEMO_HATA") != null)
 		{
 			try { System.IO.File.WriteAllText(System.IO.Path.Combine(app.Yollar.Kok, "demo-uyarilari.txt"), "Demo uyarıları:\n - " + string.Join("\n - ", hatalar) + "\n"); }
-			catch (System.IO.IOException) { /* uygulama dizini yazılamıyorsa ayıklama çıktısı sessizce atlanır */ }
+			catch (Exception x) when (x is System.IO.IOException or UnauthorizedAccessException) { /* uygulama dizini yazılamıyorsa ayıklama çıktısı sessizce atlanır */ }
 		}
 	}
 

@@ -250,7 +250,7 @@ namespace SalonRitim
                             // Campaign sends are matched on the campaign text shortened to 250
                             // characters, with no time window. Two campaigns whose texts differ
                             // only after character 250 therefore count as the same campaign.
-                            Kayit kayit = app.Db.Satir("SELECT * FROM `mesaj_kaydi` WHERE `mesaj_turu` = 'kampanya' AND `musteri_id` = ? AND `kampanya_adi` = ? ORDER BY `id` DESC LIMIT 1", m.Id, kampanyaAdi);
+                            Kayit kayit = app.Db.Satir("SELECT * FROM `mesaj_kaydi` WHERE `mesaj_turu` = 'kampanya' AND `musteri_id` = ? AND `kampanya_adi` = ? AND `durum` IN ('gonderildi','atlandi') ORDER BY `id` DESC LIMIT 1", m.Id, kampanyaAdi);
                             satirlar.Add(new object[]
                             {
                                 mo(m), "Son ziyaret " + Tr.TarihBicim(m["son_ziyaret_tarihi"]), Onizleme(iz), mr(kayit),

@@ -187,9 +187,10 @@ public static class SrRaporlar
             // The average is revenue per customer. It is 0 when the staff member served nobody.
             var ortalama = prim.MusteriSayisi > 0 ? ciro / prim.MusteriSayisi : 0m;
             var pid = personel.Id;
-            // The chart is keyed by first name. Two staff sharing a first name collapse into one
-            // bar, with the later one's revenue.
-            cirolar[Sr.IlkAd(personel.Metin("ad_soyad"))] = ciro;
+            // The chart is keyed by first name. A later staff member sharing a first name is keyed
+            // by the full name, so each keeps a bar.
+            var ilkAd = Sr.IlkAd(personel.Metin("ad_soyad"));
+            cirolar[cirolar.ContainsKey(ilkAd) ? personel.Metin("ad_soyad") : ilkAd] = ciro;
             satirlar.Add(new object[]
             {
                 SrArayuz.Baglanti(personel.Metin("ad_soyad"), () => Gezgin.Ac("personel", pid)),

@@ -298,6 +298,10 @@ public class IsTestleri2
         Assert.Equal(("earsiv_kesildi", "LVK2025000000121", "kapandi", 400m), (a.Metin("belge_durumu"), a.Metin("e_arsiv_no"), a.Metin("durum"), a.Ondalik("toplam")));
         Assert.Equal(1, app.Say("kasa_hareket", new Kosul { ["adisyon_id"] = aid }));
         Assert.Equal("e-Arşiv fatura numarasını yazın.", Ortam.HataMesaji(() => SrIslemler.EarsivKesildi(app, aid, " ")));
+        // A user without the right to write bills cannot overwrite the mark.
+        app.Oturum(app.KullaniciOlustur("Usta", "usta@salon.local", "sifre1", "personel"));
+        Assert.Equal("Adisyonlar için yazma yetkiniz yok.", Ortam.HataMesaji(() => SrIslemler.EarsivKesildi(app, aid, "X1")));
+        Assert.Equal("LVK2025000000121", app.Bul("adisyon", aid)!.Metin("e_arsiv_no"));
     }
 
     // ------------------------------------------------------------------ 16. role limits
