@@ -60,14 +60,14 @@ public sealed class DengeliIzgara : Panel
         // measured one, and then row heights fall back to the last measured value or 0.
         int s = EtkinSutun(boyut.Width);
         double cw = Math.Max(0, (boyut.Width - Aralik * (s - 1)) / s);
-        double inildi = 0;
+        double y = 0;
         int satir = 0;
         for (int i = 0; i < cocuklar.Count; i += s)
         {
             double h = satir < _satirlar.Count ? _satirlar[satir] : 0;
             for (int j = i; j < Math.Min(i + s, cocuklar.Count); j++)
-                cocuklar[j].Arrange(new Rect((j - i) * (cw + Aralik), inildi, cw, h));
-            inildi += h + Aralik;
+                cocuklar[j].Arrange(new Rect((j - i) * (cw + Aralik), y, cw, h));
+            y += h + Aralik;
             satir++;
         }
         return boyut;

@@ -69,19 +69,19 @@ namespace SalonRitim
                     {
                         // Reminders are tracked per appointment with no time window, so a sent
                         // reminder keeps showing its status and offers a resend.
-                        Kayit kayit = Mk(app, alan, null, r.Id);
+                        Kayit kayit = SonKayit(app, alan, null, r.Id);
                         Kayit m = Sr.Satir(app, "musteri", r["musteri_id"]);
-                        string iz = Sr.MesajMetni(app, alan, Sr.RandevuDegiskenleri(app, r));
+                        string mesaj = Sr.MesajMetni(app, alan, Sr.RandevuDegiskenleri(app, r));
                         long rid = r.Id;
                         UIElement bilgiHucresi = Ui.Dikey(4,
                             SrArayuz.Baglanti(Tr.TarihBicim(r["tarih"]) + " " + r.Metin("baslangic_saati"), () => Gezgin.Ac("randevu", rid)),
                             r.Metin("kapora_durumu") == "bekleniyor" ? Ui.Rozet("Kapora bekleniyor", "sari", true) : null);
                         satirlar.Add(new object[]
                         {
-                            mo(m, r.Metin("musteri_adi")),
+                            MusteriHucresi(m, r.Metin("musteri_adi")),
                             bilgiHucresi,
-                            Onizleme(iz),
-                            mr(kayit),
+                            Onizleme(mesaj),
+                            DurumRozeti(kayit),
                             m == null ? Ui.Ipucu("Müşteri kartı yok")
                                 : Wa(app, b, alan, new MesajHedefi(rid, null, null, null, false), kayit != null ? "Yeniden gönder" : "WhatsApp'ta aç")
                         });
@@ -93,7 +93,7 @@ namespace SalonRitim
                     bilgi = "Randevu onay mesajı bilgilendirme iletisidir; ticari ileti onayı gerekmez. Kaporası beklenen randevularda mesaj kapora ve IBAN bilgisini içerir.";
                     foreach (Kayit r in app.Listele("randevu", onayKosul, "tarih ASC, baslangic_saati ASC", 80))
                     {
-                        Kayit kayit = Mk(app, onayAlan, null, r.Id);
+                        Kayit kayit = SonKayit(app, onayAlan, null, r.Id);
                         // Confirmations already sent or skipped for this appointment are hidden
                         // from the queue altogether.
                         if (kayit != null)
@@ -101,17 +101,17 @@ namespace SalonRitim
                             continue;
                         }
                         Kayit m = Sr.Satir(app, "musteri", r["musteri_id"]);
-                        string iz = Sr.MesajMetni(app, onayAlan, Sr.RandevuDegiskenleri(app, r));
+                        string mesaj = Sr.MesajMetni(app, onayAlan, Sr.RandevuDegiskenleri(app, r));
                         long rid = r.Id;
                         UIElement bilgiHucresi = Ui.Dikey(4,
                             SrArayuz.Baglanti(Tr.TarihBicim(r["tarih"]) + " " + r.Metin("baslangic_saati"), () => Gezgin.Ac("randevu", rid)),
                             r.Metin("kapora_durumu") == "bekleniyor" ? Ui.Rozet("Kapora bekleniyor", "sari", true) : null);
                         satirlar.Add(new object[]
                         {
-                            mo(m, r.Metin("musteri_adi")),
+                            MusteriHucresi(m, r.Metin("musteri_adi")),
                             bilgiHucresi,
-                            Onizleme(iz),
-                            mr(kayit),
+                            Onizleme(mesaj),
+                            DurumRozeti(kayit),
                             m == null ? Ui.Ipucu("Müşteri kartı yok")
                                 : Wa(app, b, onayAlan, new MesajHedefi(rid, null, null, null, false), kayit != null ? "Yeniden gönder" : "WhatsApp'ta aç")
                         });
@@ -128,16 +128,16 @@ namespace SalonRitim
                             continue; /* halihazırda randevusu olanı rahatsız etme */
                         }
                         Kayit m = Sr.Satir(app, "musteri", mp["musteri_id"]);
-                        string iz = Sr.MesajMetni(app, "paket_seans", Sr.PaketDegiskenleri(app, mp));
+                        string mesaj = Sr.MesajMetni(app, "paket_seans", Sr.PaketDegiskenleri(app, mp));
                         // A package session message counts as done for 7 days after a send or skip
                         // to this customer. The customer is then listed again.
-                        Kayit kayit = Mk(app, "paket_seans", mp.Tam("musteri_id"), null, 7);
+                        Kayit kayit = SonKayit(app, "paket_seans", mp.Tam("musteri_id"), null, 7);
                         satirlar.Add(new object[]
                         {
-                            mo(m),
+                            MusteriHucresi(m),
                             PaketIsim(app, mp, "Seans zamanı " + Tr.TarihBicim(mp["sonraki_seans_tarihi"]) + " · kalan " + mp.Tam("kalan_seans")),
-                            Onizleme(iz),
-                            mr(kayit),
+                            Onizleme(mesaj),
+                            DurumRozeti(kayit),
                             kayit != null ? (UIElement)null
                                 : Wa(app, b, "paket_seans", new MesajHedefi(null, mp.Id, null, null, false))
                         });
@@ -158,18 +158,18 @@ namespace SalonRitim
                             continue;
                         }
                         Kayit m = Sr.Satir(app, "musteri", mp["musteri_id"]);
-                        string iz = Sr.MesajMetni(app, "paket_bitiyor", Sr.PaketDegiskenleri(app, mp));
+                        string mesaj = Sr.MesajMetni(app, "paket_bitiyor", Sr.PaketDegiskenleri(app, mp));
                         // The expiring-package message is suppressed for 14 days after the last
                         // send or skip.
-                        Kayit kayit = Mk(app, "paket_bitiyor", mp.Tam("musteri_id"), null, 14);
+                        Kayit kayit = SonKayit(app, "paket_bitiyor", mp.Tam("musteri_id"), null, 14);
                         satirlar.Add(new object[]
                         {
-                            mo(m),
+                            MusteriHucresi(m),
                             PaketIsim(app, mp, "Kalan " + mp.Tam("kalan_seans") + " · son kullanma " + Tr.TarihBicim(mp["son_kullanma_tarihi"])),
-                            Onizleme(iz),
-                            mr(kayit),
+                            Onizleme(mesaj),
+                            DurumRozeti(kayit),
                             kayit != null ? (UIElement)null
-                                : Wa(app, b, "paket_bitiyor", new MesajHedefi(null, mp.Id, null, null, false), "WhatsApp'ta aç", mn(m))
+                                : Wa(app, b, "paket_bitiyor", new MesajHedefi(null, mp.Id, null, null, false), "WhatsApp'ta aç", Gonderebilir(m))
                         });
                     }
                     break;
@@ -179,21 +179,21 @@ namespace SalonRitim
                     foreach (KayipMusteri k in Sr.KayipMusteriler(app, false).Take(100))
                     {
                         Kayit m = k.M;
-                        string iz = Sr.MesajMetni(app, "geri_kazanim", new Dictionary<string, string>
+                        string mesaj = Sr.MesajMetni(app, "geri_kazanim", new Dictionary<string, string>
                         {
                             { "ad", Sr.IlkAd(m.Metin("ad_soyad")) }, { "hizmet", k.Hizmet.Length > 0 ? k.Hizmet : "son" }, { "gun", k.Gecen.ToString(Inv) }
                         });
                         // This uses the default 30-day window, so a lost customer reappears a
                         // month after the last send or skip.
-                        Kayit kayit = Mk(app, "geri_kazanim", m.Id);
+                        Kayit kayit = SonKayit(app, "geri_kazanim", m.Id);
                         satirlar.Add(new object[]
                         {
-                            mo(m),
+                            MusteriHucresi(m),
                             SrArayuz.IkiSatir(k.Gecen + " gün önce · " + (k.Hizmet.Length > 0 ? k.Hizmet : "—") + " (tekrar " + k.Tekrar + " gün)", Tr.ParaBicim(m["toplam_harcama"]) + " · " + m.Tam("ziyaret_sayisi") + " ziyaret"),
-                            Onizleme(iz),
-                            mr(kayit),
+                            Onizleme(mesaj),
+                            DurumRozeti(kayit),
                             kayit != null ? (UIElement)null
-                                : Wa(app, b, "geri_kazanim", new MesajHedefi(null, null, m.Id, null, false), "WhatsApp'ta aç", mn(m))
+                                : Wa(app, b, "geri_kazanim", new MesajHedefi(null, null, m.Id, null, false), "WhatsApp'ta aç", Gonderebilir(m))
                         });
                     }
                     break;
@@ -201,15 +201,15 @@ namespace SalonRitim
                     bilgi = "Bugün doğum günü olan müşteriler. Doğum günü mesajı ticari iletidir; yalnız onay veren müşterilere gönderilir.";
                     foreach (Kayit m in Sr.DogumGunleri(app))
                     {
-                        string iz = Sr.MesajMetni(app, "dogum_gunu", new Dictionary<string, string> { { "ad", Sr.IlkAd(m.Metin("ad_soyad")) } });
+                        string mesaj = Sr.MesajMetni(app, "dogum_gunu", new Dictionary<string, string> { { "ad", Sr.IlkAd(m.Metin("ad_soyad")) } });
                         // A one-day window lets each yearly birthday be sent, while a second send
                         // on the same day is blocked.
-                        Kayit kayit = Mk(app, "dogum_gunu", m.Id, null, 1);
-                        string yil = m.Metin("dogum_tarihi");
+                        Kayit kayit = SonKayit(app, "dogum_gunu", m.Id, null, 1);
+                        string dogumTarihi = m.Metin("dogum_tarihi");
                         // Age is the current year minus the first four characters of the birth
                         // date, parsed as a year.
-                        int yas = Saat.Simdi.Year - (yil.Length >= 4 && int.TryParse(yil.Substring(0, 4), NumberStyles.Integer, Inv, out int yv) ? yv : 0);
-                        satirlar.Add(new object[] { mo(m), yas + " yaşında", Onizleme(iz), mr(kayit), kayit != null ? (UIElement)null : Wa(app, b, "dogum_gunu", new MesajHedefi(null, null, m.Id, null, false), "WhatsApp'ta aç", mn(m)) });
+                        int yas = Saat.Simdi.Year - (dogumTarihi.Length >= 4 && int.TryParse(dogumTarihi.Substring(0, 4), NumberStyles.Integer, Inv, out int yv) ? yv : 0);
+                        satirlar.Add(new object[] { MusteriHucresi(m), yas + " yaşında", Onizleme(mesaj), DurumRozeti(kayit), kayit != null ? (UIElement)null : Wa(app, b, "dogum_gunu", new MesajHedefi(null, null, m.Id, null, false), "WhatsApp'ta aç", Gonderebilir(m)) });
                     }
                     break;
                 case "kampanya":
@@ -242,18 +242,18 @@ namespace SalonRitim
                             // blacklisted customers. This check also requires WhatsApp among the
                             // customer's channels, so customers without it are neither listed nor
                             // counted.
-                            if (!mn(m))
+                            if (!Gonderebilir(m))
                             {
                                 continue;
                             }
-                            string iz = Sr.MesajMetni(app, "kampanya", new Dictionary<string, string> { { "ad", Sr.IlkAd(m.Metin("ad_soyad")) }, { "kampanya", kampanya } });
+                            string mesaj = Sr.MesajMetni(app, "kampanya", new Dictionary<string, string> { { "ad", Sr.IlkAd(m.Metin("ad_soyad")) }, { "kampanya", kampanya } });
                             // Campaign sends are matched on the campaign text shortened to 250
                             // characters, with no time window. Two campaigns whose texts differ
                             // only after character 250 therefore count as the same campaign.
                             Kayit kayit = app.Db.Satir("SELECT * FROM `mesaj_kaydi` WHERE `mesaj_turu` = 'kampanya' AND `musteri_id` = ? AND `kampanya_adi` = ? AND `durum` IN ('gonderildi','atlandi') ORDER BY `id` DESC LIMIT 1", m.Id, kampanyaAdi);
                             satirlar.Add(new object[]
                             {
-                                mo(m), "Son ziyaret " + Tr.TarihBicim(m["son_ziyaret_tarihi"]), Onizleme(iz), mr(kayit),
+                                MusteriHucresi(m), "Son ziyaret " + Tr.TarihBicim(m["son_ziyaret_tarihi"]), Onizleme(mesaj), DurumRozeti(kayit),
                                 kayit != null ? (UIElement)null : Wa(app, b, "kampanya", new MesajHedefi(null, null, m.Id, kampanya, false), "WhatsApp'ta aç")
                             });
                         }
@@ -269,7 +269,7 @@ namespace SalonRitim
                     sutunlar = new[] { new TabloSutunu("Müşteri", false, "1.5*", 0, false), new TabloSutunu("Kanallar", false, "1.5*", 0, true), new TabloSutunu("Onay tarihi", false, "Auto", 0, false), new TabloSutunu("KVKK rıza", false, "Auto", 0, false) };
                     foreach (Kayit m in iysListesi)
                     {
-                        satirlar.Add(new object[] { mo(m), app.Goster("musteri", "ileti_kanallari", m["ileti_kanallari"]), Tr.TarihSaatBicim(m["ileti_onay_tarihi"]), SrArayuz.EvetHayirRozeti(m["kvkk_acik_riza"]) });
+                        satirlar.Add(new object[] { MusteriHucresi(m), app.Goster("musteri", "ileti_kanallari", m["ileti_kanallari"]), Tr.TarihSaatBicim(m["ileti_onay_tarihi"]), SrArayuz.EvetHayirRozeti(m["kvkk_acik_riza"]) });
                     }
                     Button iys = Ui.Buton("İYS hazırlık listesi (CSV)", "ikincil", "indir", () => IysListesi(app, iysListesi));
                     iys.HorizontalAlignment = HorizontalAlignment.Left;
@@ -305,7 +305,7 @@ namespace SalonRitim
         }
 
         /// <summary>Son gönderim ya da atlama kaydı: randevuya göre; randevu yoksa müşterinin son <paramref name="gun"/> gündeki kaydı.</summary>
-        static Kayit Mk(Uygulama app, string tur, long? musteriId, long? randevuId = null, int gun = 30)
+        static Kayit SonKayit(Uygulama app, string tur, long? musteriId, long? randevuId = null, int gun = 30)
         {
             // When an appointment id is given, the lookup is per appointment, and both the
             // customer and the day window are ignored.
@@ -391,13 +391,13 @@ namespace SalonRitim
         }
 
         /// <summary>Gönderebilir: ticari ileti onayı + WhatsApp kanal onayı.</summary>
-        internal static bool mn(Kayit m)
+        internal static bool Gonderebilir(Kayit m)
         {
             // A missing customer card counts as no consent.
             return m != null && m.Bool("ticari_ileti_onay") && Sr.Liste(m["ileti_kanallari"]).Contains("whatsapp");
         }
 
-        internal static UIElement mo(Kayit m, string yedek = "")
+        internal static UIElement MusteriHucresi(Kayit m, string yedek = "")
         {
             if (m == null)
             {
@@ -411,7 +411,7 @@ namespace SalonRitim
         /// A null record means nothing has been sent or skipped yet, which shows as pending. Any
         /// status other than "atlandi" is shown as sent.
         /// </summary>
-        internal static UIElement mr(Kayit mk) => mk == null ? Ui.Rozet("Bekliyor", "sari", true)
+        internal static UIElement DurumRozeti(Kayit mk) => mk == null ? Ui.Rozet("Bekliyor", "sari", true)
             : Ui.Rozet((mk.Metin("durum") == "atlandi" ? "Atlandı" : "Gönderildi") + " " + Tr.TarihSaatBicim(mk["tarih_saat"]), mk.Metin("durum") == "atlandi" ? "gri" : "yesil", true);
     }
 }

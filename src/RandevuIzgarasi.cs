@@ -12,15 +12,15 @@ internal static class RandevuIzgarasi {
         var (acilis, kapanis) = Sr.SalonSaatleri(app);
         var kalemler = app.Db.Satirlar("SELECT rk.*, r.`durum`, r.`tur`, r.`musteri_id`, r.`musteri_adi`, r.`randevu_no`, r.`baslangic_saati` AS r_bas, r.`kapora_durumu`, r.`kapora_tutari`, r.`toplam_sure_dk`, r.`sira_no`, r.`hatirlatma_24s`, r.`hatirlatma_2s`, r.`kaynak` FROM `randevu_kalem` rk JOIN `randevu` r ON r.`id` = rk.`randevu_id` WHERE r.`tarih` = ? AND r.`durum` <> 'iptal' ORDER BY r.`baslangic_saati`, rk.`id`",
             c.Tarih);
-        var mesaKalemi = new Dictionary<long, int>();
+        var ilkKalemBas = new Dictionary<long, int>();
         // Earliest item start per appointment, used as the anchor for relative placement.
         // Appointments whose items all lack a start get no entry, and the next loop uses anchor 0
         // for them.
-        foreach (var p in kalemler) { var bas = Sr.Dk(p["baslangic"]); if (bas != null) { var ran = (long)p.Tam("randevu_id"); mesaKalemi[ran] = Math.Min(mesaKalemi.TryGetValue(ran, out var m) ? m : int.MaxValue, bas.Value); } }
+        foreach (var p in kalemler) { var bas = Sr.Dk(p["baslangic"]); if (bas != null) { var rid = p.Tam("randevu_id"); ilkKalemBas[rid] = Math.Min(ilkKalemBas.TryGetValue(rid, out var m) ? m : int.MaxValue, bas.Value); } }
         var bloklar = new List<(Kayit K, int BasDk, int BitDk)>();
         int gorAcilis = acilis, gorKapanis = kapanis;
         foreach (var k in kalemler) {
-            var ran = k.Tam("randevu_id"); var anchor = mesaKalemi.TryGetValue(ran, out var a) ? a : 0; var rBas = Sr.Dk(k["r_bas"]) ?? acilis;
+            var rid = k.Tam("randevu_id"); var anchor = ilkKalemBas.TryGetValue(rid, out var a) ? a : 0; var rBas = Sr.Dk(k["r_bas"]) ?? acilis;
             // Items are placed relative to the appointment's own start: the item's offset from the
             // earliest item start (anchor) is added to r_bas. Example: items at 600 and 645, r_bas
             // 615 → blocks at 615 and 660. An item with no start falls back to the anchor, so it
@@ -149,7 +149,7 @@ internal static class RandevuIzgarasi {
 
     private static Border Blok(RandevuTakvimiSayfasi.Baglam c, Kayit k, int bas, int bit) {
         var app = c.App; var d = k.Metin("durum"); var renk = Sr.RandevuRenk.TryGetValue(d, out var r) ? r : "gri";
-        var mus = SrArayuz.MusteriAdi(app, k); var hiz = Sr.Ad(app, "hizmet", k["hizmet_id"], "ad"); var rid = (long)k.Tam("randevu_id"); var kalemId = k.Id;
+        var mus = SrArayuz.MusteriAdi(app, k); var hiz = Sr.Ad(app, "hizmet", k["hizmet_id"], "ad"); var rid = k.Tam("randevu_id"); var kalemId = k.Id;
         var yigin = new StackPanel();
         yigin.Children.Add(SrArayuz.RenkliYazi(Sr.SaatYaz(bas) + " " + Tr.Kisalt(mus, 22), renk, 12, true));
         var ek = new List<string>();

@@ -250,13 +250,13 @@ public static class RandevuTakvimiSayfasi
                 Talep: talep.Deger,
                 MusteriPaketId: Cevir.Tam(paket?.SeciliDeger),
                 Not: not.Deger);
-            var secili = SrArayuz.Dene(app, () =>
+            var basarili = SrArayuz.Dene(app, () =>
             {
                 rid = SrIslemler.HizliRandevu(app, girdi);
             });
             // When the save throws or is rejected, the page stays as is so the entered values are
             // kept.
-            if (!secili) return;
+            if (!basarili) return;
             SrArayuz.Duyur("randevu", "musteri");
             var yeni = app.Bul("randevu", rid);
             // After saving, the calendar moves to the saved appointment's date, falling back to
@@ -267,8 +267,8 @@ public static class RandevuTakvimiSayfasi
         var bilgi = Ui.Ipucu("Süre, bitiş ve tutar hizmetlerden hesaplanır; çakışma, mesai, mola, izin ve kapalı gün denetlenir. Kapora kuralı otomatik uygulanır.");
         bilgi.VerticalAlignment = VerticalAlignment.Center;
         bilgi.TextWrapping = TextWrapping.Wrap;
-        var ayakYol = SrArayuz.Sutunlar(12, (kaydet, "Auto"), (bilgi, "*"));
-        var govde = Ui.Dikey(14, form, ayakYol);
+        var altSatir = SrArayuz.Sutunlar(12, (kaydet, "Auto"), (bilgi, "*"));
+        var govde = Ui.Dikey(14, form, altSatir);
         govde.Visibility = acik ? Visibility.Visible : Visibility.Collapsed;
 
         System.Windows.Controls.Button? ac = null;
@@ -358,7 +358,7 @@ public static class RandevuTakvimiSayfasi
             // from today. It returns at most 5 slots within 14 days.
             var bulunan = Sr.BosYerler(app, new[] { bulHizmet }, bulPersonel > 0 ? bulPersonel : null,
                 string.CompareOrdinal(Tr.Bugun(), c.Tarih) > 0 ? Tr.Bugun() : c.Tarih, adet: 5, gun: 14);
-            var satirlar = bulunan.Select(s => (object?[])new object?[]
+            var satirlar = bulunan.Select(s => new object?[]
             {
                 SrArayuz.IkiSatir(Tr.TarihBicim(s.Tarih) + " " + s.Saat, Sr.GunAdiBul(s.Tarih) + " · " + s.Personel, kalin: true),
                 SrArayuz.KucukButon("Randevu", "ikincil", "ekle", () =>

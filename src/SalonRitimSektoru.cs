@@ -217,7 +217,7 @@ namespace SalonRitim
             });
 
             // Bug\u00fcnden sonraki ilk onayl\u0131 randevu.
-            var gun = app.Listele("randevu", new Kosul
+            var randevu = app.Listele("randevu", new Kosul
             {
                 ["tarih >"] = Tr.Bugun(),
                 ["durum"] = "onayli",
@@ -225,8 +225,8 @@ namespace SalonRitim
             }, "tarih ASC, baslangic_saati ASC", 1).FirstOrDefault();
             // When no future confirmed appointment exists, this scenario is simply not produced
             // and the list continues.
-            if (gun != null) yield return new EkranSenaryosu("sayfa-randevu-takvimi-gun",
-                "s:randevu-takvimi", new { v = "randevu", id = gun.Id });
+            if (randevu != null) yield return new EkranSenaryosu("sayfa-randevu-takvimi-gun",
+                "s:randevu-takvimi", new { v = "randevu", id = randevu.Id });
             yield return new EkranSenaryosu("sayfa-sira-tv", "s:sira", new { tv = 1 });
             // Takes the most recently opened bill that is still open. With no open bill, the
             // checkout-with-bill scenario is skipped.

@@ -29,7 +29,6 @@ public static class SiraSayfasi
     public static object Ciz(Uygulama app, SayfaBaglami b)
     {
         bool personel = Sr.PersonelRolu(app);
-        var benim = Sr.BenimPersonellerim(app);
         bool kabul = app.Kimlik.RolIzinli("resepsiyon");
         string bugun = Tr.Bugun();
 
@@ -69,7 +68,7 @@ public static class SiraSayfasi
             // Staff users get no stylist choice, so SeciliDeger is null for them and Cevir.Tam
             // gets null. For everyone else, leaving it empty means "whoever is free first".
             var ustaSec = personel ? null : Ui.Secim("Usta", ustalar, null, "Fark etmez (en erken boşalan)");
-            var segment = "sr_sira_hizmet"; var kabulci = new WrapPanel();
+            var segment = "sr_sira_hizmet"; var hizmetDugmeleri = new WrapPanel();
             // Matches the first radio button, which starts checked. It stays 0 when the list is
             // empty, and that 0 is passed to SiraEkle.
             long seciliHizmet = hizmetler.FirstOrDefault()?.Id ?? 0;
@@ -82,11 +81,11 @@ public static class SiraSayfasi
                 // Captures hid as a copy, so each button sets its own service id rather than the
                 // last one in the loop.
                 rb.Checked += (s, e) => seciliHizmet = hid;
-                kabulci.Children.Add(rb);
+                hizmetDugmeleri.Children.Add(rb);
             }
             var hizmetBlok = hizmetler.Count > 0
                 ? (UIElement)new Border { CornerRadius = new CornerRadius(9), Padding = new Thickness(4, 4, 0, 0),
-                        Child = kabulci }
+                        Child = hizmetDugmeleri }
                     .Tap(bd => bd.SetResourceReference(Border.BackgroundProperty, "CardAltBrush"))
                 : Ui.Ipucu("Sıra ekranında seçilebilir hizmet yok (hizmet kartında işaretleyin).");
             var hizmetSecim = Ui.Dikey(5, Ui.Yazi("Hizmet", kalin: true, boyut: 12), hizmetBlok);
@@ -114,13 +113,13 @@ public static class SiraSayfasi
             // Şu an
             if (d.Islemde is { } o)
             {
-                var dugForm = Ui.Dikey(3, Ui.Ipucu("Şu an koltukta"), Ui.Yazi(o.Ad, false, 15, true, true),
+                var koltukIcerigi = Ui.Dikey(3, Ui.Ipucu("Şu an koltukta"), Ui.Yazi(o.Ad, false, 15, true, true),
                     Ui.Yazi(o.Hizmet + " · " + o.Kalan + " dk kaldı (≈ " + Sr.SaatYaz(o.Bitis) + ")", true, 12, false, true));
                 var rid = o.R.Id;
                 var bitBtn = SrArayuz.KucukButon("Bitir · kasaya gönder", "basari", "tik", () => Isle(() => SrIslemler.SiraBitir(app, rid), "randevu", "adisyon"));
                 bitBtn.HorizontalAlignment = HorizontalAlignment.Left; bitBtn.Margin = new Thickness(0, 6, 0, 0);
-                dugForm.Children.Add(bitBtn);
-                kart.Children.Add(SrArayuz.RenkliKutu("turuncu", dugForm, new Thickness(12, 9, 12, 9), 10));
+                koltukIcerigi.Children.Add(bitBtn);
+                kart.Children.Add(SrArayuz.RenkliKutu("turuncu", koltukIcerigi, new Thickness(12, 9, 12, 9), 10));
             }
             else kart.Children.Add(SrArayuz.RenkliKutu("yesil", Ui.Dikey(2, Ui.Ipucu("Şu an"), Ui.Yazi("Usta boş", kalin: true, boyut: 15)), new Thickness(12, 9, 12, 9), 10));
             // Bekleyenler
@@ -144,17 +143,17 @@ public static class SiraSayfasi
                 if (kisi.Siradan)
                     butonlar.Add(SrArayuz.KucukButon("Gitti", "hayalet", "kapat", () =>
                     { if (Ileti.Sor("Müşteri sıradan çıkarılsın mı?", "Sıra", "Evet", "Hayır")) Isle(() => SrIslemler.SiraGitti(app, rid)); }));
-                UIElement sira1 = kisi.Siradan
+                UIElement siraHucresi = kisi.Siradan
                     ? SrArayuz.Kalin(r.Tam("sira_no").ToString(SrArayuz.Inv), "ana").Tap(t => t.FontSize = 17)
                     : Ui.Rozet(r.Metin("baslangic_saati"), "mavi", true).Tap(r2 => { r2.HorizontalAlignment = HorizontalAlignment.Left; r2.ToolTip = "Randevu " + r.Metin("baslangic_saati"); });
-                if (!kisi.Siradan) sira1 = Ui.Dikey(2, sira1, Ui.Yazi("randevu", ikincil: true, boyut: 10.5));
-                var ustam = new StackPanel { HorizontalAlignment = HorizontalAlignment.Right };
-                var ustt = SrArayuz.Kalin(Sr.SaatYaz(kisi.Tahmini));
-                ustt.HorizontalAlignment = HorizontalAlignment.Right;
-                ustam.Children.Add(ustt);
-                var altt = Ui.Yazi(kisi.Bekleme + " dk", ikincil: true, boyut: 11.5); altt.HorizontalAlignment = HorizontalAlignment.Right;
-                ustam.Children.Add(altt);
-                sira.Add(new object[] { sira1, SrArayuz.IkiSatir(kisi.Ad, kisi.Hizmet + (kisi.Siradan ? " · geldi " + r.Metin("gelis_saati") : ""), false, () => Gezgin.Ac("randevu", rid)), ustam, SrArayuz.Dugmeler(butonlar) });
+                if (!kisi.Siradan) siraHucresi = Ui.Dikey(2, siraHucresi, Ui.Yazi("randevu", ikincil: true, boyut: 10.5));
+                var tahminHucresi = new StackPanel { HorizontalAlignment = HorizontalAlignment.Right };
+                var tahminYazi = SrArayuz.Kalin(Sr.SaatYaz(kisi.Tahmini));
+                tahminYazi.HorizontalAlignment = HorizontalAlignment.Right;
+                tahminHucresi.Children.Add(tahminYazi);
+                var beklemeYazi = Ui.Yazi(kisi.Bekleme + " dk", ikincil: true, boyut: 11.5); beklemeYazi.HorizontalAlignment = HorizontalAlignment.Right;
+                tahminHucresi.Children.Add(beklemeYazi);
+                sira.Add(new object[] { siraHucresi, SrArayuz.IkiSatir(kisi.Ad, kisi.Hizmet + (kisi.Siradan ? " · geldi " + r.Metin("gelis_saati") : ""), false, () => Gezgin.Ac("randevu", rid)), tahminHucresi, SrArayuz.Dugmeler(butonlar) });
             }
             kart.Children.Add(Ui.Tablo(new[] { new TabloSutunu("Sıra", false, "Auto"), new TabloSutunu("Müşteri", false, "*"), new TabloSutunu("Tahmini", true, "Auto"), new TabloSutunu("", false, "1.1*", 96) },
                 sira, bos: "Sırada bekleyen yok."));

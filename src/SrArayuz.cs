@@ -7,7 +7,6 @@ using System.Windows.Input;
 using CY.Arayuz;
 using CY.Veri;
 using SR = System.Windows.Documents;
-using T = System.Windows.TextAlignment;
 
 namespace SalonRitim;
 
@@ -235,10 +234,8 @@ public static class SrArayuz
             var rb = new RadioButton { Content = etiket, GroupName = grup, IsChecked = anahtar == secili,
                 Margin = new Thickness(0, 0, 2, 0) };
             rb.SetResourceReference(FrameworkElement.StyleProperty, "SegmentToggle");
-            string a = anahtar;
-            // Checking the tab that is already selected does not call the callback. The captured
-            // key stays fixed for each button.
-            rb.Checked += (_, _) => { if (a != secili) sec(a); };
+            // Checking the tab that is already selected does not call the callback.
+            rb.Checked += (_, _) => { if (anahtar != secili) sec(anahtar); };
             satir.Children.Add(rb);
         }
         var cerceve = new Border { CornerRadius = new CornerRadius(9), Padding = new Thickness(3),

@@ -74,22 +74,21 @@ namespace SalonRitim
                 throw new Hata("Yalnız başlamamış randevular taşınabilir.");
 
             // Taşınan kalemin randevu başlangıcına göre sapması korunur; randevu başlangıcı buna göre kaydırılır.
-            var kalemCiftler = app.Kalemler("randevu", r.Id);
-            int eskiBaslangic = (kalemCiftler.Count > 0 ? Sr.Dk(kalemCiftler[0]["baslangic"]) : null)
+            var kalemler = app.Kalemler("randevu", r.Id);
+            int eskiBaslangic = (kalemler.Count > 0 ? Sr.Dk(kalemler[0]["baslangic"]) : null)
                                  ?? Sr.Dk(r["baslangic_saati"]) ?? 0;
             int oncekiBaslangic                = Sr.Dk(k["baslangic"]) ?? eskiBaslangic;
             int offset                          = oncekiBaslangic - eskiBaslangic;          // kalemlerin aralarındaki sapma
-            int yeniTempoStart                 = (Sr.Dk(saat) ?? 0) - offset;                // randevu baslangicina gore
+            int yeniBaslangic                 = (Sr.Dk(saat) ?? 0) - offset;                // randevu baslangicina gore
 
-            if (yeniTempoStart < 0) throw new Hata("Bu saate taşınamaz.");
+            if (yeniBaslangic < 0) throw new Hata("Bu saate taşınamaz.");
 
-            var ciftler                       = kalemCiftler;
-            foreach (var c in ciftler)
+            foreach (var c in kalemler)
                 if (c.Id == k.Id && personelId > 0) c["personel_id"] = personelId;
 
             app.Kaydet("randevu", new Kayit { ["tarih"] = Alan.TarihCoz(tarih) ?? r.Metin("tarih"),
-                ["baslangic_saati"] = Sr.SaatYaz(yeniTempoStart) }, r.Id, ciftler);
-            var sonuc = r.Metin("randevu_no") + " " + Sr.SaatYaz(yeniTempoStart) + " saatine taşındı.";
+                ["baslangic_saati"] = Sr.SaatYaz(yeniBaslangic) }, r.Id, kalemler);
+            var sonuc = r.Metin("randevu_no") + " " + Sr.SaatYaz(yeniBaslangic) + " saatine taşındı.";
             app.Bildir("basari", sonuc);
             return sonuc;
         }

@@ -23,7 +23,7 @@ public static class SrPano
         {
             // A non-null value means the staff member is unavailable for the whole day; its text
             // replaces the occupancy bar in that row.
-            string? tamDolu = Sr.PersonelGunDurumu(app, per, bugun);
+            string? gunDurumu = Sr.PersonelGunDurumu(app, per, bugun);
             var d = Sr.Doluluk(app, per, bugun, bugun, true);
             // The count is of distinct appointments, because one appointment can have several line
             // items for the same staff member and would otherwise be counted more than once.
@@ -38,8 +38,8 @@ public static class SrPano
             {
                 SrArayuz.IkiSatir(per.Metin("ad_soyad"), app.Goster("personel", "unvan", per["unvan"]),
                     false, () => Gezgin.Ac("personel", pid)),
-                tamDolu == null ? SrArayuz.CubukYuzde(d.Yuzde, null, null, 90)
-                                : Ui.Yazi(Sr.IlkBuyuk(tamDolu), true, 12, false, true),
+                gunDurumu == null ? SrArayuz.CubukYuzde(d.Yuzde, null, null, 90)
+                                : Ui.Yazi(Sr.IlkBuyuk(gunDurumu), true, 12, false, true),
                 sayi.ToString(SrArayuz.Inv),
             });
         }
@@ -63,17 +63,17 @@ public static class SrPano
             long rid = r.Id;
             // Each item reads "service · staff first name", and all items of the appointment are
             // joined with commas.
-            string ac = string.Join(", ", kalemler.Select(k => $"{Sr.Ad(app, "hizmet", k["hizmet_id"], "ad")} · {Sr.IlkAd(Sr.Ad(app, "personel", k["personel_id"], "ad_soyad"))}"));
+            string hizmetMetni = string.Join(", ", kalemler.Select(k => $"{Sr.Ad(app, "hizmet", k["hizmet_id"], "ad")} · {Sr.IlkAd(Sr.Ad(app, "personel", k["personel_id"], "ad_soyad"))}"));
             sonraki.Add(new object[]
             {
                 SrArayuz.Kalin(r.Metin("baslangic_saati")),
-                SrArayuz.IkiSatir(SrArayuz.MusteriAdi(app, r), ac,
+                SrArayuz.IkiSatir(SrArayuz.MusteriAdi(app, r), hizmetMetni,
                     false, () => Gezgin.Ac("randevu", rid)),
                 SrArayuz.SecimRozeti(app, "randevu", "durum", r["durum"]),
             });
         }
 
-        var odTablo = Ui.Dikey(8,
+        var dolulukBolumu = Ui.Dikey(8,
             SrArayuz.KucukBaslik("Personel doluluğu (planlı)"),
             Ui.Tablo(
                 new[]
@@ -90,7 +90,7 @@ public static class SrPano
                           Sr.RandevuRenk.TryGetValue(s.Metin("durum"), out var r) ? r : "gri"))
             .ToList();
 
-        var sagSes = Ui.Dikey(8,
+        var randevuBolumu = Ui.Dikey(8,
             SrArayuz.KucukBaslik("Sıradaki randevular"),
             Ui.Tablo(
                 new[]
@@ -103,12 +103,12 @@ public static class SrPano
         // The status badges are added only when today has at least one appointment, so an empty
         // day shows no badge row.
         if (durumOzeti.Count > 0)
-            sagSes.Children.Add(SrArayuz.Rozetler(durumOzeti));
-        sagSes.Children.Add(SrArayuz.Dugmeler(
+            randevuBolumu.Children.Add(SrArayuz.Rozetler(durumOzeti));
+        randevuBolumu.Children.Add(SrArayuz.Dugmeler(
             SrArayuz.KucukButon("Randevu takvimi", "ikincil", "takvim", () => Gezgin.Sayfa("randevu-takvimi")),
             SrArayuz.KucukButon("Sıra ekranı", "hayalet", "saat", () => Gezgin.Sayfa("sira"))));
 
-        return Ui.Kolonlar(20, (odTablo, 1.0), (sagSes, 1.0));
+        return Ui.Kolonlar(20, (dolulukBolumu, 1.0), (randevuBolumu, 1.0));
     }
 
     // ---------------------------------------------------------------- Personel (kendi özeti)
@@ -161,7 +161,7 @@ public static class SrPano
         };
 
         var yigin = Ui.Dikey(2);
-        foreach (var (baslik, sayi, goster, simge) in kalemler)
+        foreach (var (baslik, sayi, neden, simge) in kalemler)
         {
             // Satır gerçekten tıklanabilir — sol gezinme çubuğunda olmayan hatırlatma merkezi de açılır
             var satir = new Grid { Margin = new Thickness(0, 1, 0, 1), Background = System.Windows.Media.Brushes.Transparent, Cursor = System.Windows.Input.Cursors.Hand };
@@ -181,8 +181,6 @@ public static class SrPano
             sayiYazisi.Margin = new Thickness(10, 0, 4, 0);
             Grid.SetColumn(sayiYazisi, 2);
             satir.Children.Add(sayiYazisi);
-            // The target is copied into a local so each row's handler keeps its own value.
-            string? neden = goster;
             satir.ToolTip = neden == null ? "Kaporası beklenen randevular" : "Hatırlatma merkezinde aç";
             satir.MouseLeftButtonUp += (_, _) =>
             {
