@@ -35,10 +35,10 @@ namespace SalonRitim {
         foreach (var (kategori, tutar) in ozet.Yon(yon)) dokum.Add(new object[] { Ui.Rozet(yon == "giris" ? "Giriş" : "Çıkış", yon == "giris" ? "yesil" : "kirmizi"), Sr.KasaKategoriAdi(kategori), Tr.ParaBicim(tutar) });
       var dokumKart = Ui.Kart(Ui.Tablo(new[] { new TabloSutunu("Yön"), new TabloSutunu("Kategori", false, "*"), new TabloSutunu("Tutar", true) }, dokum, bosMetni: "Bugün kasa hareketi yok."), "Kategori dökümü");
       // Gün sonu kaydı ve kapatma formu.
-      var formSol = Ui.Dikey(12);
+      var gunSonuFormu = Ui.Dikey(12);
       if (gunSonu != null) {
         long gid = gunSonu.Id;
-        formSol.Children.Add(Ui.Yatay(8, Ui.Yazi("Bugünün gün sonu kaydı:", false, 13, false, false),
+        gunSonuFormu.Children.Add(Ui.Yatay(8, Ui.Yazi("Bugünün gün sonu kaydı:", false, 13, false, false),
           SrArayuz.SecimRozeti(app, "gun_sonu", "durum", gunSonu["durum"]),
           SrArayuz.KucukButon("Kaydı aç", "hayalet", "goz", () => Gezgin.Ac("gun_sonu", gid)), SrArayuz.KucukButon("Yazdır", "hayalet", "yazdir", () => Gezgin.Yazdir("gun_sonu", gid, "gun-sonu-raporu"))));
       }
@@ -46,7 +46,7 @@ namespace SalonRitim {
       // locks the form for everyone except managers.
       bool kapali = gunSonu != null && (gunSonu.Metin("durum") is "kapandi" or "onaylandi");
       if (kapali && !app.Kimlik.Yonetici) {
-        formSol.Children.Add(Ui.Uyari("Bugünün kasası kapatıldı. Değişiklik için yöneticiye başvurun.", "bilgi"));
+        gunSonuFormu.Children.Add(Ui.Uyari("Bugünün kasası kapatıldı. Değişiklik için yöneticiye başvurun.", "bilgi"));
       } else {
         // Açılış nakdi yalnız bugün için gün sonu kaydı henüz yokken girilir.
         var acilisGirdi = gunSonu == null ? Ui.Para("Açılış nakdi", acilis, false) : null;
@@ -70,15 +70,15 @@ namespace SalonRitim {
           // tab, showing the new record state.
           SrArayuz.Duyur("gun_sonu"); b.Parametreler.Clear(); b.Parametreler["sekme"] = "gunsonu"; b.Yenile(); });
         kapatBtn.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-        formSol.Children.Add(Ui.Form(alanlar.ToArray()));
-        formSol.Children.Add(kapatBtn);
+        gunSonuFormu.Children.Add(Ui.Form(alanlar.ToArray()));
+        gunSonuFormu.Children.Add(kapatBtn);
       }
       var panel = Ui.Dikey(16, sekmeler);
       // Bugün için hâlâ açık adisyon varsa kasa rakamları eksik çıkar; uyarı gösterilir.
       int acikAdisyon = app.Say("adisyon", new Kosul { ["durum"] = "acik", ["tarih_saat >="] = tarih });
       if (acikAdisyon > 0) panel.Children.Add(Ui.Uyari("Bugün açık kalan " + acikAdisyon + " adisyon var; günü kapatmadan önce tahsil edin ya da silin.", "uyari"));
       panel.Children.Add(ozetKartlari);
-      panel.Children.Add(Ui.Kolonlar(18, (dokumKart, 1), (Ui.Kart(formSol, "Gün sonu sayımı"), 1)));
+      panel.Children.Add(Ui.Kolonlar(18, (dokumKart, 1), (Ui.Kart(gunSonuFormu, "Gün sonu sayımı"), 1)));
       return new SayfaIcerigi(panel) {
         Aksiyonlar = { Ui.Buton("Gider gir", "ikincil", "cuzdan", () => { if (Gezgin.YeniKayit("kasa_hareket", new { kategori = "diger_gider" }) != null) b.Yenile(); }),
           Ui.Buton("Günlük kasa raporu", "hayalet", "grafik", () => Gezgin.Rapor("gunluk-kasa")) }};

@@ -12,7 +12,7 @@ public sealed record GunSonuGirdisi(decimal? SayilanNakit, decimal? BankayaYatan
 
 public static class KasaIslemleri
 {
-    private static void AcikMi(Kayit? adisyon)
+    private static void AcikOlmali(Kayit? adisyon)
     {
         // A null bill passes, since callers use it for "no bill yet"; closed or cancelled bills
         // are refused.
@@ -63,7 +63,7 @@ public static class KasaIslemleri
             // updating a missing record.
             aid = 0;
         }
-        AcikMi(adisyon);
+        AcikOlmali(adisyon);
         var rows = adisyon != null ? app.Kalemler("adisyon", aid) : new List<Kayit>();
         // An existing bill gets an empty header so only its lines change; a missing bill starts a
         // fresh open header with the selected customer.
@@ -103,7 +103,7 @@ public static class KasaIslemleri
 
     public static long Satir(Uygulama app, long aid, long kalemId, KasaSatirGirdisi g)
     {
-        AcikMi(app.Bul("adisyon", aid) ?? throw new Hata("Adisyon bulunamadı."));
+        AcikOlmali(app.Bul("adisyon", aid) ?? throw new Hata("Adisyon bulunamadı."));
         var rows = app.Kalemler("adisyon", aid);
         foreach (var r in rows.Where(r => r.Id == kalemId))
         {
@@ -127,7 +127,7 @@ public static class KasaIslemleri
 
     public static long SatirSil(Uygulama app, long aid, long kalemId)
     {
-        AcikMi(app.Bul("adisyon", aid) ?? throw new Hata("Adisyon bulunamadı."));
+        AcikOlmali(app.Bul("adisyon", aid) ?? throw new Hata("Adisyon bulunamadı."));
         // Removing the last line deletes the whole bill and returns 0, so callers must drop their
         // bill id.
         var rows = app.Kalemler("adisyon", aid).Where(r => r.Id != kalemId).ToList();
@@ -142,7 +142,7 @@ public static class KasaIslemleri
 
     public static long Musteri(Uygulama app, long aid, long musteriId)
     {
-        AcikMi(app.Bul("adisyon", aid) ?? throw new Hata("Adisyon bulunamadı."));
+        AcikOlmali(app.Bul("adisyon", aid) ?? throw new Hata("Adisyon bulunamadı."));
         aid = Kaydet(app, aid, new() { ["musteri_id"] = musteriId > 0 ? musteriId : null }, null);
         app.Bildir("basari", "Müşteri güncellendi.");
         return aid;
@@ -151,12 +151,12 @@ public static class KasaIslemleri
     public static long Kapat(Uygulama app, long aid, KasaOdemeGirdisi g)
     {
         var adisyon = aid > 0 ? app.Bul("adisyon", aid) : null;
-        AcikMi(adisyon);
+        AcikOlmali(adisyon);
         if (adisyon == null)
         {
             throw new Hata("Önce adisyona satır ekleyin.");
         }
-        var up = new Kayit
+        var ust = new Kayit
         {
             ["genel_indirim"] = g.GenelIndirim,
             ["nakit"] = g.Nakit,
@@ -180,16 +180,16 @@ public static class KasaIslemleri
             // that discount; the full-amount payment is then toplam minus deposit offset, clamped
             // at zero. Example: 500 total, 120 offset gives 380.
             var odenecek = Math.Max(0m, Sr.Yuvarla(a.Ondalik("toplam") - a.Ondalik("kapora_mahsup"), 2));
-            up["nakit"] = 0m;
-            up["kart"] = 0m;
-            up["havale"] = 0m;
-            up["acik_hesap"] = 0m;
-            up[g.Hepsi] = odenecek;
+            ust["nakit"] = 0m;
+            ust["kart"] = 0m;
+            ust["havale"] = 0m;
+            ust["acik_hesap"] = 0m;
+            ust[g.Hepsi] = odenecek;
         }
         // The status is set last, after any recomputed amounts, so the closing save carries the
         // final payment split.
-        up["durum"] = "kapandi";
-        aid = Kaydet(app, aid, up, null);
+        ust["durum"] = "kapandi";
+        aid = Kaydet(app, aid, ust, null);
         app.Bildir("basari", "Adisyon kapandı; tahsilat kasaya, ürünler stoktan, seanslar paketten düşüldü.");
         return aid;
     }

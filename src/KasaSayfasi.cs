@@ -176,11 +176,11 @@ public static class KasaSayfasi
             }
             // The id is checked again after the operation, because a delete or cancel may have
             // removed the adisyon; a missing record falls back to 0, which opens a new blank bill.
-            var secLong = Aid > 0 && App.Bul("adisyon", Aid) != null ? Aid : 0L;
+            var gecerliAid = Aid > 0 && App.Bul("adisyon", Aid) != null ? Aid : 0L;
             // When an adisyon is selected the customer parameter is sent as 0, because the
             // adisyon's own musteri_id wins; the selected customer only matters for a bill not yet
             // opened.
-            Git(("adisyon", secLong), ("p", SecPersonel), ("musteri", secLong > 0 ? 0L : SecMusteri));
+            Git(("adisyon", gecerliAid), ("p", SecPersonel), ("musteri", gecerliAid > 0 ? 0L : SecMusteri));
         }
     }
 
@@ -416,11 +416,10 @@ public static class KasaSayfasi
                 pay.ToolTip = "Yardımcı payı %";
                 uygulayan.Margin = new Thickness(0, 6, 0, 0);
                 kalemYigin.Children.Add(uygulayan);
-                var paylarEkran = SrArayuz.Sutunlar(6, (destekci, "*"), (pay, "Auto"));
-                paylarEkran.Margin = new Thickness(0, 4, 0, 0);
-                kalemYigin.Children.Add(paylarEkran);
+                var yardimciSatiri = SrArayuz.Sutunlar(6, (destekci, "*"), (pay, "Auto"));
+                yardimciSatiri.Margin = new Thickness(0, 4, 0, 0);
+                kalemYigin.Children.Add(yardimciSatiri);
 
-                var kalemKarti = kalemYigin;
                 var miktar = Ui.Sayi(null, s.Ondalik("miktar"), ondalik: 2);
                 miktar.Width = 64;
                 miktar.VerticalAlignment = VerticalAlignment.Top;
@@ -462,7 +461,7 @@ public static class KasaSayfasi
                 };
                 tutarAlani.Children.Add(tutar);
                 tutarAlani.Children.Add(araclar);
-                satirlar.Add([kalemKarti, miktar, birimAlani, indirim, tutarAlani]);
+                satirlar.Add([kalemYigin, miktar, birimAlani, indirim, tutarAlani]);
             }
         }
 
@@ -614,8 +613,7 @@ public static class KasaSayfasi
             () => d.Calistir(() => KasaIslemleri.Ekle(d.App, d.Aid, d.SecMusteri, d.SecPersonel,
                 tur, Cevir.Tam(secim.SeciliDeger))));
         ekle.Margin = new Thickness(8, 0, 0, 0);
-        var yigin = Ui.Yatay(0, secim, ekle);
-        return yigin;
+        return Ui.Yatay(0, secim, ekle);
     }
 
     // ------------------------------------------------------------------

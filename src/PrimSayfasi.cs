@@ -50,7 +50,7 @@ public static class PrimSayfasi
 
         var satirlar = new List<object[]>();
         decimal toplamPrim = 0, toplamOdenecek = 0;
-        UIElement? o = null;
+        UIElement? dokumKarti = null;
 
         foreach (var p in app.Listele("personel",
             new Kosul { ["aktif"] = 1, ["unvan !="] = "resepsiyon" }, "ad_soyad ASC").ToList())
@@ -127,7 +127,7 @@ public static class PrimSayfasi
                         SrArayuz.Kalin(Tr.ParaBicim(k.Prim))
                     };
                 }).ToList();
-                o = Ui.Kart(Ui.Tablo(new TabloSutunu[] {
+                dokumKarti = Ui.Kart(Ui.Tablo(new TabloSutunu[] {
                     new("Tarih"), new("Adisyon"), new("Satır", false, "3*"), new("Rol", false, "1.5*"),
                     new("KDV hariç", true), new("Prim", true) }, dokum, bosMesaji: "Bu dönemde prim doğuran satış yok."),
                     p.Metin("ad_soyad") + " — satır dökümü");
@@ -178,7 +178,7 @@ public static class PrimSayfasi
         var kart = Ui.Kart(icerik, Tr.TarihBicim(bas) + " – " + Tr.TarihBicim(bit) + " dönemi");
 
         return new SayfaIcerigi(
-            Ui.Dikey(16, Ui.Kart(ust), not, kart, o))
+            Ui.Dikey(16, Ui.Kart(ust), not, kart, dokumKarti))
         {
             Aksiyonlar = { Ui.Buton("Hakedişler", "hayalet", "liste",
                 () => Gezgin.Liste("prim_hakedis")) }

@@ -38,7 +38,7 @@ public static class SrBelgeler
         // Keyed by package id, so several lines that touch the same customer package give a single
         // note. A later line overwrites the text but keeps the key's first position, so notes
         // follow the order in which each package first appears on the bill.
-        var paketKalem = new OrderedDictionary<long, string>();
+        var paketNotlari = new OrderedDictionary<long, string>();
         foreach (var k in app.Kalemler("adisyon", a.Id))
         {
             var turu = k.Metin("kalem_turu");
@@ -64,7 +64,7 @@ public static class SrBelgeler
                 var mp = Sr.Satir(app, "musteri_paket", k["musteri_paket_id"]);
                 if (mp is not null)
                 {
-                    paketKalem[mp.Id] = Sr.Ad(app, "paket_tanim", mp["paket_tanim_id"], "ad")
+                    paketNotlari[mp.Id] = Sr.Ad(app, "paket_tanim", mp["paket_tanim_id"], "ad")
                         + ": kalan " + mp.Tam("kalan_seans") + " / " + mp.Tam("toplam_seans") + " seans"
                         + (mp.Bos("son_kullanma_tarihi") ? string.Empty : " · son kullanma " + Tr.TarihBicim(mp["son_kullanma_tarihi"]))
                         + (mp.Ondalik("kalan_borc") > 0 ? " · kalan borç " + Tr.ParaBicim(mp["kalan_borc"], "₺") : string.Empty);
@@ -102,8 +102,8 @@ public static class SrBelgeler
             b.Bolum("Ödeme");
             b.TanimTablosu(odemeler, 1);
         }
-        if (paketKalem.Count > 0)
-            b.Not(string.Join("\n", paketKalem.Values));
+        if (paketNotlari.Count > 0)
+            b.Not(string.Join("\n", paketNotlari.Values));
 
         b.Paragraf("**BİLGİ FİŞİDİR — MALİ DEĞERİ YOKTUR.**\nYasal belge ÖKC fişi ya da e-Arşiv faturadır.\nBizi tercih ettiğiniz için teşekkür ederiz.",
             Hiza.Merkez, true);
@@ -168,7 +168,7 @@ public static class SrBelgeler
         var paket = Sr.Satir(app, "paket_tanim", p["paket_tanim_id"]);
         var hizmet = paket is null ? null : Sr.Satir(app, "hizmet", paket["hizmet_id"]);
 
-        var adiFirma = app.Ayar("firma_adi") ?? string.Empty;
+        var firmaAdi = app.Ayar("firma_adi") ?? string.Empty;
         // Installments are every cash movement linked to this package, oldest first. An empty
         // result leaves out the whole installment section.
         var odemeler = app.Listele("kasa_hareket",
@@ -184,7 +184,7 @@ public static class SrBelgeler
 
         b.Kutular([
             new KutuIcerigi("Hizmet veren", [
-                "**" + adiFirma + "**",
+                "**" + firmaAdi + "**",
                 app.Ayar("firma_adres") ?? string.Empty,
                 vergi]),
             new KutuIcerigi("Müşteri", [
@@ -225,21 +225,21 @@ public static class SrBelgeler
         b.Not("İki nüsha düzenlenmiş, bir nüshası müşteriye verilmiştir. Tarih: " + Tr.TarihBicim(p["satis_tarihi"]));
         // With no company name set, the second signature is labelled "Hizmet veren". It names the
         // staff member who sold the package.
-        b.Imzalar(new Imza("Müşteri", musteri?.Metin("ad_soyad")), new Imza(adiFirma.Length > 0 ? adiFirma : "Hizmet veren", Sr.Ad(app, "personel", p["satan_personel_id"], "ad_soyad"), "İmza / kaşe"));
+        b.Imzalar(new Imza("Müşteri", musteri?.Metin("ad_soyad")), new Imza(firmaAdi.Length > 0 ? firmaAdi : "Hizmet veren", Sr.Ad(app, "personel", p["satan_personel_id"], "ad_soyad"), "İmza / kaşe"));
     }
 
     /// <summary><b>Seans kartı</b> — yapılan seanslar listelenir; kalan seanslar için boş satırlar uygulama anında elle doldurulur.</summary>
     public static void SeansKarti(BelgeYazici b, Kayit p, Uygulama app)
     {
         var musteri = Sr.Satir(app, "musteri", p["musteri_id"]);
-        var doneler = app.Listele("paket_seans", new Kosul { ["musteri_paket_id"] = p.Id }, "seans_no ASC");
-        var satirlar = doneler.Select(s => Satir(s.Tam("seans_no").ToString(Inv), Tr.TarihBicim(s["tarih"]),
+        var seanslar = app.Listele("paket_seans", new Kosul { ["musteri_paket_id"] = p.Id }, "seans_no ASC");
+        var satirlar = seanslar.Select(s => Satir(s.Tam("seans_no").ToString(Inv), Tr.TarihBicim(s["tarih"]),
             app.Goster("paket_seans", "bolge", s["bolge"]), Tr.SayiBicim(s["atis_sayisi"], 0), Tr.SayiKisa(s["enerji_joule"], 1),
             Sr.Ad(app, "cihaz", s["cihaz_id"], "ad"), Sr.Ad(app, "personel", s["personel_id"], "ad_soyad"), ImzaYeri)).ToList();
         // Blank rows carry the numbering on from the count of recorded sessions up to
         // toplam_seans. When the recorded count already reaches or passes the total, no blank row
         // is added. The numbering only matches when seans_no runs without gaps from 1.
-        for (var bos = doneler.Count + 1; bos <= p.Tam("toplam_seans"); bos++)
+        for (var bos = seanslar.Count + 1; bos <= p.Tam("toplam_seans"); bos++)
         {
             // Date dots and the signature space are meant to be filled in by hand at each session.
             satirlar.Add(Satir(bos.ToString(Inv), "....../....../.........", "", "", "", "", "", ImzaYeri));
@@ -263,7 +263,7 @@ public static class SrBelgeler
     /// </summary>
     public static void KvkkOnam(BelgeYazici b, Kayit m, Uygulama app)
     {
-        var adiFirma = app.Ayar("firma_adi") ?? string.Empty;
+        var firmaAdi = app.Ayar("firma_adi") ?? string.Empty;
         var kanallar = Sr.Liste(m["ileti_kanallari"]);
         var ticari = m.Bool("ticari_ileti_onay");
         // A channel is ticked only when the general commercial-message consent is also given. A
@@ -272,7 +272,7 @@ public static class SrBelgeler
 
         b.Kutu("Kişisel Verilerin Korunması Aydınlatma Metni",
         [
-            "6698 sayılı Kişisel Verilerin Korunması Kanunu (KVKK) kapsamında veri sorumlusu sıfatıyla **" + adiFirma + "** (" + (app.Ayar("firma_adres") ?? string.Empty) + ") olarak; kimlik (ad soyad, doğum tarihi), iletişim (telefon, e-posta), müşteri işlem (randevu, hizmet ve ödeme geçmişi, boya formülü gibi teknik hizmet bilgileri) verilerinizi; hizmetin sunulması, randevu ve hatırlatmaların yönetimi, ödeme ve faturalandırma, yasal yükümlülüklerin yerine getirilmesi amaçlarıyla, KVKK m.5/2 (c) sözleşmenin ifası, (ç) hukuki yükümlülük ve (f) meşru menfaat hukuki sebeplerine dayanarak işlemekteyiz.",
+            "6698 sayılı Kişisel Verilerin Korunması Kanunu (KVKK) kapsamında veri sorumlusu sıfatıyla **" + firmaAdi + "** (" + (app.Ayar("firma_adres") ?? string.Empty) + ") olarak; kimlik (ad soyad, doğum tarihi), iletişim (telefon, e-posta), müşteri işlem (randevu, hizmet ve ödeme geçmişi, boya formülü gibi teknik hizmet bilgileri) verilerinizi; hizmetin sunulması, randevu ve hatırlatmaların yönetimi, ödeme ve faturalandırma, yasal yükümlülüklerin yerine getirilmesi amaçlarıyla, KVKK m.5/2 (c) sözleşmenin ifası, (ç) hukuki yükümlülük ve (f) meşru menfaat hukuki sebeplerine dayanarak işlemekteyiz.",
             "Verileriniz yalnız yasal yükümlülükler kapsamında yetkili kamu kurumlarına, mali müşavirimize ve e-Arşiv fatura için yetkili entegratöre aktarılabilir. KVKK m.11 uyarınca verilerinize ilişkin bilgi talep etme, düzeltme, silme ve itiraz haklarınızı işletmemize yazılı olarak başvurarak kullanabilirsiniz.",
         ]);
         b.Kutu("Açık rıza beyanı",
@@ -295,7 +295,7 @@ public static class SrBelgeler
             ("Tarih", Tr.TarihBicim(Tr.Bugun()))], 1);
         // Without a company name, the salon signature falls back to "Salon" and has no person
         // named.
-        b.Imzalar(new Imza("Müşteri", m.Metin("ad_soyad")), new Imza(adiFirma.Length > 0 ? adiFirma : "Salon", null, "Yetkili"));
+        b.Imzalar(new Imza("Müşteri", m.Metin("ad_soyad")), new Imza(firmaAdi.Length > 0 ? firmaAdi : "Salon", null, "Yetkili"));
     }
 
     /// <summary><b>Uygulama öncesi sağlık beyanı ve bilgilendirme onamı</b>.</summary>
@@ -391,12 +391,12 @@ public static class SrBelgeler
     public static void GunSonu(BelgeYazici b, Kayit g, Uygulama app)
     {
         var ozet = Sr.GunOzetiHesapla(app, g.Metin("tarih"));
-        var yoneler = new List<IReadOnlyList<string>>();
+        var yonSatirlari = new List<IReadOnlyList<string>>();
         // All incoming categories are listed before outgoing ones, in the order the summary gives
         // them for each direction.
         foreach (var yon in new[] { "giris", "cikis" })
             foreach (var (kategori, toplam) in ozet.Yon(yon))
-                yoneler.Add(Satir(yon == "giris" ? "Giriş" : "Çıkış", Sr.KasaKategoriAdi(kategori), Tr.ParaBicim(toplam, "₺")));
+                yonSatirlari.Add(Satir(yon == "giris" ? "Giriş" : "Çıkış", Sr.KasaKategoriAdi(kategori), Tr.ParaBicim(toplam, "₺")));
 
         b.TanimTablosu([
             ("Tarih", "**" + Tr.TarihUzun(g["tarih"]) + "**"),
@@ -418,8 +418,8 @@ public static class SrBelgeler
 
         b.Bolum("Kategori dökümü");
         // With no movements, a single line replaces the category table.
-        if (yoneler.Count > 0)
-            BelgeServisi.TabloYaz(b, ["Yön", "Kategori", "Tutar"], yoneler, [2]);
+        if (yonSatirlari.Count > 0)
+            BelgeServisi.TabloYaz(b, ["Yön", "Kategori", "Tutar"], yonSatirlari, [2]);
         else
             b.Paragraf("Hareket yok.");
         b.UzunMetin("Açıklama", g.MetinVeyaNull("aciklama"));
@@ -487,9 +487,9 @@ public static class SrBelgeler
             b.Paragraf("Dönemde satış yok.");
         b.UzunMetin("Açıklama", h.MetinVeyaNull("aciklama"));
         b.Not("Primler adisyon satırlarının KDV hariç tutarı üzerinden, personel kartındaki oranlarla hesaplanmıştır. Usta–çırak paylaşımlı satırlarda yardımcı payı ayrıca gösterilir.");
-        var adiFirma = app.Ayar("firma_adi") ?? string.Empty;
+        var firmaAdi = app.Ayar("firma_adi") ?? string.Empty;
         // With no company name set, the employer signature carries no name.
-        b.Imzalar(new Imza("Personel", pers?.Metin("ad_soyad")), new Imza("İşveren", adiFirma.Length > 0 ? adiFirma : null));
+        b.Imzalar(new Imza("Personel", pers?.Metin("ad_soyad")), new Imza("İşveren", firmaAdi.Length > 0 ? firmaAdi : null));
     }
 
     /// <summary>Onam formundaki sağlık soruları.</summary>

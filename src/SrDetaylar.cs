@@ -34,13 +34,13 @@ namespace SalonRitim
                 // start falls back to the first item's start, which places it at the appointment
                 // time.
                 int s = bas + ((Sr.Dk(k["baslangic"]) ?? ilk) - ilk);
-                string tampon = k.Tam("sure_dk").ToString(SrArayuz.Inv) + " dk"
+                string sureMetni = k.Tam("sure_dk").ToString(SrArayuz.Inv) + " dk"
                     + (k.Tam("tampon_dk") > 0 ? " + " + k.Tam("tampon_dk").ToString(SrArayuz.Inv) + " dk hazırlık" : "");
                 return new object[]
                 {
                     SrArayuz.Kalin(Sr.SaatYaz(s) + "–" + Sr.SaatYaz(s + (int)k.Tam("sure_dk")), null),
                     SrArayuz.IkiSatir(Sr.Ad(app, "hizmet", k["hizmet_id"]),
-                        Sr.Ad(app, "personel", k["personel_id"], "ad_soyad") + " · " + tampon, false, null),
+                        Sr.Ad(app, "personel", k["personel_id"], "ad_soyad") + " · " + sureMetni, false, null),
                     Tr.ParaBicim(k["fiyat"])
                 };
             }).ToList();
@@ -115,21 +115,21 @@ namespace SalonRitim
             if (r.Metin("durum") == "tamamlandi" && !r.Bos("musteri_id"))
                 msg.Add(SrArayuz.WaDugme(app, "tesekkur", new MesajHedefi(RandevuId: id),
                     "Teşekkür / yorum isteği", Yenile));
-            var ms = SrArayuz.Dugmeler(msg);
-            if (ms != null) icerik.Children.Add(ms);
+            var mesajDugmeleri = SrArayuz.Dugmeler(msg);
+            if (mesajDugmeleri != null) icerik.Children.Add(mesajDugmeleri);
 
             if (!r.Bos("adisyon_id"))
             {
-                var ad = Sr.Satir(app, "adisyon", r["adisyon_id"]);
-                if (ad != null)
+                var adisyon = Sr.Satir(app, "adisyon", r["adisyon_id"]);
+                if (adisyon != null)
                 {
-                    long aid = ad.Id;
+                    long aid = adisyon.Id;
                     var satir = Ui.Yatay(8, Ui.Yazi("Adisyon:"),
-                        SrArayuz.Baglanti(ad.Metin("adisyon_no"), () => Gezgin.Ac("adisyon", aid)),
-                        SrArayuz.SecimRozeti(app, "adisyon", "durum", ad["durum"]));
+                        SrArayuz.Baglanti(adisyon.Metin("adisyon_no"), () => Gezgin.Ac("adisyon", aid)),
+                        SrArayuz.SecimRozeti(app, "adisyon", "durum", adisyon["durum"]));
                     // The shortcut to open the bill at the till is offered only while the bill is
                     // still open.
-                    if (ad.Metin("durum") == "acik" && app.Kimlik.RolIzinli("resepsiyon"))
+                    if (adisyon.Metin("durum") == "acik" && app.Kimlik.RolIzinli("resepsiyon"))
                         satir.Children.Add(SrArayuz.KucukButon("Kasada aç", "ana", "para",
                             () => Gezgin.Sayfa("kasa", new { adisyon = aid })));
                     icerik.Children.Add(satir);
@@ -147,7 +147,7 @@ namespace SalonRitim
             // showing a day count.
             int? sonZiyaret = m.Bos("son_ziyaret_tarihi") ? null : Tr.GunFarki(m["son_ziyaret_tarihi"], Tr.Bugun());
             decimal bakiye = m.Ondalik("bakiye");
-            long no = app.SektorAyarTam("noshow_kapora_esigi", 2);
+            long gelmemeEsigi = app.SektorAyarTam("noshow_kapora_esigi", 2);
             long ziyaret = m.Tam("ziyaret_sayisi");
             // Zero visits give an average of 0 instead of dividing by zero.
             decimal ortalama = ziyaret > 0 ? m.Ondalik("toplam_harcama") / ziyaret : 0;
@@ -162,7 +162,7 @@ namespace SalonRitim
                 Ui.Istatistik("Açık hesap", Tr.ParaBicim(bakiye), "cuzdan",
                     bakiye > 0 ? "kirmizi" : "gri"),
                 Ui.Istatistik("Gelmeme", Tr.SayiBicim(gelmedi, 0), "uyari",
-                    gelmedi >= no ? "kirmizi" : "gri", gelmedi >= no ? "Randevularda kapora zorunlu" : "Eşik: " + no)
+                    gelmedi >= gelmemeEsigi ? "kirmizi" : "gri", gelmedi >= gelmemeEsigi ? "Randevularda kapora zorunlu" : "Eşik: " + gelmemeEsigi)
             }, 2, 10);
             var icerik = Ui.Dikey(10, ozet);
             if (m.Tam("kara_liste") == 1)
@@ -257,23 +257,23 @@ namespace SalonRitim
                     SrArayuz.IkiSatir(kalem, (uyg.Trim() is var t && t != "" ? t + " · " : "") + k.Metin("adisyon_no"), false,
                         () => Gezgin.Ac("adisyon", aid)), Tr.ParaBicim(k["tutar"])));
             }
-            foreach (var fn in app.Listele("hizmet_karti", new Kosul { ["musteri_id"] = id }, "tarih DESC", 30))
+            foreach (var hizmetKarti in app.Listele("hizmet_karti", new Kosul { ["musteri_id"] = id }, "tarih DESC", 30))
             {
                 var parca = new List<string>
                 {
-                    Sr.DoluMu(fn["boya_marka"]), fn.Bos("renk_kodu") ? null : "Renk: " + fn.Metin("renk_kodu"),
-                    fn.Bos("oksidan") ? null : "Oksidan " + app.Goster("hizmet_karti", "oksidan", fn["oksidan"]),
-                    fn.Bos("karisim_orani") ? null : "Karışım " + fn.Metin("karisim_orani"),
-                    fn.Bos("bekleme_dk") ? null : fn.Tam("bekleme_dk") + " dk bekleme",
-                    fn.Bos("yama_testi_sonucu") ? null : "Yama testi: " + app.Goster("hizmet_karti", "yama_testi_sonucu", fn["yama_testi_sonucu"])
+                    Sr.DoluMu(hizmetKarti["boya_marka"]), hizmetKarti.Bos("renk_kodu") ? null : "Renk: " + hizmetKarti.Metin("renk_kodu"),
+                    hizmetKarti.Bos("oksidan") ? null : "Oksidan " + app.Goster("hizmet_karti", "oksidan", hizmetKarti["oksidan"]),
+                    hizmetKarti.Bos("karisim_orani") ? null : "Karışım " + hizmetKarti.Metin("karisim_orani"),
+                    hizmetKarti.Bos("bekleme_dk") ? null : hizmetKarti.Tam("bekleme_dk") + " dk bekleme",
+                    hizmetKarti.Bos("yama_testi_sonucu") ? null : "Yama testi: " + app.Goster("hizmet_karti", "yama_testi_sonucu", hizmetKarti["yama_testi_sonucu"])
                 }.Where(s => !string.IsNullOrEmpty(s)).ToList();
-                long kid = fn.Id;
+                long kid = hizmetKarti.Id;
                 // Trimming spaces and dots removes the separator left over when the staff name is
                 // empty.
-                string hizOzet = (Sr.Ad(app, "personel", fn["personel_id"], "ad_soyad") + (fn.Bos("sonuc") ? "" : " · " + Tr.Kisalt(fn.Metin("sonuc"), 80))).Trim(' ', '·');
+                string hizOzet = (Sr.Ad(app, "personel", hizmetKarti["personel_id"], "ad_soyad") + (hizmetKarti.Bos("sonuc") ? "" : " · " + Tr.Kisalt(hizmetKarti.Metin("sonuc"), 80))).Trim(' ', '·');
                 // Service cards carry only a date. Appending the last second of the day sorts a
                 // card after every receipt item from the same day in the descending list.
-                gecmis.Add((fn.Metin("tarih") + " 23:59:59", SrArayuz.SecimRozeti(app, "hizmet_karti", "tur", fn["tur"]),
+                gecmis.Add((hizmetKarti.Metin("tarih") + " 23:59:59", SrArayuz.SecimRozeti(app, "hizmet_karti", "tur", hizmetKarti["tur"]),
                     SrArayuz.IkiSatir(parca.Count > 0 ? string.Join(" · ", parca) : "Hizmet kartı", hizOzet, false,
                         () => Gezgin.Ac("hizmet_karti", kid)), ""));
             }
@@ -284,12 +284,12 @@ namespace SalonRitim
             {
                 Ui.Yazi(Tr.TarihBicim(o.Tarih.Length >= 10 ? o.Tarih.Substring(0, 10) : o.Tarih), true, 12), o.Tur, o.Ozet, o.Tutar
             }).ToList();
-            var hedef = SrArayuz.KucukButon("Yazdır", "hayalet", "yazdir", () => Gezgin.Yazdir("musteri", id, "hizmet-gecmisi"));
+            var yazdirDugmesi = SrArayuz.KucukButon("Yazdır", "hayalet", "yazdir", () => Gezgin.Yazdir("musteri", id, "hizmet-gecmisi"));
             var gecmisKutu = Ui.Dikey(8,
                 Ui.Tablo(new[] { new TabloSutunu("Tarih"), new TabloSutunu("Tür"),
                     new TabloSutunu("Ayrıntı", false, "*"), new TabloSutunu("Tutar", true) }, satirlarGecmis,
                     bosIleti: "Henüz hizmet geçmişi yok."),
-                hedef);
+                yazdirDugmesi);
             sol.Children.Add(Ui.Bolum("Hizmet geçmişi (zaman çizelgesi)", gecmisKutu));
             return sol;
         }
@@ -332,17 +332,17 @@ namespace SalonRitim
                     "SELECT COUNT(DISTINCT r.`id`) FROM `randevu` r JOIN `randevu_kalem` rk ON rk.`randevu_id` = r.`id` "
                     + "WHERE rk.`personel_id` = ? AND r.`tarih` = ? AND r.`durum` IN ('talep','onayli','geldi','islemde','tamamlandi')",
                     id, t);
-                var icerik2 = new StackPanel();
-                icerik2.Children.Add(Ui.Yazi(Sr.GunAdiBul(t), false, 12.0, true));
-                icerik2.Children.Add(Ui.Yazi(Tr.TarihBicim(t), true, 11));
+                var gunIcerigi = new StackPanel();
+                gunIcerigi.Children.Add(Ui.Yazi(Sr.GunAdiBul(t), false, 12.0, true));
+                gunIcerigi.Children.Add(Ui.Yazi(Tr.TarihBicim(t), true, 11));
                 var durumYazi = Ui.Yazi(izin != null ? Sr.IlkBuyuk(izin) : randevu + " randevu",
                     izin != null, 11.5, false, true);
                 durumYazi.Margin = new Thickness(0, 3, 0, 0);
-                icerik2.Children.Add(durumYazi);
+                gunIcerigi.Children.Add(durumYazi);
                 // A leave or off-day status overrides the appointment count and greys out the day.
                 kart.Add(izin != null
-                    ? SrArayuz.RenkliKutu("gri", icerik2, new Thickness(8, 6, 8, 6))
-                    : SrArayuz.RenkliKutu(randevu > 0 ? "mavi" : "yesil", icerik2, new Thickness(8, 6, 8, 6)));
+                    ? SrArayuz.RenkliKutu("gri", gunIcerigi, new Thickness(8, 6, 8, 6))
+                    : SrArayuz.RenkliKutu(randevu > 0 ? "mavi" : "yesil", gunIcerigi, new Thickness(8, 6, 8, 6)));
             }
             icerik.Children.Add(Ui.Izgara(kart, 4, 6));
             if (app.Kimlik.RolIzinli("muhasebe"))
