@@ -56,10 +56,10 @@ namespace SalonRitim
             d.SatirRengi("personel", (k, app) => Sr.PersonelRengi(k));
             d.KaydetOnce("personel", (p, eski, app, kalemler) => Sr.PersonelOnce(p, eski, app));
             d.DetayEk("personel", (k, app) => SrDetaylar.PersonelDetay(k, app));
-            // The list condition goes through NullIseBos so that the list filter receives an empty
+            // The list condition goes through BosIseNull so that the list filter receives an empty
             // condition instead of null when ListeKosulu returns nothing. This applies to every
             // ListeKosul registration here.
-            d.ListeKosul("personel", app => Sr.NullIseBos(Sr.ListeKosulu(app, "id")));
+            d.ListeKosul("personel", app => Sr.BosIseNull(Sr.ListeKosulu(app, "id")));
 
             // 3) H\u0130ZMET \u2014 KDV \u00f6nerilir; pasif kay\u0131tlar gri
             d.Varsayilan("hizmet", "kdv_orani", app => app.SektorAyar("kdv_orani", 20));
@@ -75,7 +75,7 @@ namespace SalonRitim
             d.DetayEk("randevu", (k, app) => SrDetaylar.RandevuDetay(k, app));
             // Same null-to-empty rule as the other list filters, but the appointment filter is
             // built by its own routine rather than by a column name.
-            d.ListeKosul("randevu", app => Sr.NullIseBos(Sr.RandevuListeKosulu(app)));
+            d.ListeKosul("randevu", app => Sr.BosIseNull(Sr.RandevuListeKosulu(app)));
             d.SatirRengi("randevu", (k, app) => Sr.RandevuRengi(k));
             // Action 1 stays closed for cancelled, no-show and request-only appointments, so it is
             // offered only for appointments that are still live.
@@ -106,7 +106,7 @@ namespace SalonRitim
             d.FormOnce("paket_seans", (s, app, id) => Sr.SeansFormOnce(s, app, id));
             // Sessions are filtered on personel_id, while staff records are filtered on their own
             // id.
-            d.ListeKosul("paket_seans", app => Sr.NullIseBos(Sr.ListeKosulu(app, "personel_id")));
+            d.ListeKosul("paket_seans", app => Sr.BosIseNull(Sr.ListeKosulu(app, "personel_id")));
 
             // 6b) H\u0130ZMET KARTI
             d.KaydetOnce("hizmet_karti", (k, eski, app, kalemler) => Sr.HizmetKartiOnce(k, eski, app));
@@ -151,7 +151,7 @@ namespace SalonRitim
             d.KaydetSonra("prim_hakedis", (h, eski, app, kalemler) => Sr.HakedisSonra(h, eski, app));
             d.SilOnce("prim_hakedis", (h, app) => Sr.HakedisSilOnce(h));
             d.DetayEk("prim_hakedis", (k, app) => SrDetaylar.HakedisDetay(k, app));
-            d.ListeKosul("prim_hakedis", app => Sr.NullIseBos(Sr.ListeKosulu(app, "personel_id")));
+            d.ListeKosul("prim_hakedis", app => Sr.BosIseNull(Sr.ListeKosulu(app, "personel_id")));
 
             // 11) MESAJ KAYDI
             d.KaydetOnce("mesaj_kaydi", (k, eski, app, kalemler) => Sr.MesajOnce(k, eski, app));

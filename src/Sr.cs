@@ -661,9 +661,9 @@ public static class Sr
     {
         // Only month and day are compared, so the year of birth does not matter. Characters 5–9 of
         // yyyy-MM-dd are MM-DD.
-        string ag = (tarih ?? Tr.Bugun()).Substring(5, 5); // MM-DD
+        string ayGun = (tarih ?? Tr.Bugun()).Substring(5, 5); // MM-DD
         return app.Db.Satirlar("SELECT * FROM `musteri` WHERE `dogum_tarihi` IS NOT NULL ORDER BY `ad_soyad`")
-            .Where(m => m.Metin("dogum_tarihi").Length >= 10 && m.Metin("dogum_tarihi").Substring(5, 5) == ag).ToList();
+            .Where(m => m.Metin("dogum_tarihi").Length >= 10 && m.Metin("dogum_tarihi").Substring(5, 5) == ayGun).ToList();
     }
 
     // === YARDIMCILAR ============================================================================
@@ -852,7 +852,7 @@ public static class Sr
     }
 
     /// <summary>Boş koşul → null (filtresiz).</summary>
-    public static Kosul? NullIseBos(Kosul k) => k.Bos ? null : k;
+    public static Kosul? BosIseNull(Kosul k) => k.Bos ? null : k;
 
     // === MESAİ ==================================================================================
 
@@ -1094,7 +1094,7 @@ public static class Sr
         if (k.Bos("personel_id") && PersonelRolu(app))
         {
             List<long> benim = BenimPersonellerim(app);
-            k["personel_id"] = benim.Count > 0 ? (long?)benim[0] : null;
+            k["personel_id"] = benim.Count > 0 ? benim[0] : null;
         }
         return k;
     }
@@ -1331,12 +1331,12 @@ public static class Sr
     {
         Db db = app.Db;
         PrimSonucu o = new();
-        string b0 = bas + " 00:00:00", b1 = bit + " 23:59:59";
+        string basZamani = bas + " 00:00:00", bitZamani = bit + " 23:59:59";
         var satirlar = db.Satirlar(
             "SELECT k.*, a.`tarih_saat`, a.`adisyon_no`, a.`musteri_id` FROM `adisyon_kalem` k " +
             "JOIN `adisyon` a ON a.`id` = k.`adisyon_id` WHERE a.`durum` = 'kapandi' " +
             "AND a.`tarih_saat` >= ? AND a.`tarih_saat` <= ? AND (k.`personel_id` = ? OR k.`personel2_id` = ?) " +
-            "ORDER BY a.`tarih_saat`", b0, b1, personelId, personelId);
+            "ORDER BY a.`tarih_saat`", basZamani, bitZamani, personelId, personelId);
         HashSet<long> adisyonlar = [];
         decimal hizmetCiro = 0m, urunCiro = 0m, paketCiro = 0m, hizmetPrim = 0m, urunPrim = 0m, paketPrim = 0m, yardimciPrim = 0m;
         foreach (Kayit k in satirlar)
@@ -1382,8 +1382,8 @@ public static class Sr
         o.HizmetCirosu = Yuvarla(hizmetCiro); o.UrunCirosu = Yuvarla(urunCiro); o.PaketCirosu = Yuvarla(paketCiro);
         o.HizmetPrimi = Yuvarla(hizmetPrim); o.UrunPrimi = Yuvarla(urunPrim); o.PaketPrimi = Yuvarla(paketPrim);
         o.YardimciPrimi = Yuvarla(yardimciPrim);
-        o.BahsisToplami = Yuvarla(db.DegerOndalik("SELECT COALESCE(SUM(`bahsis`),0) FROM `adisyon` WHERE `durum` = 'kapandi' AND `bahsis_personel_id` = ? AND `tarih_saat` >= ? AND `tarih_saat` <= ?", personelId, b0, b1));
-        o.AvansKesinti = Yuvarla(db.DegerOndalik("SELECT COALESCE(SUM(`tutar`),0) FROM `kasa_hareket` WHERE `kategori` = 'personel_avans' AND `personel_id` = ? AND `tarih_saat` >= ? AND `tarih_saat` <= ?", personelId, b0, b1));
+        o.BahsisToplami = Yuvarla(db.DegerOndalik("SELECT COALESCE(SUM(`bahsis`),0) FROM `adisyon` WHERE `durum` = 'kapandi' AND `bahsis_personel_id` = ? AND `tarih_saat` >= ? AND `tarih_saat` <= ?", personelId, basZamani, bitZamani));
+        o.AvansKesinti = Yuvarla(db.DegerOndalik("SELECT COALESCE(SUM(`tutar`),0) FROM `kasa_hareket` WHERE `kategori` = 'personel_avans' AND `personel_id` = ? AND `tarih_saat` >= ? AND `tarih_saat` <= ?", personelId, basZamani, bitZamani));
         o.PrimToplam = Yuvarla(o.HizmetPrimi + o.UrunPrimi + o.PaketPrimi + o.YardimciPrimi);
         return o;
     }
@@ -1754,7 +1754,7 @@ public static class Sr
             if (s.Bos("personel_id") && PersonelRolu(app))
             {
                 List<long> benim = BenimPersonellerim(app);
-                s["personel_id"] = benim.Count > 0 ? (long?)benim[0] : null;
+                s["personel_id"] = benim.Count > 0 ? benim[0] : null;
             }
         }
         return s;
@@ -1777,7 +1777,7 @@ public static class Sr
         string oncekiYil = (yil - 1).ToString(Inv);
         // A device bought last year or this year with no previous notice is due 10 working days
         // after purchase, if that falls on or after the end of last year.
-        if (string.IsNullOrEmpty(bildirim) && !string.IsNullOrEmpty(alis) && alis.Length >= 4 && int.TryParse(alis[..4], out int ay) && ay >= yil - 1 && string.CompareOrdinal(IsGunuEkle(alis, 10), oncekiYil + "-12-31") >= 0) return IsGunuEkle(alis, 10);
+        if (string.IsNullOrEmpty(bildirim) && !string.IsNullOrEmpty(alis) && alis.Length >= 4 && int.TryParse(alis[..4], out int alisYili) && alisYili >= yil - 1 && string.CompareOrdinal(IsGunuEkle(alis, 10), oncekiYil + "-12-31") >= 0) return IsGunuEkle(alis, 10);
         // A notice on or after 1 December moves the next deadline to the end of next year.
         if (!string.IsNullOrEmpty(bildirim) && string.CompareOrdinal(bildirim, yil.ToString(Inv) + "-12-01") >= 0) return (yil + 1).ToString(Inv) + "-12-31";
         return yil.ToString(Inv) + "-12-31";
@@ -1860,8 +1860,8 @@ public static class Sr
         // Yeni kayıtta köprüler servis tarafından atanır
         if (yeni) foreach (string a in new[] { "adisyon_id", "kapora_devir_id", "sira_no", "baslama_zamani", "bitis_zamani", "tahmini_baslama", "tahmini_bekleme_dk" })
             r[a] = null;
-        List<Kayit> konusulanKalemler = kalemler ?? (eski is not null ? app.Kalemler("randevu", eski.Id) : []);
-        if (konusulanKalemler.Count == 0) throw new Hata("Randevuya en az bir hizmet satırı ekleyin.");
+        List<Kayit> kaydedilenKalemler = kalemler ?? (eski is not null ? app.Kalemler("randevu", eski.Id) : []);
+        if (kaydedilenKalemler.Count == 0) throw new Hata("Randevuya en az bir hizmet satırı ekleyin.");
         Kayit? m = Satir(app, "musteri", r["musteri_id"]);
         if (m is null && r.Metin("musteri_adi").Trim().Length == 0) throw new Hata("Müşteri seçin ya da müşteri adını yazın.");
 
@@ -1871,8 +1871,8 @@ public static class Sr
             throw new Hata("Kaporası işlem görmüş (yandı / iade / devir) bir randevu yeniden açılamaz; yeni randevu oluşturun.");
         if (eskiDurum == "tamamlandi" && durum != "tamamlandi" && !eski!.Bos("adisyon_id"))
         {
-            Kayit? ad = Satir(app, "adisyon", eski["adisyon_id"]);
-            if (ad is not null && ad.Metin("durum") == "kapandi") throw new Hata("Adisyonu kapanmış randevunun durumu değiştirilemez.");
+            Kayit? adisyon = Satir(app, "adisyon", eski["adisyon_id"]);
+            if (adisyon is not null && adisyon.Metin("durum") == "kapandi") throw new Hata("Adisyonu kapanmış randevunun durumu değiştirilemez.");
         }
 
         string bugun = Bugun(), simdi = Zaman()[11..16];
@@ -1902,7 +1902,7 @@ public static class Sr
         r["durum"] = durum;
 
         // Toplam süre, tutar ve bitiş saati kalemlerden hesaplanır
-        List<NormKalem> norm = RandevuKalemleri(app, r, konusulanKalemler);
+        List<NormKalem> norm = RandevuKalemleri(app, r, kaydedilenKalemler);
         int sure = norm.Sum(k => k.SureDk + k.TamponDk);
         r["toplam_sure_dk"] = (long)sure;
         r["toplam_tutar"] = Yuvarla(norm.Sum(k => k.Fiyat));
@@ -1918,10 +1918,10 @@ public static class Sr
         // Her satırda personel seçili olmalı ve hizmeti verebilmeli (yönetici onayında yetkinlik atlanır)
         for (int i0 = 0; i0 < norm.Count; i0++)
         {
-            NormKalem no = norm[i0];
-            Kayit p = Satir(app, "personel", no.K["personel_id"]) ?? throw new Hata((i0 + 1) + ". satırda personel seçin.");
-            if (!zorla && !PersonelYapabilir(p, no.Hizmet))
-                throw new Hata(p.Metin("ad_soyad") + " «" + (no.Hizmet?.MetinVeyaNull("ad") ?? "hizmet") + "» hizmetini vermiyor (personel kartındaki hizmet kategorileri).");
+            NormKalem kalem = norm[i0];
+            Kayit p = Satir(app, "personel", kalem.K["personel_id"]) ?? throw new Hata((i0 + 1) + ". satırda personel seçin.");
+            if (!zorla && !PersonelYapabilir(p, kalem.Hizmet))
+                throw new Hata(p.Metin("ad_soyad") + " «" + (kalem.Hizmet?.MetinVeyaNull("ad") ?? "hizmet") + "» hizmetini vermiyor (personel kartındaki hizmet kategorileri).");
         }
 
         // Çakışma ve mesai kontrolü: yalnız imza (tarih/saat/personel/hizmet/süre) değiştiyse
@@ -1958,14 +1958,14 @@ public static class Sr
         {
             // The oldest unclaimed carried deposit is claimed by this appointment. A deposit
             // already named as someone's source is skipped.
-            Kayit? en = app.Db.Satir("SELECT `id`, `kapora_tutari`, `kapora_odeme_yontemi` FROM `randevu` WHERE `musteri_id` = ? AND `kapora_durumu` = 'devredildi' AND `id` NOT IN (SELECT `kapora_devir_id` FROM `randevu` WHERE `kapora_devir_id` IS NOT NULL) ORDER BY `id` LIMIT 1", m.Id);
-            if (en is not null)
+            Kayit? devredenRandevu = app.Db.Satir("SELECT `id`, `kapora_tutari`, `kapora_odeme_yontemi` FROM `randevu` WHERE `musteri_id` = ? AND `kapora_durumu` = 'devredildi' AND `id` NOT IN (SELECT `kapora_devir_id` FROM `randevu` WHERE `kapora_devir_id` IS NOT NULL) ORDER BY `id` LIMIT 1", m.Id);
+            if (devredenRandevu is not null)
             {
-                r["kapora_devir_id"] = en.Id;
-                r["kapora_tutari"] = en.Ondalik("kapora_tutari");
-                r["kapora_odeme_yontemi"] = DoluMu(en["kapora_odeme_yontemi"]) ?? "nakit";
+                r["kapora_devir_id"] = devredenRandevu.Id;
+                r["kapora_tutari"] = devredenRandevu.Ondalik("kapora_tutari");
+                r["kapora_odeme_yontemi"] = DoluMu(devredenRandevu["kapora_odeme_yontemi"]) ?? "nakit";
                 kapora = "alindi";
-                app.Bildir("bilgi", "Müşterinin önceki randevusundan devreden " + Tr.ParaBicim(en["kapora_tutari"]) + " kapora bu randevuya aktarıldı.");
+                app.Bildir("bilgi", "Müşterinin önceki randevusundan devreden " + Tr.ParaBicim(devredenRandevu["kapora_tutari"]) + " kapora bu randevuya aktarıldı.");
             }
         }
         // Otomatik kapora isteği: yeni ya da onaylanan randevuda
@@ -2099,9 +2099,9 @@ public static class Sr
     /// kaporada para kök randevunun hareketindedir.</summary>
     public static void KaporaKasa(Uygulama app, Kayit r)
     {
-        string on = r.Metin("kapora_durumu");
+        string kaporaDurumu = r.Metin("kapora_durumu");
         decimal tutar = r.Ondalik("kapora_tutari");
-        if (!KaporaIslenmis.Contains(on) || tutar <= 0m) return;
+        if (!KaporaIslenmis.Contains(kaporaDurumu) || tutar <= 0m) return;
         // Devirli akışta para kök hareketindedir (devir satırına ikinci kez girilmez)
         long kok = r.Id;
         // This follows the carry-over chain back to the root appointment for at most five hops. A
@@ -2121,7 +2121,7 @@ public static class Sr
         {
             app.Kaydet("kasa_hareket", new Kayit
             {
-                ["tarih_saat"] = Zaman(), ["kategori"] = on == "yandi" ? "yanan_kapora" : "kapora", ["tutar"] = tutar,
+                ["tarih_saat"] = Zaman(), ["kategori"] = kaporaDurumu == "yandi" ? "yanan_kapora" : "kapora", ["tutar"] = tutar,
                 ["odeme_yontemi"] = yontem, ["musteri_id"] = r.Bos("musteri_id") ? null : r["musteri_id"],
                 ["randevu_id"] = r.Id, ["aciklama"] = r.Metin("randevu_no") + " kaporası"
             }, secenek: KaydetSecenek.SessizSecenek);
@@ -2129,14 +2129,14 @@ public static class Sr
         }
         // A forfeited deposit is not written again as income. The existing 'kapora' entry is
         // relabelled in place, so the cash total for that day does not change.
-        if (on == "yandi" && mevcut is not null && mevcut.Metin("kategori") == "kapora")
+        if (kaporaDurumu == "yandi" && mevcut is not null && mevcut.Metin("kategori") == "kapora")
             app.Db.Guncelle("kasa_hareket", new Kayit
             {
                 ["kategori"] = "yanan_kapora", ["aciklama"] = mevcut.Metin("aciklama") + " (yandı: " + r.Metin("randevu_no") + ")"
             }, mevcut.Id);
         // The refund outflow is written once per appointment. The count check keeps repeated saves
         // of an 'iade' appointment from paying the refund again.
-        if (on == "iade" && app.Db.DegerTam("SELECT COUNT(*) FROM `kasa_hareket` WHERE `randevu_id` = ? AND `kategori` = 'kapora_iade'", r.Id) == 0)
+        if (kaporaDurumu == "iade" && app.Db.DegerTam("SELECT COUNT(*) FROM `kasa_hareket` WHERE `randevu_id` = ? AND `kategori` = 'kapora_iade'", r.Id) == 0)
             app.Kaydet("kasa_hareket", new Kayit
             {
                 ["tarih_saat"] = Zaman(), ["kategori"] = "kapora_iade", ["tutar"] = tutar, ["odeme_yontemi"] = yontem,
@@ -2158,14 +2158,14 @@ public static class Sr
         long kalan = pk is not null && pk.Metin("durum") == "aktif" && pk.Tam("musteri_id") == r.Tam("musteri_id")
             && (pk.Bos("son_kullanma_tarihi") || string.CompareOrdinal(pk.Metin("son_kullanma_tarihi"), Tr.Bugun()) >= 0)
             ? pk.Tam("kalan_seans") : 0L;
-        List<Kayit> ksk = [];
+        List<Kayit> adisyonKalemleri = [];
         foreach (Kayit k in kalemler)
         {
             // Matching lines use up the remaining sessions in order. Extra matching lines beyond
             // that are charged.
             bool paketli = kalan > 0 && k.Tam("hizmet_id") == paketHizmet;
             if (paketli) kalan--;
-            ksk.Add(new()
+            adisyonKalemleri.Add(new()
             {
                 ["kalem_turu"] = paketli ? "paket_seansi" : "hizmet", ["hizmet_id"] = k.Tam("hizmet_id"),
                 ["musteri_paket_id"] = paketli ? pk!.Id : null, ["personel_id"] = k.Bos("personel_id") ? null : k.Tam("personel_id"),
@@ -2177,7 +2177,7 @@ public static class Sr
             ["tarih_saat"] = DoluMu(r["bitis_zamani"]) ?? Zaman(), ["musteri_id"] = r.Bos("musteri_id") ? null : r["musteri_id"],
             ["randevu_id"] = r.Id, ["durum"] = "acik",
             ["aciklama"] = r.Bos("musteri_id") ? "Müşteri: " + r.Metin("musteri_adi") : null
-        }, null, ksk, KaydetSecenek.SessizSecenek);
+        }, null, adisyonKalemleri, KaydetSecenek.SessizSecenek);
         app.Db.Guncelle("randevu", new Kayit { ["adisyon_id"] = adisyon }, r.Id);
         return adisyon;
     }
@@ -2275,12 +2275,12 @@ public static class Sr
         Kosul kosul = new() { ["tarih"] = bugun, ["durum"] = new[] { "onayli", "geldi", "islemde" } };
         foreach (Kayit r in app.Listele("randevu", kosul, "baslangic_saati ASC"))
         {
-            List<Kayit> ksk = app.Kalemler("randevu", r.Id);
+            List<Kayit> randevuKalemleri = app.Kalemler("randevu", r.Id);
             // An appointment is assigned to the staff member on its first line. Later lines with
             // other staff are not queued for them.
-            if (ksk.Count == 0 || ksk[0].Bos("personel_id")) continue;
-            long pid = ksk[0].Tam("personel_id");
-            string hzm = string.Join(", ", ksk.Select(k => Ad(app, "hizmet", k["hizmet_id"])));
+            if (randevuKalemleri.Count == 0 || randevuKalemleri[0].Bos("personel_id")) continue;
+            long pid = randevuKalemleri[0].Tam("personel_id");
+            string hzm = string.Join(", ", randevuKalemleri.Select(k => Ad(app, "hizmet", k["hizmet_id"])));
             string mus = r.Bos("musteri_id") ? r.Metin("musteri_adi") : Ad(app, "musteri", r["musteri_id"], "ad_soyad");
             if (!dolu.TryGetValue(pid, out List<SiraKisi>? l)) dolu[pid] = l = [];
             l.Add(new SiraKisi(r, (int)Math.Max(5L, r.Tam("toplam_sure_dk")), hzm, mus));
@@ -2316,14 +2316,14 @@ public static class Sr
                 baz = Math.Max(baz, islemde.Bitis);
             }
             SiraUsta satir = new(p, calisiyor, m) { Islemde = islemde };
-            Queue<SiraKisi> kaydet = new(planli);
+            Queue<SiraKisi> planliKuyruk = new(planli);
             foreach (SiraKisi k in siradan)
             {
                 // A scheduled appointment that would start before the walk-in finishes goes first.
                 // Walk-ins only fill gaps that fit.
-                while (kaydet.Count > 0 && kaydet.Peek().Bas < baz + k.Sure) // araya sığmayan planlı randevu önce alınır
+                while (planliKuyruk.Count > 0 && planliKuyruk.Peek().Bas < baz + k.Sure) // araya sığmayan planlı randevu önce alınır
                 {
-                    SiraKisi r1 = kaydet.Dequeue().Kopya();
+                    SiraKisi r1 = planliKuyruk.Dequeue().Kopya();
                     r1.Tahmini = Math.Max(baz, r1.Bas); baz = r1.Tahmini + r1.Sure; satir.Sira.Add(r1);
                 }
                 SiraKisi y = k.Kopya();
@@ -2335,8 +2335,8 @@ public static class Sr
             satir.SiraSonu = baz;
             // A copy of the remaining scheduled appointments is kept before they are queued, so
             // YeniSiraTahmini can place a new walk-in against them.
-            satir.KalanRandevu.AddRange(kaydet.Select(x => x.Kopya()));
-            foreach (SiraKisi k in kaydet)
+            satir.KalanRandevu.AddRange(planliKuyruk.Select(x => x.Kopya()));
+            foreach (SiraKisi k in planliKuyruk)
             {
                 SiraKisi y = k.Kopya();
                 y.Tahmini = Math.Max(baz, y.Bas);
