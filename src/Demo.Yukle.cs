@@ -278,19 +278,19 @@ internal sealed class SrDemoYukleyici
 		ek ??= new Kayit();
 		// A consent value given by the caller is kept; otherwise consent defaults to 1. The same
 		// value also decides below whether an e-mail is generated.
-		var tarama = ek.ContainsKey("kvkk_acik_riza") && ek["kvkk_acik_riza"] != null ? ek["kvkk_acik_riza"] : (object)1;
+		var riza = ek.ContainsKey("kvkk_acik_riza") && ek["kvkk_acik_riza"] != null ? ek["kvkk_acik_riza"] : (object)1;
 		// ek is the left side, so caller-supplied fields override these defaults, including kaynak
 		// and the random phone number.
 		Kayit d = Birlesim(ek, new()
 		{
 			["ad_soyad"] = ad, ["telefon"] = Demo.Telefon(), ["cinsiyet"] = cins,
-			["kaynak"] = Demo.Sec(new[] { "instagram", "google", "tavsiye", "yoldan", "instagram" }), ["kvkk_acik_riza"] = tarama,
+			["kaynak"] = Demo.Sec(new[] { "instagram", "google", "tavsiye", "yoldan", "instagram" }), ["kvkk_acik_riza"] = riza,
 		});
 		// A random "tavsiye" source is meaningless without a referrer, so it falls back to
 		// "instagram".
 		if (d.Metin("kaynak") == "tavsiye" && d.Bos("tavsiye_eden_id"))
 			d["kaynak"] = "instagram";
-		if (Cevir.Bool(tarama) && !d.ContainsKey("e_posta") && Demo.Olasilik(60))
+		if (Cevir.Bool(riza) && !d.ContainsKey("e_posta") && Demo.Olasilik(60))
 			d["e_posta"] = Demo.Eposta(ad);
 		M[k] = app.Kaydet("musteri", d, secenek: S);
 	}
@@ -482,8 +482,8 @@ internal sealed class SrDemoYukleyici
 		}
 		// mesaj kutusu: bugünkü okunabilir örnekler
 		{
-			var mk = Sr.Satir(app, "musteri", M["melis"]);
-			Sr.MesajKaydet(app, "dogum_gunu", M["melis"], Sr.MesajMetni(app, "dogum_gunu", new Dictionary<string, string> { ["ad"] = Sr.IlkAd(mk.Metin("ad_soyad")) }));
+			var musteri = Sr.Satir(app, "musteri", M["melis"]);
+			Sr.MesajKaydet(app, "dogum_gunu", M["melis"], Sr.MesajMetni(app, "dogum_gunu", new Dictionary<string, string> { ["ad"] = Sr.IlkAd(musteri.Metin("ad_soyad")) }));
 		}
 		// A package id of 0 or less means no package was found, so no session message is sent.
 		long paketId = PaketId("buse", "koltuk");
@@ -578,14 +578,14 @@ internal sealed class SrDemoYukleyici
 	/// <summary>Ziyaret adisyonlarını kapat (nakit/kart/karma/açık hesap), bahşiş ve belge durumuyla.</summary>
 	private void Kapat(long aid, DemoSecenek o)
 	{
-		Kayit ad = app.Bul("adisyon", aid);
+		Kayit adisyon = app.Bul("adisyon", aid);
 		decimal indirim = o.GenelIndirim;
 		// Net is the subtotal minus the general discount, floored at 0.
-		decimal net = Sr.Yuvarla(Math.Max(0m, ad.Ondalik("ara_toplam") - indirim), 2);
+		decimal net = Sr.Yuvarla(Math.Max(0m, adisyon.Ondalik("ara_toplam") - indirim), 2);
 		// Any deposit already taken is offset, capped at net, and the open-account part is carved
 		// out after that; for example, net 3000 with a 500 deposit and 2000 on account leaves 500
 		// to collect.
-		decimal kalanTahsilat = Sr.Yuvarla(net - Math.Min(ad.Ondalik("kapora_mahsup"), net), 2);
+		decimal kalanTahsilat = Sr.Yuvarla(net - Math.Min(adisyon.Ondalik("kapora_mahsup"), net), 2);
 		decimal acikHesap = Sr.Yuvarla(Math.Min(kalanTahsilat, o.AcikHesap), 2);
 		kalanTahsilat = Sr.Yuvarla(kalanTahsilat - acikHesap, 2);
 		string odeme = o.Odeme ?? Demo.Sec(new[] { "kart", "kart", "kart", "nakit", "nakit", "havale" });
@@ -646,7 +646,7 @@ internal sealed class SrDemoYukleyici
 			["kaynak"] = o.Kaynak ?? (tur == "siradan" ? "yoldan" : Demo.Sec(new[] { "telefon", "whatsapp", "whatsapp", "instagram", "salonda" })),
 			["musteri_id"] = musteriId, ["musteri_adi"] = musteriId is > 0 ? null : o.MusteriAdi ?? "Misafir",
 			["tarih"] = tarih, ["baslangic_saati"] = Sr.SaatYaz(bas), ["durum"] = "tamamlandi",
-			["gelis_saati"] = Sr.SaatYaz((int)Math.Max(0L, bas - (tur == "siradan" ? Demo.Sayi(5, 35) : Demo.Sayi(0, 10)))),
+			["gelis_saati"] = Sr.SaatYaz(Math.Max(0, bas - (tur == "siradan" ? Demo.Sayi(5, 35) : Demo.Sayi(0, 10)))),
 			["baslama_zamani"] = tarih + " " + Sr.SaatYaz(bas) + ":00", ["bitis_zamani"] = tarih + " " + Sr.SaatYaz(Math.Min(bit, 1439)) + ":00",
 			["musteri_paket_id"] = o.Paket, ["hatirlatma_24s"] = tur == "randevulu" && Demo.Olasilik(70) ? 1 : 0, ["notlar"] = o.Not,
 		};
@@ -694,19 +694,19 @@ internal sealed class SrDemoYukleyici
 		if (degisti)
 			app.Kaydet("adisyon", new Kayit(), aid, kalemler, S);
 		// sarf malzemesi düşümü
-		string n = r.Metin("randevu_no");
+		string randevuNo = r.Metin("randevu_no");
 		foreach (DemoSatir s in satirlar)
 		{
 			if (s.Hizmet is "dip_boya" or "komple_boya" or "rofle")
 			{
-				Sarf(tarih, "boya71", 1m, s.Personel, n + " boya");
-				Sarf(tarih, "boya80", s.Hizmet == "dip_boya" ? 1m : 2m, s.Personel, n + " boya");
-				Sarf(tarih, "oksidan", 0.12m, s.Personel, n + " oksidan");
+				Sarf(tarih, "boya71", 1m, s.Personel, randevuNo + " boya");
+				Sarf(tarih, "boya80", s.Hizmet == "dip_boya" ? 1m : 2m, s.Personel, randevuNo + " boya");
+				Sarf(tarih, "oksidan", 0.12m, s.Personel, randevuNo + " oksidan");
 			}
 			else if (s.Hizmet == "keratin")
-				Sarf(tarih, "keratin", 0.15m, s.Personel, n + " keratin");
+				Sarf(tarih, "keratin", 0.15m, s.Personel, randevuNo + " keratin");
 			else if (s.Hizmet == "agda")
-				Sarf(tarih, "agda", 0.3m, s.Personel, n + " ağda");
+				Sarf(tarih, "agda", 0.3m, s.Personel, randevuNo + " ağda");
 		}
 		// An open visit keeps its bill unclosed, with no payment recorded.
 		if (!o.Acik)
@@ -731,7 +731,7 @@ internal sealed class SrDemoYukleyici
 
 	private static DemoSatir[] Sat(params DemoSatir[] satirlar) => satirlar;
 
-	private void Z(int off, string saat, string mk, DemoSatir[] satirlar, DemoSecenek o = null)
+	private void ZiyaretEkle(int off, string saat, string mk, DemoSatir[] satirlar, DemoSecenek o = null)
 	{
 		o ??= new DemoSecenek();
 		var pler = new List<Kayit>();
@@ -798,7 +798,7 @@ internal sealed class SrDemoYukleyici
 		});
 	}
 
-	private static Kayit Lz(string bolge, long cihaz, int atis, decimal enerji, string cilt, string sonuc = "Uygulama sorunsuz; güneşten korunma hatırlatıldı.")
+	private static Kayit LazerVerisi(string bolge, long cihaz, int atis, decimal enerji, string cilt, string sonuc = "Uygulama sorunsuz; güneşten korunma hatırlatıldı.")
 		=> new() { ["bolge"] = bolge, ["cihaz_id"] = cihaz, ["atis_sayisi"] = atis, ["enerji_joule"] = enerji, ["atim_suresi_ms"] = 30, ["cilt_tipi"] = cilt, ["sonuc"] = sonuc };
 
 	/// <summary>Devir edilen paket: kayıt satırı + ödenmiş seansları (müşterinin geçmişten getirdiği gerçek seanslar).</summary>
@@ -866,11 +866,11 @@ internal sealed class SrDemoYukleyici
 		// "ayni_gun" cancels at 08:00 on the appointment day; any other value cancels at 10:00
 		// three days before it. Both fall after the booking only when alisOff lies earlier than
 		// that moment.
-		string iz = iptalZamani == "ayni_gun" ? tarih + " 08:00:00" : Tr.TarihEkle(tarih, -3, "day") + " 10:00:00";
-		Olay(iz, () =>
+		string iptalAni = iptalZamani == "ayni_gun" ? tarih + " 08:00:00" : Tr.TarihEkle(tarih, -3, "day") + " 10:00:00";
+		Olay(iptalAni, () =>
 		{
 			if (rid != 0) app.Kaydet("randevu", new Kayit
-			{ ["durum"] = "iptal", ["iptal_zamani"] = iz, ["kapora_iade_sekli"] = sekil, ["iptal_nedeni"] = neden }, rid, secenek: S);
+			{ ["durum"] = "iptal", ["iptal_zamani"] = iptalAni, ["kapora_iade_sekli"] = sekil, ["iptal_nedeni"] = neden }, rid, secenek: S);
 		});
 	}
 
@@ -913,9 +913,9 @@ internal sealed class SrDemoYukleyici
 		// -------- devredilen ve satılan paketler --------
 		Devir(-140, "burak", "berber", 4500m, 4500m, "Berber kartı (kâğıt karttan devir).", new[] { (-128, new Kayit()), (-100, new Kayit()) });
 		Devir(-96, "buse", "koltuk", 3200m, 1600m, "Programa geçişte devir; kalan tutar taksitle ödenecek.",
-			new[] { (-96, Lz("koltuk_alti", C["diode"], 380, 14m, "f2")), (-64, Lz("koltuk_alti", C["diode"], 360, 15m, "f2")) });
+			new[] { (-96, LazerVerisi("koltuk_alti", C["diode"], 380, 14m, "f2")), (-64, LazerVerisi("koltuk_alti", C["diode"], 360, 15m, "f2")) });
 		Devir(-130, "nazli", "tum", 18000m, 18000m, "Programa geçişte devir; peşin ödendi.",
-			new[] { (-130, Lz("tum_vucut", C["diode"], 6400, 11m, "f4", "Koyu ten; düşük enerji, uzun atım.")), (-88, Lz("tum_vucut", C["diode"], 6600, 11.5m, "f4")) });
+			new[] { (-130, LazerVerisi("tum_vucut", C["diode"], 6400, 11m, "f4", "Koyu ten; düşük enerji, uzun atım.")), (-88, LazerVerisi("tum_vucut", C["diode"], 6600, 11.5m, "f4")) });
 		Devir(-100, "fatma", "fon", 2500m, 2500m, "Fön kartı (kâğıt karttan devir).", new[] { (-95, new Kayit()), (-88, new Kayit()), (-74, new Kayit()) });
 		Devir(-420, "pinar", "koltuk", 3200m, 3200m, "Eski kayıttan devir; müşteri seanslara gelmedi.", kayitOff: -1);
 		Olay(Gun(-20) + " 15:00:00", () =>
@@ -929,12 +929,12 @@ internal sealed class SrDemoYukleyici
 		PaketSat(-50, "10:30", "cansu", "cilt", zeynep, new DemoSecenek { Odeme = "kart", AcikHesap = 2000m, Indirim = 5m });
 
 		// -------- erkek müşteriler --------
-		Z(-5, "11:00", "burak", Sat(new DemoSatir("sac_sakal", mehmet)), new() { PaketAnahtari = "burak_berber", Bahsis = (50m, mehmet) });
-		Z(-26, "18:00", "burak", Sat(new DemoSatir("sac_sakal", mehmet)), new() { PaketAnahtari = "burak_berber", Urunler = { new("sakal_yag", 1m) } });
-		Z(-47, "17:30", "burak", Sat(new DemoSatir("sac_sakal", mehmet, emre, yardimciPay)));
-		Z(-12, "16:00", "can", Sat(new DemoSatir("erkek_kesim", emre)), new() { Odeme = "nakit" });
-		Z(-37, "16:00", "can", Sat(new DemoSatir("erkek_kesim", mehmet, emre, yardimciPay)));
-		Z(-61, "16:00", "can", Sat(new DemoSatir("erkek_kesim", emre)), new() { Odeme = "nakit" });
+		ZiyaretEkle(-5, "11:00", "burak", Sat(new DemoSatir("sac_sakal", mehmet)), new() { PaketAnahtari = "burak_berber", Bahsis = (50m, mehmet) });
+		ZiyaretEkle(-26, "18:00", "burak", Sat(new DemoSatir("sac_sakal", mehmet)), new() { PaketAnahtari = "burak_berber", Urunler = { new("sakal_yag", 1m) } });
+		ZiyaretEkle(-47, "17:30", "burak", Sat(new DemoSatir("sac_sakal", mehmet, emre, yardimciPay)));
+		ZiyaretEkle(-12, "16:00", "can", Sat(new DemoSatir("erkek_kesim", emre)), new() { Odeme = "nakit" });
+		ZiyaretEkle(-37, "16:00", "can", Sat(new DemoSatir("erkek_kesim", mehmet, emre, yardimciPay)));
+		ZiyaretEkle(-61, "16:00", "can", Sat(new DemoSatir("erkek_kesim", emre)), new() { Odeme = "nakit" });
 		int[] serkanGunleri = { -2, -16, -30, -44, -58 };
 		for (int k = 0; k < serkanGunleri.Length; k++)
 		{
@@ -942,20 +942,20 @@ internal sealed class SrDemoYukleyici
 			DemoSecenek o = new() { Odeme = off == -16 ? "karisik" : null, Bahsis = k % 2 == 1 ? (40m, mehmet) : null };
 			if (off == -30)
 				o.Urunler.Add(new("wax", 1m));
-			Z(off, "10:00", "serkan", Sat(off == -44 ? new DemoSatir("sac_sakal", mehmet, emre, yardimciPayYuksek) : new DemoSatir("sac_sakal", mehmet)), o);
+			ZiyaretEkle(off, "10:00", "serkan", Sat(off == -44 ? new DemoSatir("sac_sakal", mehmet, emre, yardimciPayYuksek) : new DemoSatir("sac_sakal", mehmet)), o);
 		}
-		Z(-50, "12:00", "oguz", Sat(new DemoSatir("erkek_kesim", mehmet)));
-		Z(-72, "12:00", "oguz", Sat(new DemoSatir("erkek_kesim", mehmet)));
-		Z(-58, "11:00", "tolga", Sat(new DemoSatir("erkek_kesim", emre)), new() { Odeme = "nakit" });
-		Z(-80, "11:00", "tolga", Sat(new DemoSatir("erkek_kesim", emre)));
-		Z(-66, "15:00", "murat", Sat(new DemoSatir("sac_sakal", mehmet)));
-		Z(-9, "15:00", "efe", Sat(new DemoSatir("cocuk", emre)), new() { Odeme = "nakit" });
-		Z(-35, "15:00", "efe", Sat(new DemoSatir("cocuk", emre)), new() { Odeme = "nakit" });
+		ZiyaretEkle(-50, "12:00", "oguz", Sat(new DemoSatir("erkek_kesim", mehmet)));
+		ZiyaretEkle(-72, "12:00", "oguz", Sat(new DemoSatir("erkek_kesim", mehmet)));
+		ZiyaretEkle(-58, "11:00", "tolga", Sat(new DemoSatir("erkek_kesim", emre)), new() { Odeme = "nakit" });
+		ZiyaretEkle(-80, "11:00", "tolga", Sat(new DemoSatir("erkek_kesim", emre)));
+		ZiyaretEkle(-66, "15:00", "murat", Sat(new DemoSatir("sac_sakal", mehmet)));
+		ZiyaretEkle(-9, "15:00", "efe", Sat(new DemoSatir("cocuk", emre)), new() { Odeme = "nakit" });
+		ZiyaretEkle(-35, "15:00", "efe", Sat(new DemoSatir("cocuk", emre)), new() { Odeme = "nakit" });
 
 		// -------- kadın müşteriler, boya ve bakım --------
-		Z(-7, "10:00", "ayse", Sat(new DemoSatir("dip_boya", elif), new DemoSatir("fon", elif)),
+		ZiyaretEkle(-7, "10:00", "ayse", Sat(new DemoSatir("dip_boya", elif), new DemoSatir("fon", elif)),
 			new() { Urunler = { new("sampuan", 1m) }, Bahsis = (100m, elif) });
-		Z(-47, "10:00", "ayse", Sat(new DemoSatir("dip_boya", elif), new DemoSatir("fon", elif)));
+		ZiyaretEkle(-47, "10:00", "ayse", Sat(new DemoSatir("dip_boya", elif), new DemoSatir("fon", elif)));
 		Kart(-47, "ayse", elif, new()
 		{
 			["tur"] = "boya_formulu", ["boya_marka"] = "Wella Koleston Perfect", ["renk_kodu"] = "7/1 + 8/0 (30 g + 30 g)", ["oksidan"] = "o6",
@@ -967,56 +967,56 @@ internal sealed class SrDemoYukleyici
 			["tur"] = "boya_formulu", ["boya_marka"] = "Wella Koleston Perfect", ["renk_kodu"] = "7/1 + 8/0 (40 g + 20 g)", ["oksidan"] = "o6",
 			["karisim_orani"] = "1:1", ["bekleme_dk"] = 40, ["kullanilan_gram"] = 60, ["sonuc"] = "Küllü ton daha iyi tuttu; müşteri memnun.",
 		});
-		Z(-15, "11:00", "fatma", Sat(new DemoSatir("kadin_kesim", elif), new DemoSatir("fon", elif)),
+		ZiyaretEkle(-15, "11:00", "fatma", Sat(new DemoSatir("kadin_kesim", elif), new DemoSatir("fon", elif)),
 			new() { PaketAnahtari = "fatma_fon", Belge = "earsiv_bekliyor", Odeme = "kart" });
-		Z(-60, "11:00", "fatma", Sat(new DemoSatir("kadin_kesim", elif), new DemoSatir("fon", elif)),
+		ZiyaretEkle(-60, "11:00", "fatma", Sat(new DemoSatir("kadin_kesim", elif), new DemoSatir("fon", elif)),
 			new() { PaketAnahtari = "fatma_fon" });
 		Kart(-15, "fatma", elif, new() { ["tur"] = "diger", ["sonuc"] = "Kat kesim; uçlardan 4 cm alındı, fönle hacim verildi." });
-		Z(-20, "10:00", "derya", Sat(new DemoSatir("rofle", elif)), new() { Odeme = "kart", Not = "Önceki iptal randevunun kaporası devredildi." });
+		ZiyaretEkle(-20, "10:00", "derya", Sat(new DemoSatir("rofle", elif)), new() { Odeme = "kart", Not = "Önceki iptal randevunun kaporası devredildi." });
 		Kart(-20, "derya", elif, new()
 		{
 			["tur"] = "boya_formulu", ["boya_marka"] = "Schwarzkopf Igora Royal", ["renk_kodu"] = "Blondme açıcı + 9.5-1 tonlama", ["oksidan"] = "o9",
 			["karisim_orani"] = "1:2", ["bekleme_dk"] = 45, ["kullanilan_gram"] = 90, ["sonuc"] = "Balyaj, folyo tekniği; sarı yansıma 9.5-1 ile nötrlendi.",
 		});
 		Kart(-32, "gizem", elif, new() { ["tur"] = "yama_testi", ["yama_testi_sonucu"] = "olumsuz", ["sonuc"] = "Kulak arkası 48 saat yama testi; reaksiyon görülmedi." });
-		Z(-30, "10:00", "gizem", Sat(new DemoSatir("keratin", elif)),
+		ZiyaretEkle(-30, "10:00", "gizem", Sat(new DemoSatir("keratin", elif)),
 			new() { Kapora = (500m, "nakit"), Belge = "earsiv_kesildi", Odeme = "kart" });
 		Kart(-30, "gizem", elif, new() { ["tur"] = "perma_keratin", ["boya_marka"] = "Keratin (brezilya fönü)", ["bekleme_dk"] = 30, ["sonuc"] = "Keratin uygulandı; 72 saat yıkamama ve toka kullanmama anlatıldı." });
-		Z(-3, "11:00", "merve", Sat(new DemoSatir("topuz", elif), new DemoSatir("manikur", selin)),
+		ZiyaretEkle(-3, "11:00", "merve", Sat(new DemoSatir("topuz", elif), new DemoSatir("manikur", selin)),
 			new() { Bahsis = (100m, elif), Odeme = "kart" });
-		Z(-14, "16:00", "seda", Sat(new DemoSatir("makyaj", elif)), new() { Not = "Gelin makyajı provası." });
+		ZiyaretEkle(-14, "16:00", "seda", Sat(new DemoSatir("makyaj", elif)), new() { Not = "Gelin makyajı provası." });
 
 		// -------- lazer ve cilt bakımı --------
-		Z(eceSeans[0], "11:00", "ece", Sat(new DemoSatir("lazer_bacak", zeynep)), new() { PaketAnahtari = "ece_bacak", Lazer = Lz("bacak", C["diode"], 2050, 12m, "f3") });
-		Z(eceSeans[1], "11:00", "ece", Sat(new DemoSatir("lazer_bacak", zeynep)), new() { PaketAnahtari = "ece_bacak", Lazer = Lz("bacak", C["diode"], 1980, 12.5m, "f3") });
-		Z(eceSeans[2], "11:00", "ece", Sat(new DemoSatir("lazer_bacak", zeynep)), new() { PaketAnahtari = "ece_bacak", Lazer = Lz("bacak", C["diode"], 1900, 13m, "f3", "Kıl yoğunluğu belirgin azaldı.") });
+		ZiyaretEkle(eceSeans[0], "11:00", "ece", Sat(new DemoSatir("lazer_bacak", zeynep)), new() { PaketAnahtari = "ece_bacak", Lazer = LazerVerisi("bacak", C["diode"], 2050, 12m, "f3") });
+		ZiyaretEkle(eceSeans[1], "11:00", "ece", Sat(new DemoSatir("lazer_bacak", zeynep)), new() { PaketAnahtari = "ece_bacak", Lazer = LazerVerisi("bacak", C["diode"], 1980, 12.5m, "f3") });
+		ZiyaretEkle(eceSeans[2], "11:00", "ece", Sat(new DemoSatir("lazer_bacak", zeynep)), new() { PaketAnahtari = "ece_bacak", Lazer = LazerVerisi("bacak", C["diode"], 1900, 13m, "f3", "Kıl yoğunluğu belirgin azaldı.") });
 		Kart(eceSeans[0], "ece", zeynep, new() { ["tur"] = "cilt_analizi", ["cilt_tipi"] = "f3", ["sonuc"] = "Lazer öncesi cilt tipi tespiti; son 4 haftada güneş teması yok." });
-		Z(-32, "15:00", "buse", Sat(new DemoSatir("lazer_koltuk", zeynep)), new() { PaketAnahtari = "buse_koltuk", Lazer = Lz("koltuk_alti", C["diode"], 340, 15m, "f2") });
+		ZiyaretEkle(-32, "15:00", "buse", Sat(new DemoSatir("lazer_koltuk", zeynep)), new() { PaketAnahtari = "buse_koltuk", Lazer = LazerVerisi("koltuk_alti", C["diode"], 340, 15m, "f2") });
 		Kasa(-32, "15:45", "acik_hesap_tahsilat", 800m, "kart", "Lazer paketi taksit ödemesi", M["buse"], "buse_koltuk");
 		foreach (int off in new[] { -50, -29, -8 })
-			Z(off, "12:00", "cansu", Sat(new DemoSatir("cilt", zeynep)), new() { PaketAnahtari = "cansu_cilt", Lazer = new() { ["cihaz_id"] = C["hydra"], ["sonuc"] = "Derin temizlik + nem maskesi." } });
+			ZiyaretEkle(off, "12:00", "cansu", Sat(new DemoSatir("cilt", zeynep)), new() { PaketAnahtari = "cansu_cilt", Lazer = new() { ["cihaz_id"] = C["hydra"], ["sonuc"] = "Derin temizlik + nem maskesi." } });
 		Kasa(-8, "13:30", "acik_hesap_tahsilat", 1000m, "kart", "Cilt bakım paketi ara ödeme", M["cansu"], "cansu_cilt");
 		foreach (int off in new[] { -4, -25, -46 })
 		{
 			DemoSecenek o = new();
 			if (off == -46)
 				o.Urunler.Add(new("oje", 1m, selin));
-			Z(off, "14:30", "hande", off == -25
+			ZiyaretEkle(off, "14:30", "hande", off == -25
 				? Sat(new DemoSatir("kalici_oje", selin), new DemoSatir("kas", zeynep))
 				: Sat(new DemoSatir("manikur", selin), new DemoSatir("kalici_oje", selin)), o);
 		}
-		Z(-10, "11:00", "irem", Sat(new DemoSatir("pedikur", selin), new DemoSatir("manikur", selin)));
-		Z(-38, "11:00", "irem", Sat(new DemoSatir("agda", zeynep)));
-		Z(-18, "16:00", "melis", Sat(new DemoSatir("cilt", zeynep)), new() { Lazer = null });
+		ZiyaretEkle(-10, "11:00", "irem", Sat(new DemoSatir("pedikur", selin), new DemoSatir("manikur", selin)));
+		ZiyaretEkle(-38, "11:00", "irem", Sat(new DemoSatir("agda", zeynep)));
+		ZiyaretEkle(-18, "16:00", "melis", Sat(new DemoSatir("cilt", zeynep)), new() { Lazer = null });
 		Kart(-18, "melis", zeynep, new() { ["tur"] = "cilt_analizi", ["cilt_tipi"] = "f2", ["sonuc"] = "Karma cilt, T bölgesinde yağlanma; nem desteği ve SPF 50 önerildi." });
 		// veresiye: hesaba işle, sonra tahsil edilir
-		Z(-22, "17:00", "sibel", Sat(new DemoSatir("kalici_oje", selin)), new() { AcikHesap = 650 });
-		Z(-1, "17:00", "sibel", Sat(new DemoSatir("manikur", selin), new DemoSatir("kas", selin)), new() { AcikHesap = 300, Odeme = "nakit" });
+		ZiyaretEkle(-22, "17:00", "sibel", Sat(new DemoSatir("kalici_oje", selin)), new() { AcikHesap = 650 });
+		ZiyaretEkle(-1, "17:00", "sibel", Sat(new DemoSatir("manikur", selin), new DemoSatir("kas", selin)), new() { AcikHesap = 300, Odeme = "nakit" });
 		Kasa(-6, "18:30", "acik_hesap_tahsilat", 650, "nakit", "Veresiye tahsilatı (kalıcı oje)", M["sibel"]);
-		Z(-13, "12:00", "yasemin", Sat(new DemoSatir("kadin_kesim", elif)), new() { Urunler = { new("yag", 1m) }, Odeme = "kart" });
-		Z(-27, "12:00", "elcin", Sat(new DemoSatir("manikur", selin)), new() { Odeme = "nakit" });
-		Z(-41, "15:00", "kubra", Sat(new DemoSatir("kas", zeynep), new DemoSatir("lifting", zeynep)));
-		Z(-55, "12:00", "pinar", Sat(new DemoSatir("agda", zeynep)));
+		ZiyaretEkle(-13, "12:00", "yasemin", Sat(new DemoSatir("kadin_kesim", elif)), new() { Urunler = { new("yag", 1m) }, Odeme = "kart" });
+		ZiyaretEkle(-27, "12:00", "elcin", Sat(new DemoSatir("manikur", selin)), new() { Odeme = "nakit" });
+		ZiyaretEkle(-41, "15:00", "kubra", Sat(new DemoSatir("kas", zeynep), new DemoSatir("lifting", zeynep)));
+		ZiyaretEkle(-55, "12:00", "pinar", Sat(new DemoSatir("agda", zeynep)));
 		// hafta sonu ve cuma akşamları sıradan gelen erkek müşteriler
 		string[] erkekAd = { "Ahmet", "Hasan Bey", "Kemal", "Yusuf", "Okan", "Barış", "Cem", "Kaan", "Onur", "Volkan", "Mert", "Uğur", "Sinan", "Ferhat", "Taner", "Hakan" };
 		string[] erkekHz = { "erkek_kesim", "sac_sakal", "sakal", "erkek_kesim", "cocuk", "ustura", "sac_sakal" };
@@ -1035,7 +1035,7 @@ internal sealed class SrDemoYukleyici
 				// One walk-in in every nine also buys wax.
 				if (erkekIdx % 9 == 4)
 					o.Urunler.Add(new("wax", 1m));
-				Z(n, saatler[k], null, Sat(new DemoSatir(hz, p)), o);
+				ZiyaretEkle(n, saatler[k], null, Sat(new DemoSatir(hz, p)), o);
 				erkekIdx++;
 			}
 		}
@@ -1122,7 +1122,7 @@ internal sealed class SrDemoYukleyici
 
 	private void OlaylariIsle()
 	{
-		string su = Tr.Simdi();
+		string simdi = Tr.Simdi();
 		// Events run in ascending timestamp order; ties keep insertion order through Sira, so a
 		// package sale queued before its sessions at the same second still runs first. Timestamps
 		// are "yyyy-MM-dd HH:mm:ss" strings, which sort correctly with ordinal comparison.
@@ -1130,7 +1130,7 @@ internal sealed class SrDemoYukleyici
 		{
 			// Events stamped later than the real current time are skipped rather than run, so
 			// nothing in the replayed history is dated in the future.
-			if (string.CompareOrdinal(x.Zaman, su) > 0)
+			if (string.CompareOrdinal(x.Zaman, simdi) > 0)
 				continue;
 			// The clock is moved to each event's timestamp before it runs, so records the event
 			// saves are stamped with that historical time.

@@ -68,8 +68,8 @@ public static class SrRaporlar
         var (bas, bit) = Sr.Aralik(b.Al("bas"), b.Al("bit"), Tr.Bugun(), Tr.Bugun());
         // The range is widened to whole days as text bounds. Both ends are inclusive: the start
         // day from midnight, the end day up to the last second.
-        var a0 = bas + " 00:00:00";
-        var a1 = bit + " 23:59:59";
+        var basZamani = bas + " 00:00:00";
+        var bitZamani = bit + " 23:59:59";
         var db = app.Db;
         var yontem = new Dictionary<string, Dictionary<string, decimal>>(StringComparer.Ordinal);
         var kategori = new OrderedDictionary<string, (long Adet, decimal Tutar)>(StringComparer.Ordinal);
@@ -77,12 +77,12 @@ public static class SrRaporlar
         foreach (var r in db.Satirlar(
                      "SELECT `yon`, `kategori`, `odeme_yontemi`, COUNT(*) AS n, COALESCE(SUM(`tutar`),0) AS t FROM `kasa_hareket` "
                      + "WHERE `tarih_saat` >= ? AND `tarih_saat` <= ? GROUP BY `yon`, `kategori`, `odeme_yontemi`",
-                     a0, a1))
+                     basZamani, bitZamani))
         {
-            var yo = r.Metin("odeme_yontemi");
+            var odemeYontemi = r.Metin("odeme_yontemi");
             var yon = r.Metin("yon");
             var t = r.Ondalik("t");
-            if (!yontem.TryGetValue(yo, out var y)) yontem[yo] = y = new Dictionary<string, decimal>(StringComparer.Ordinal);
+            if (!yontem.TryGetValue(odemeYontemi, out var y)) yontem[odemeYontemi] = y = new Dictionary<string, decimal>(StringComparer.Ordinal);
             // Totals are kept per payment method and then per direction. A method with no rows in
             // one direction reads as 0 through YontemTutar.
             y[yon] = (y.TryGetValue(yon, out var o) ? o : 0m) + t;
@@ -99,7 +99,7 @@ public static class SrRaporlar
         }
         // Acık hesaba yazılan tutarlar nakit akışı değil (alacak); ayrıca gösterilir.
         var acik = db.DegerOndalik(
-            "SELECT COALESCE(SUM(`acik_hesap`),0) FROM `adisyon` WHERE `durum` = 'kapandi' AND `tarih_saat` >= ? AND `tarih_saat` <= ?", a0, a1);
+            "SELECT COALESCE(SUM(`acik_hesap`),0) FROM `adisyon` WHERE `durum` = 'kapandi' AND `tarih_saat` >= ? AND `tarih_saat` <= ?", basZamani, bitZamani);
         // Looks up the "giris" entry first and only falls back to "cikis". A category recorded in
         // both directions therefore reports only its incoming total. The callers here pass
         // categories that are expected on one side only.
@@ -143,7 +143,7 @@ public static class SrRaporlar
         // Tüm hareketleri kalemleriyle dışa aktar.
         Action excel = () => CY.Arayuz.DisaAktar.Tablo(app, $"kasa-hareketleri-{bas}-{bit}", "Kasa hareketleri",
             ["Tarih", "Yön", "Kategori", "Ödeme yöntemi", "Tutar", "Müşteri", "Personel", "Açıklama"],
-            db.Satirlar("SELECT * FROM `kasa_hareket` WHERE `tarih_saat` >= ? AND `tarih_saat` <= ? ORDER BY `tarih_saat`", a0, a1)
+            db.Satirlar("SELECT * FROM `kasa_hareket` WHERE `tarih_saat` >= ? AND `tarih_saat` <= ? ORDER BY `tarih_saat`", basZamani, bitZamani)
                 .Select(k => (IReadOnlyList<object>)[
                     Tr.TarihSaatBicim(k["tarih_saat"]), k.Metin("yon") == "cikis" ? "Çıkış" : "Giriş", Sr.KasaKategoriAdi(k.Metin("kategori")),
                     Sr.Odeme.TryGetValue(k.Metin("odeme_yontemi"), out var od) ? od : string.Empty,
@@ -269,7 +269,7 @@ public static class SrRaporlar
                 Tr.ParaBicim(onceCiro),
                 degisim is null ? Tire() : (degisim < 0m ? SrArayuz.Eksi(Tr.SayiKisa(degisim, 1) + "%") : (degisim > 0m ? "+" : string.Empty) + Tr.SayiKisa(degisim, 1) + "%"),
             });
-            csv.Add([anaKategori, x.Ad, (long)x.N, (long)x.Seans, Sr.Yuvarla(x.T), Sr.Yuvarla(ort), Sr.Yuvarla(x.Ind), Sr.Yuvarla(onceCiro), degisim]);
+            csv.Add([anaKategori, x.Ad, x.N, x.Seans, Sr.Yuvarla(x.T), Sr.Yuvarla(ort), Sr.Yuvarla(x.Ind), Sr.Yuvarla(onceCiro), degisim]);
         }
         // Summing the category totals gives the same figure as summing all rows, because every row
         // is added to exactly one category.
@@ -366,7 +366,7 @@ public static class SrRaporlar
         var liste = Sr.KayipMusteriler(app);
         var satirlar = new List<object[]>();
         long mesajVerilebilir = 0;
-        decimal onurBasi = 0m;
+        decimal ziyaretBasiKayip = 0m;
         foreach (var x in liste)
         {
             var m = x.M;
@@ -374,7 +374,7 @@ public static class SrRaporlar
             if (m.Bool("ticari_ileti_onay")) mesajVerilebilir++;
             // This adds each lost customer's average spend per visit, which is what one more visit
             // from every one of them would bring. Customers with no visits add 0.
-            onurBasi += m.Tam("ziyaret_sayisi") > 0 ? m.Ondalik("toplam_harcama") / m.Tam("ziyaret_sayisi") : 0m;
+            ziyaretBasiKayip += m.Tam("ziyaret_sayisi") > 0 ? m.Ondalik("toplam_harcama") / m.Tam("ziyaret_sayisi") : 0m;
             var mid = m.Id;
             satirlar.Add([SrArayuz.IkiSatir(m.Metin("ad_soyad"), Tr.TelefonBicim(m.MetinVeyaNull("telefon")), false, () => Gezgin.Ac("musteri", mid)),
                 Tr.TarihBicim(m["son_ziyaret_tarihi"]), SrArayuz.ZenginMetin("**" + x.Gecen + "** / " + x.Esik),
@@ -396,7 +396,7 @@ public static class SrRaporlar
         var ozet = SrArayuz.KutuIzgarasi(3,
             Ui.Istatistik("Kayıp müşteri", liste.Count.ToString(Inv), "kullanicilar", "kirmizi"),
             Ui.Istatistik("Mesaj gönderilebilir (onaylı)", mesajVerilebilir.ToString(Inv), "mesaj", "yesil"),
-            Ui.Istatistik("Ziyaret başı kayıp ciro", Tr.ParaBicim(onurBasi), "para", "turuncu", "Her biri bir kez gelse"));
+            Ui.Istatistik("Ziyaret başı kayıp ciro", Tr.ParaBicim(ziyaretBasiKayip), "para", "turuncu", "Her biri bir kez gelse"));
         var tablo = Ui.Tablo([new TabloSutunu("Müşteri", false, "1.6*", 140d, false), new TabloSutunu("Son ziyaret", false, "Auto", 0d, false), new TabloSutunu("Geçen / eşik gün", false, "Auto", 0d, false),
             new TabloSutunu("Son hizmet", false, "1.4*", 0d, false), "Harcama:sag", "Ziyaret:sag", new TabloSutunu("Tercih", false, "1.2*", 0d, false),
             new TabloSutunu("Ticari ileti", false, "Auto", 0d, false), new TabloSutunu("Son mesaj", false, "Auto", 0d, false)], satirlar, emptyText: "Kayıp müşteri yok.");
@@ -420,13 +420,13 @@ public static class SrRaporlar
             "SELECT r.*, (SELECT rk.`personel_id` FROM `randevu_kalem` rk WHERE rk.`randevu_id` = r.`id` ORDER BY rk.`id` LIMIT 1) AS ana_personel "
             + "FROM `randevu` r WHERE r.`tur` = 'randevulu' AND r.`tarih` >= ? AND r.`tarih` <= ? "
             + "AND r.`durum` IN ('tamamlandi','gelmedi','iptal','islemde','geldi')", bas, bit);
-        var ucretsizSaat = (decimal)app.SektorAyarOndalik("ucretsiz_iptal_saat", 24m);
+        var ucretsizSaat = app.SektorAyarOndalik("ucretsiz_iptal_saat", 24m);
         long toplam = 0, gelmedi = 0, iptal = 0, gecIptal = 0;
         var dagilim = new Dictionary<string, OrderedDictionary<string, long>>(StringComparer.Ordinal)
         {
             ["kaynak"] = new(StringComparer.Ordinal), ["personel"] = new(StringComparer.Ordinal), ["gun"] = new(StringComparer.Ordinal), ["saat"] = new(StringComparer.Ordinal),
         };
-        var hat = new Dictionary<string, long[]>(StringComparer.Ordinal)
+        var hatirlatmaGruplari = new Dictionary<string, long[]>(StringComparer.Ordinal)
         {
             ["evet"] = [0, 0], ["hayir"] = [0, 0],
         };
@@ -435,7 +435,7 @@ public static class SrRaporlar
         {
             toplam++;
             var durum = r.Metin("durum");
-            var kötüDurum = durum == "gelmedi" || durum == "iptal";
+            var kotuDurum = durum == "gelmedi" || durum == "iptal";
             if (durum == "gelmedi") gelmedi++;
             if (durum == "iptal")
             {
@@ -446,19 +446,19 @@ public static class SrRaporlar
                 // negative hours and is also late. If either time fails to parse, the cancellation
                 // is not counted as late.
                 if (Sr.TarihSaatCoz(r.Metin("tarih") + " " + r.Metin("baslangic_saati") + ":00") is { } randevu
-                    && Sr.TarihSaatCoz(r.MetinVeyaNull("iptal_zamani")) is { } it
-                    && (randevu - it).TotalHours < (double)ucretsizSaat)
+                    && Sr.TarihSaatCoz(r.MetinVeyaNull("iptal_zamani")) is { } iptalAni
+                    && (randevu - iptalAni).TotalHours < (double)ucretsizSaat)
                     gecIptal++;
             }
             var hatirlatma = r.Bool("hatirlatma_24s") ? "evet" : "hayir";
             // Each array holds [appointments, no-shows] for its reminder group. Every counted
             // appointment adds to the first slot, but only no-shows add to the second, so
             // cancellations lower the rate.
-            hat[hatirlatma][0]++;
-            if (durum == "gelmedi") hat[hatirlatma][1]++;
+            hatirlatmaGruplari[hatirlatma][0]++;
+            if (durum == "gelmedi") hatirlatmaGruplari[hatirlatma][1]++;
             // Only no-shows and cancellations feed the distribution tables and the export.
             // Completed appointments stop here.
-            if (!kötüDurum) continue;
+            if (!kotuDurum) continue;
             var kanal = app.Goster("randevu", "kaynak", r["kaynak"]);
             var personel = Sr.Ad(app, "personel", r["ana_personel"], "ad_soyad");
             var saat = r.Metin("baslangic_saati");
@@ -475,9 +475,9 @@ public static class SrRaporlar
                 Sr.RandevuDurum.TryGetValue(durum, out var dt) ? dt : durum, Tr.TarihSaatBicim(r["iptal_zamani"]),
                 Sr.KaporaDurum.TryGetValue(r.Metin("kapora_durumu"), out var kd) ? kd : string.Empty, r.Bool("hatirlatma_24s") ? "Evet" : "Hayır"]);
         }
-        decimal YaniyanKapora() => db.DegerOndalik(
+        decimal YananKapora() => db.DegerOndalik(
             "SELECT COALESCE(SUM(`tutar`),0) FROM `kasa_hareket` WHERE `kategori` = 'yanan_kapora' AND `tarih_saat` >= ? AND `tarih_saat` <= ?", bas + " 00:00:00", bit + " 23:59:59");
-        var yaniyan = YaniyanKapora();
+        var yanan = YananKapora();
         // The rate is no-shows over all counted appointments, including cancellations. Example: 6
         // of 200 gives 3.0.
         var noshowYuzde = toplam > 0 ? Sr.Yuvarla(gelmedi / (decimal)toplam * 100m, 1) : 0m;
@@ -487,14 +487,14 @@ public static class SrRaporlar
             ("hayir", "Hatırlatma gönderilmeyen"),
         }.Select(x =>
         {
-            var adet = hat[x.Item1][0];
-            var gelmeyen = hat[x.Item1][1];
+            var adet = hatirlatmaGruplari[x.Item1][0];
+            var gelmeyen = hatirlatmaGruplari[x.Item1][1];
             return (object[])[x.Item2, adet.ToString(Inv), gelmeyen.ToString(Inv), SrArayuz.Kalin("%" + Tr.SayiKisa(adet > 0 ? gelmeyen / (decimal)adet * 100m : 0m, 1))];
         }).ToList();
         var ozet = SrArayuz.KutuIzgarasi(4,
             Ui.Istatistik("Gelmeyen (no-show)", gelmedi.ToString(Inv), "uyari", "kirmizi", $"Oran %{Tr.SayiKisa(noshowYuzde, 1)} ({toplam} randevuda)"),
             Ui.Istatistik("İptal", iptal.ToString(Inv), "kapat", "gri", $"Geç iptal ({(long)ucretsizSaat} saatten az): {gecIptal}"),
-            Ui.Istatistik("Yanan kapora geliri", Tr.ParaBicim(yaniyan), "alev", "turuncu"),
+            Ui.Istatistik("Yanan kapora geliri", Tr.ParaBicim(yanan), "alev", "turuncu"),
             Ui.Istatistik("Kayıp randevu", (gelmedi + iptal).ToString(Inv), "takvim", "mor"));
         var hatirlatmaTablo = Ui.Kart(Ui.Tablo([new TabloSutunu("Grup", false, "*", 0d, false), "Randevu:sag", "Gelmeyen:sag", "Gelmeme oranı:sag"], hatirlatmaSatirlari, emptyText: "Kayıt bulunamadı."), "Hatırlatmanın etkisi");
         UIElement Tablo(string baslik, IEnumerable<KeyValuePair<string, long>> veri)
@@ -547,10 +547,10 @@ public static class SrRaporlar
             // today. Same-day sales show no age. Sales older than 5 days are shown in the danger
             // colour.
             var gecen = Tr.GunFarki(zaman.Length >= 10 ? zaman[..10] : zaman, bugun);
-            var gun = new WrapPanel();
-            gun.Children.Add(Ui.Yazi(Tr.TarihSaatBicim(a["tarih_saat"])));
+            var tarihHucresi = new WrapPanel();
+            tarihHucresi.Children.Add(Ui.Yazi(Tr.TarihSaatBicim(a["tarih_saat"])));
             if (gecen > 0)
-                gun.Children.Add(Renkli(" (" + gecen + " gün)", gecen > 5 ? "DangerBrush" : "WarnBrush"));
+                tarihHucresi.Children.Add(Renkli(" (" + gecen + " gün)", gecen > 5 ? "DangerBrush" : "WarnBrush"));
             // «Kesildi» fatura numarası ister; satıra gömülü küçük bir alan, ayrı bir pencere ismektense.
             var aid = a.Id;
             // Each row gets its own input. The button's closure reads this row's box and id, so
@@ -570,7 +570,7 @@ public static class SrRaporlar
             isle.Margin = new Thickness(6d, 0d, 0d, 0d);
             isle.VerticalAlignment = VerticalAlignment.Center;
             var sag = new StackPanel { Orientation = Orientation.Horizontal, Children = { no, isle } };
-            satirlar.Add([gun, SrArayuz.Baglanti(a.Metin("adisyon_no"), () => Gezgin.Ac("adisyon", aid)),
+            satirlar.Add([tarihHucresi, SrArayuz.Baglanti(a.Metin("adisyon_no"), () => Gezgin.Ac("adisyon", aid)),
                 SrArayuz.IkiSatir(Sr.DoluMu(a["fatura_unvan"]) ?? Sr.Ad(app, "musteri", a["musteri_id"], "ad_soyad"),
                     Sr.DoluMu(a["fatura_vkn_tckn"]) ?? "VKN/TCKN yok (nihai tüketici)"),
                 Tr.ParaBicim(a.Ondalik("toplam") - a.Ondalik("kdv_tutari")), Tr.ParaBicim(a["kdv_tutari"]), SrArayuz.Kalin(Tr.ParaBicim(a["toplam"])), sag]);
@@ -635,7 +635,7 @@ public static class SrRaporlar
         string Ad(Kayit h) => h.Metin("ad") + (h.Bool("fiyat_degisken") ? " (saç uzunluğuna göre değişir)" : string.Empty);
         // Variable-price services show their price as a minimum.
         string Fiyat(Kayit h) => Tr.ParaBicim(h["fiyat"]) + (h.Bool("fiyat_degisken") ? " ve üzeri" : string.Empty);
-        string PaketSure(Kayit p) => p.Tam("seans_sayisi") + (p.Tam("hediye_seans") > 0 ? " + " + p.Tam("hediye_seans") + " hediye" : string.Empty) + " seans";
+        string PaketSeans(Kayit p) => p.Tam("seans_sayisi") + (p.Tam("hediye_seans") > 0 ? " + " + p.Tam("hediye_seans") + " hediye" : string.Empty) + " seans";
         string PaketFiyat(Kayit p) => Tr.ParaBicim(p["fiyat"]);
         var not = "Fiyatlara KDV dahildir. Kaporalı hizmetlerde randevuya " + app.SektorAyarTam("ucretsiz_iptal_saat", 24) + " saatten kısa süre kala yapılan iptallerde ve randevuya gelinmediğinde kapora iade edilmez. Fiyat tarifesi 6502 sayılı Kanun gereği işyerinde görünür yerde bulundurulur.";
         var kartlar = new List<UIElement>();
@@ -647,7 +647,7 @@ public static class SrRaporlar
         }
         if (paketler.Count > 0)
         {
-            var satirlar = paketler.Select(p => (object[])[p.Metin("ad"), PaketSure(p), SrArayuz.Kalin(PaketFiyat(p))]).ToList();
+            var satirlar = paketler.Select(p => (object[])[p.Metin("ad"), PaketSeans(p), SrArayuz.Kalin(PaketFiyat(p))]).ToList();
             kartlar.Add(Ui.Bolum("Paketler", Ui.Tablo([new TabloSutunu("Paket", false, "*", 0d, false), new TabloSutunu("Seans", true, "150", 0d, false),
                 new TabloSutunu("Fiyat (KDV dahil)", true, "180", 0d, false)], satirlar, emptyText: "Kayıt bulunamadı.")));
         }
@@ -672,7 +672,7 @@ public static class SrRaporlar
                 {
                     belge.Bolum("Paketler");
                     BelgeServisi.TabloYaz(belge, ["Paket", "Seans", "Fiyat (KDV dahil)"],
-                        paketler.Select(p => (IReadOnlyList<string>)[p.Metin("ad"), PaketSure(p), "**" + Tr.ParaBicim(p["fiyat"]) + "**"]), [1, 2]);
+                        paketler.Select(p => (IReadOnlyList<string>)[p.Metin("ad"), PaketSeans(p), "**" + Tr.ParaBicim(p["fiyat"]) + "**"]), [1, 2]);
                 }
                 belge.Not(not);
                 CY.Arayuz.DisaAktar.Pdf(app, belge, "hizmet-fiyat-tarifesi-" + Tr.Bugun());

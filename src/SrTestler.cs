@@ -15,9 +15,9 @@ namespace SalonRitim
         {
             // The closed weekday comes from a sector setting; "yok" is the fallback when none is
             // set.
-            var k = app.SektorAyarMetin("kapali_gun", "yok");
+            var kapaliGun = app.SektorAyarMetin("kapali_gun", "yok");
             var t = Tr.TarihEkle(Tr.Bugun(), n);
-            while (Sr.GunAnahtari(t) == k) t = Tr.TarihEkle(t, 1);
+            while (Sr.GunAnahtari(t) == kapaliGun) t = Tr.TarihEkle(t, 1);
             return t;
         }
 
@@ -103,12 +103,12 @@ namespace SalonRitim
 
                 // Each call books the same customer and staff member on the same day; the service
                 // defaults to the haircut when none is given.
-                long AnI(string saat, long hz = 0) => app.Kaydet("randevu", new Kayit
+                long RandevuAl(string saat, long hz = 0) => app.Kaydet("randevu", new Kayit
                 {
                     ["musteri_id"] = m, ["tarih"] = tarih, ["baslangic_saati"] = saat, ["durum"] = "onayli",
                 }, null, new[] { new Kayit { ["hizmet_id"] = hz != 0 ? hz : h, ["personel_id"] = p } }, S);
 
-                var r1 = AnI("10:00");
+                var r1 = RandevuAl("10:00");
                 var row = app.Bul("randevu", r1);
                 // A 30-minute service starting at 10:00 must end at 10:30.
                 app.Dogrula(row.Metin("bitis_saati") == "10:30", "Bitiş saati 10:30 olmalı, bulunan: " + row.Metin("bitis_saati"));
@@ -116,23 +116,23 @@ namespace SalonRitim
                 app.Dogrula(row.Metin("kapora_durumu") == "gerekmez", "Kaporasız hizmette kapora istenmemeli.");
 
                 // 10:15 overlaps the 10:00–10:30 booking for the same staff member.
-                var hata = HataMesaji(() => AnI("10:15"));
+                var hata = HataMesaji(() => RandevuAl("10:15"));
                 app.Dogrula(hata.Contains("çakışıyor"), "Aynı ustaya üst üste randevu engellenmeli. Mesaj: " + hata);
                 // 19:45 plus 30 minutes runs past the 20:00 end of working hours.
-                hata = HataMesaji(() => AnI("19:45"));
+                hata = HataMesaji(() => RandevuAl("19:45"));
                 app.Dogrula(hata.Contains("mesai dışında"), "Mesai sonunu aşan randevu engellenmeli. Mesaj: " + hata);
                 // 13:15 falls in the 13:00–13:30 break.
-                hata = HataMesaji(() => AnI("13:15"));
+                hata = HataMesaji(() => RandevuAl("13:15"));
                 app.Dogrula(hata.Contains("mola"), "Mola saatine randevu engellenmeli. Mesaj: " + hata);
                 // The laser service is in a category this staff member was not given.
-                hata = HataMesaji(() => AnI("15:00", hl));
+                hata = HataMesaji(() => RandevuAl("15:00", hl));
                 app.Dogrula(hata.Contains("hizmetini vermiyor"), "Personelin vermediği hizmete randevu engellenmeli. Mesaj: " + hata);
 
                 // A booking starting exactly when the previous one ends is not a clash.
-                app.Dogrula(AnI("10:30") > 0, "Hemen ardından gelen boş saate randevu verilebilmeli.");
-                var ozet = Sr.BosYerler(app, new[] { h }, p, tarih, 3, 1);
+                app.Dogrula(RandevuAl("10:30") > 0, "Hemen ardından gelen boş saate randevu verilebilmeli.");
+                var bosYerler = Sr.BosYerler(app, new[] { h }, p, tarih, 3, 1);
                 // 09:00 is still free at the start of the day, so it must be the first suggestion.
-                app.Dogrula(ozet.Count > 0 && ozet[0].Saat == "09:00", "En yakın boş yer 09:00 olmalı, bulunan: " + (ozet.Count > 0 ? ozet[0].Saat : "—"));
+                app.Dogrula(bosYerler.Count > 0 && bosYerler[0].Saat == "09:00", "En yakın boş yer 09:00 olmalı, bulunan: " + (bosYerler.Count > 0 ? bosYerler[0].Saat : "—"));
             });
 
             d.Test("Akıllı kapora: gelmeme geçmişi kapora ister, geç iptalde kapora yanar, erken iptalde devreder", app =>
@@ -149,11 +149,11 @@ namespace SalonRitim
                 // counter.
                 app.Dogrula(app.Bul("musteri", m).Tam("no_show_sayisi") == 2, "Gelmeme sayacı 2 olmalı.");
                 var tarih = AcikGun(app, 45);
-                long AnI(string saat) => app.Kaydet("randevu", new Kayit
+                long RandevuAl(string saat) => app.Kaydet("randevu", new Kayit
                 {
                     ["musteri_id"] = m, ["tarih"] = tarih, ["baslangic_saati"] = saat, ["durum"] = "onayli",
                 }, null, new[] { new Kayit { ["hizmet_id"] = h, ["personel_id"] = p } }, S);
-                var r = AnI("11:00");
+                var r = RandevuAl("11:00");
                 var row = app.Bul("randevu", r);
                 // With two no-shows on record a 1000 service expects a deposit of 200, i.e. 20% of
                 // the appointment total.
@@ -175,7 +175,7 @@ namespace SalonRitim
                     "2 saat kala iptalde kapora yanmalı ve gelire dönmeli; bulunan: " + row.Metin("kapora_durumu") + " / " + kat);
 
                 // Başka bir randevu için kapora al, sonra 3 gün kala iptal → devredilir
-                var r2 = AnI("15:00");
+                var r2 = RandevuAl("15:00");
                 app.Kaydet("randevu", new Kayit { ["kapora_durumu"] = "alindi", ["kapora_odeme_yontemi"] = "havale" }, r2, null, S);
                 // Three days ahead counts as an early cancellation, so the deposit is carried over
                 // instead of forfeited.
@@ -183,7 +183,7 @@ namespace SalonRitim
                 app.Dogrula(app.Bul("randevu", r2).Metin("kapora_durumu") == "devredildi", "3 gün önce iptalde kapora sonraki randevuya devredilmeli.");
                 // The next appointment for the same customer is expected to pick up the carried
                 // deposit as already taken, pointing back to r2.
-                var r3 = AnI("16:30");
+                var r3 = RandevuAl("16:30");
                 row = app.Bul("randevu", r3);
                 app.Dogrula(row.Tam("kapora_devir_id") == r2 && row.Metin("kapora_durumu") == "alindi", "Yeni randevu devreden kaporayı almalı.");
                 // The carried deposit was written to the till once under r2, so the new
@@ -222,9 +222,9 @@ namespace SalonRitim
                 // The product line is 2 × 240 = 480 gross, 400 net at 20% VAT; the master's 10%
                 // product rate gives 40.
                 app.Dogrula(Yakin(kal[1].Ondalik("prim_tutari"), 40m), "Ürün primi 40 olmalı.");
-                var ayrim = app.Bul("adisyon", aid);
+                var adisyon = app.Bul("adisyon", aid);
                 // 600 service plus 480 product is 1080 gross; the VAT inside is 100 + 80 = 180.
-                app.Dogrula(Yakin(ayrim.Ondalik("toplam"), 1080m) && Yakin(ayrim.Ondalik("kdv_tutari"), 180m), "Toplam 1080 ₺, içindeki KDV 180 ₺ olmalı.");
+                app.Dogrula(Yakin(adisyon.Ondalik("toplam"), 1080m) && Yakin(adisyon.Ondalik("kdv_tutari"), 180m), "Toplam 1080 ₺, içindeki KDV 180 ₺ olmalı.");
 
                 // Eksik ödemeyle kapatılamaz
                 var hata = HataMesaji(() => app.Kaydet("adisyon", new Kayit { ["durum"] = "kapandi", ["nakit"] = 500 }, aid, null, S));
@@ -261,9 +261,9 @@ namespace SalonRitim
                 // 800 for two sessions gives a session value of 400, the amount that leaves
                 // deferred revenue per session used.
                 var mp = app.Kaydet("musteri_paket", new Kayit { ["musteri_id"] = m, ["paket_tanim_id"] = tanim, ["satis_tarihi"] = Tr.Bugun(), ["pesin_odenen"] = 800 }, null, null, S);
-                var sa = app.Bul("musteri_paket", mp);
-                app.Dogrula(sa.Tam("kalan_seans") == 2 && Yakin(sa.Ondalik("seans_degeri"), 400m) && sa.Metin("durum") == "aktif", "Yeni paket: 2 seans, seans değeri 400 ₺, aktif olmalı.");
-                app.Dogrula(sa.Metin("son_kullanma_tarihi") == Tr.TarihEkle(Tr.Bugun(), 365), "Son kullanma satıştan 365 gün sonra olmalı.");
+                var paket = app.Bul("musteri_paket", mp);
+                app.Dogrula(paket.Tam("kalan_seans") == 2 && Yakin(paket.Ondalik("seans_degeri"), 400m) && paket.Metin("durum") == "aktif", "Yeni paket: 2 seans, seans değeri 400 ₺, aktif olmalı.");
+                app.Dogrula(paket.Metin("son_kullanma_tarihi") == Tr.TarihEkle(Tr.Bugun(), 365), "Son kullanma satıştan 365 gün sonra olmalı.");
 
                 // Deferred revenue is read before use, since other data may already hold unused
                 // packages; only the difference is checked.
@@ -273,10 +273,10 @@ namespace SalonRitim
                     new Kayit { ["kalem_turu"] = "paket_seansi", ["musteri_paket_id"] = mp, ["miktar"] = 1 },
                 }, S);
                 app.Kaydet("adisyon", new Kayit { ["durum"] = "kapandi" }, aid, null, S);
-                sa = app.Bul("musteri_paket", mp);
-                app.Dogrula(sa.Tam("kullanilan_seans") == 1 && sa.Tam("kalan_seans") == 1, "Adisyondaki seans paketten düşmeli.");
+                paket = app.Bul("musteri_paket", mp);
+                app.Dogrula(paket.Tam("kullanilan_seans") == 1 && paket.Tam("kalan_seans") == 1, "Adisyondaki seans paketten düşmeli.");
                 // The next session date follows the 30-day session interval from today.
-                app.Dogrula(sa.Metin("sonraki_seans_tarihi") == Tr.TarihEkle(Tr.Bugun(), 30), "Sonraki seans zamanı 30 gün sonra olmalı.");
+                app.Dogrula(paket.Metin("sonraki_seans_tarihi") == Tr.TarihEkle(Tr.Bugun(), 30), "Sonraki seans zamanı 30 gün sonra olmalı.");
                 app.Dogrula(Yakin(Sr.ErtelenmisGelir(app), gelir0 - 400m), "Ertelenmiş gelir bir seans değeri (400 ₺) azalmalı.");
 
                 // Başka müşterinin paketinden seans düşülemez
@@ -299,44 +299,44 @@ namespace SalonRitim
             {
                 var p = Personel(app, "Test Usta İleti", "sac_kesimi");
                 var h = Hizmet(app, "Test kesim (kayıp)", "sac_kesimi", 30, 350m, new Kayit { ["tekrar_gun"] = 21 });
-                var musz = Musteri(app, "Test Onaysız Müşteri", "05559990066");
-                var muso = Musteri(app, "Test Onaylı Müşteri", "05559990077", new Kayit { ["ticari_ileti_onay"] = 1, ["ileti_kanallari"] = "whatsapp" });
+                var onaysizMusteri = Musteri(app, "Test Onaysız Müşteri", "05559990066");
+                var onayliMusteri = Musteri(app, "Test Onaylı Müşteri", "05559990077", new Kayit { ["ticari_ileti_onay"] = 1, ["ileti_kanallari"] = "whatsapp" });
 
                 // Onay kapısı: onaysız müşteriye kampanya «atlandı»
-                long mt(string tur, long mid) => app.Kaydet("mesaj_kaydi", new Kayit
+                long MesajYaz(string tur, long mid) => app.Kaydet("mesaj_kaydi", new Kayit
                 {
                     ["musteri_id"] = mid, ["kanal"] = "whatsapp", ["mesaj_turu"] = tur, ["mesaj_metni"] = "Test", ["durum"] = "gonderildi",
                 }, null, null, S);
                 // A campaign message to a customer without marketing consent is stored as skipped
                 // and flagged commercial.
-                var a = mt("kampanya", musz);
+                var a = MesajYaz("kampanya", onaysizMusteri);
                 var row = app.Bul("mesaj_kaydi", a);
                 app.Dogrula(row.Metin("durum") == "atlandi" && row.Tam("ticari_mi") == 1, "Onaysız müşteriye kampanya «atlandı – onay yok» olmalı.");
-                var b = mt("kampanya", muso);
+                var b = MesajYaz("kampanya", onayliMusteri);
                 app.Dogrula(app.Bul("mesaj_kaydi", b).Metin("durum") == "gonderildi", "Onaylı müşteriye kampanya gönderilebilmeli.");
                 // A 24-hour reminder is not commercial, so it goes out even without consent.
-                var c = mt("hatirlatma_24s", musz);
+                var c = MesajYaz("hatirlatma_24s", onaysizMusteri);
                 app.Dogrula(app.Bul("mesaj_kaydi", c).Metin("durum") == "gonderildi", "Randevu hatırlatması ticari ileti değildir, onay gerekmez.");
 
                 // Kayıp listesi: 70 gün önce gelmiş, tekrar günü 21 → 49 gün gecikmiş
                 var gelis = Tr.TarihEkle(Tr.Bugun(), -70) + " 11:00:00";
-                var aid = app.Kaydet("adisyon", new Kayit { ["tarih_saat"] = gelis, ["musteri_id"] = muso, ["durum"] = "acik" }, null, new[]
+                var aid = app.Kaydet("adisyon", new Kayit { ["tarih_saat"] = gelis, ["musteri_id"] = onayliMusteri, ["durum"] = "acik" }, null, new[]
                 {
                     new Kayit { ["kalem_turu"] = "hizmet", ["hizmet_id"] = h, ["personel_id"] = p },
                 }, S);
                 app.Kaydet("adisyon", new Kayit { ["durum"] = "kapandi", ["nakit"] = 350 }, aid, null, S);
                 var kayip = Sr.KayipMusteriler(app, false).Select(k => k.M.Id).ToList();
-                app.Dogrula(kayip.Contains(muso), "70 gündür gelmeyen (tekrar günü 21) müşteri kayıp listesinde olmalı.");
+                app.Dogrula(kayip.Contains(onayliMusteri), "70 gündür gelmeyen (tekrar günü 21) müşteri kayıp listesinde olmalı.");
 
                 // Geri kazanım mesajından sonra yeni randevu alırsa «dönüştü» olur
-                var gk = mt("geri_kazanim", muso);
+                var gk = MesajYaz("geri_kazanim", onayliMusteri);
                 // A new booking after the win-back message marks that message as converted.
-                app.Kaydet("randevu", new Kayit { ["musteri_id"] = muso, ["tarih"] = AcikGun(app, 50), ["baslangic_saati"] = "10:00", ["durum"] = "onayli", ["kaynak"] = "whatsapp" },
+                app.Kaydet("randevu", new Kayit { ["musteri_id"] = onayliMusteri, ["tarih"] = AcikGun(app, 50), ["baslangic_saati"] = "10:00", ["durum"] = "onayli", ["kaynak"] = "whatsapp" },
                     null, new[] { new Kayit { ["hizmet_id"] = h, ["personel_id"] = p } }, S);
                 app.Dogrula(app.Bul("mesaj_kaydi", gk).Tam("donustu") == 1, "Geri kazanım mesajından sonra alınan randevu mesajı «dönüştü» yapmalı.");
                 // İleri tarihli randevusu olan müşteri kayıp listesine girmez
                 kayip = Sr.KayipMusteriler(app, false).Select(k => k.M.Id).ToList();
-                app.Dogrula(!kayip.Contains(muso), "İleri tarihli randevusu olan müşteri kayıp sayılmamalı.");
+                app.Dogrula(!kayip.Contains(onayliMusteri), "İleri tarihli randevusu olan müşteri kayıp sayılmamalı.");
             });
 
             d.Test("Gün sonu: eşiği aşan fark açıklamasız kapanmaz, kapanan günün kasası kilitlenir", app =>
@@ -361,8 +361,8 @@ namespace SalonRitim
                 {
                     ["tarih"] = tarih, ["acilis_nakit"] = 0, ["sayilan_nakit"] = 900, ["durum"] = "kapandi", ["aciklama"] = "Test: 100 ₺ eksik",
                 }, null, null, S);
-                var u = app.Bul("gun_sonu", gid);
-                app.Dogrula(Yakin(u.Ondalik("beklenen_nakit"), 1000m) && Yakin(u.Ondalik("fark"), -100m), "Beklenen nakit 1000, fark −100 olmalı.");
+                var gunSonu = app.Bul("gun_sonu", gid);
+                app.Dogrula(Yakin(gunSonu.Ondalik("beklenen_nakit"), 1000m) && Yakin(gunSonu.Ondalik("fark"), -100m), "Beklenen nakit 1000, fark −100 olmalı.");
 
                 // Once the day is closed, new till entries dated that day are refused.
                 hata = HataMesaji(() => app.Kaydet("kasa_hareket", new Kayit
