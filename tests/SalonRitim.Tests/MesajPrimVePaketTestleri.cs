@@ -5,8 +5,8 @@ using static SalonRitim.Tests.Ortam;
 
 namespace SalonRitim.Tests;
 
-/// <summary>Jobs 9-16 (messages, commission, packages, stock, devices, card rules, e-Arşiv, role limits) through the program's own operations.</summary>
-public class IsTestleri2
+/// <summary>Messages, commission, packages, stock, devices, card rules, e-Arşiv and role limits through the program's own operations.</summary>
+public class MesajPrimVePaketTestleri
 {
     static long Personel(Uygulama app, string ad, Kayit? ek = null) => app.Kaydet("personel", Ek(new Kayit
     {
@@ -58,7 +58,7 @@ public class IsTestleri2
 
     // ------------------------------------------------------------------ 9. messages
     [Fact]
-    public void Is09_MessagesAreLoggedWithTheTemplateAndTheConsentGate()
+    public void MessagesAreLoggedWithTheTemplateAndTheConsentGate()
     {
         var app = Ortam.Yeni();
         var p = Personel(app, "Test Usta");
@@ -122,7 +122,7 @@ public class IsTestleri2
 
     // ------------------------------------------------------------------ 10. commission statements
     [Fact]
-    public void Is10_CommissionStatementHoldsTheFiguresAndIsPaidOnce()
+    public void CommissionStatementHoldsTheFiguresAndIsPaidOnce()
     {
         var app = Ortam.Yeni();
         var p = Personel(app, "Prim Usta", new Kayit { ["prim_orani_hizmet"] = 30, ["sabit_maas"] = 1000 });
@@ -160,7 +160,7 @@ public class IsTestleri2
 
     // ------------------------------------------------------------------ 11. packages
     [Fact]
-    public void Is11_PackageFreezeRefundAndExpiry()
+    public void PackageFreezeRefundAndExpiry()
     {
         var app = Ortam.Yeni();
         var h = Hizmet(app, "Lazer bacak", 500m, "lazer_epilasyon");
@@ -197,7 +197,7 @@ public class IsTestleri2
 
     // ------------------------------------------------------------------ 12. stock
     [Fact]
-    public void Is12_StockFollowsPurchaseSaleAndCountAndWarnsBelowZero()
+    public void StockFollowsPurchaseSaleAndCountAndWarnsBelowZero()
     {
         var app = Ortam.Yeni();
         var u = app.Kaydet("urun", new Kayit
@@ -227,7 +227,7 @@ public class IsTestleri2
 
     // ------------------------------------------------------------------ 13. devices
     [Fact]
-    public void Is13_SessionShotsRaiseTheDeviceCounter()
+    public void SessionShotsRaiseTheDeviceCounter()
     {
         var app = Ortam.Yeni();
         var h = Hizmet(app, "Lazer bacak", 500m, "lazer_epilasyon");
@@ -252,7 +252,7 @@ public class IsTestleri2
 
     // ------------------------------------------------------------------ 14. card rules
     [Fact]
-    public void Is14_CustomerStaffAndServiceCardRules()
+    public void CustomerStaffAndServiceCardRules()
     {
         var app = Ortam.Yeni();
         // One card per phone, whatever the spelling of the number.
@@ -287,7 +287,7 @@ public class IsTestleri2
 
     // ------------------------------------------------------------------ 15. e-Arşiv
     [Fact]
-    public void Is15_EarsivMarkingWritesStateAndNumber()
+    public void EarsivMarkingWritesStateAndNumber()
     {
         var app = Ortam.Yeni();
         var aid = Satis(app, Musteri(app, "Fatura Müşterisi", "0532 111 22 33"), Personel(app, "Usta"), Hizmet(app, "Kesim", 400m), "earsiv_bekliyor");
@@ -306,7 +306,7 @@ public class IsTestleri2
 
     // ------------------------------------------------------------------ 16. role limits
     [Fact]
-    public void Is16_StaffUserCannotBookOrMoveAndActsOnlyOnOwnAppointments()
+    public void StaffUserCannotBookOrMoveAndActsOnlyOnOwnAppointments()
     {
         var app = Ortam.Yeni();
         var uid = app.KullaniciOlustur("Usta Bir", "usta1@salon.local", "sifre", "personel");
