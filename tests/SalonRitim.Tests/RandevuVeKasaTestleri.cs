@@ -5,7 +5,7 @@ using static SalonRitim.Tests.Ortam;
 
 namespace SalonRitim.Tests;
 
-/// <summary>Booking, queue, till, day-end and till movements through the program's own operations, each on a fresh database as manager.</summary>
+/// <summary>Booking, queue, till, day-end and cash movements through the program's own operations, each on a fresh database as manager.</summary>
 public class RandevuVeKasaTestleri
 {
     static long Personel(Uygulama app, string ad, string kat = "sac_kesimi", Kayit? ek = null) => app.Kaydet("personel", Ek(new Kayit
